@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using KVM.GUI.Constants;
+
+namespace KVM.GUI.View
+{
+    /// <summary>
+    /// Interaction logic for ExtenderBindingView.xaml
+    /// </summary>
+    public partial class ExtenderBindingView : Controls.ChangeTrackingBaseUserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; change tracking and saving are inherited from
+        /// ChangeTrackingBaseUserControl.
+        /// </summary>
+        public ExtenderBindingView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using KVM.Protocol.Data;
+using System.Xml.Serialization;
+
+namespace KVM.GUI.ViewModel.ExtenderSettingsInfoView.Settings
+{
+    class SettingsBase
+    {
+        public SettingsBase()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace KVM.GUI.ViewModel.ExtenderSettingsInfoView.Settings
+{
+    class SettingsFlexline : SettingsBase
+    {
+        public SettingsFlexline() : base()
+        {}
+    }
+}

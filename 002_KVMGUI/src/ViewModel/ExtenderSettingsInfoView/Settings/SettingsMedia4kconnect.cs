@@ -1,0 +1,10 @@
+using KVM.Protocol.Data;
+
+namespace KVM.GUI.ViewModel.ExtenderSettingsInfoView.Settings
+{
+    class SettingsMedia4kconnect : SettingsBase
+    {
+        public SettingsMedia4kconnect() : base()
+        {}
+    }
+}

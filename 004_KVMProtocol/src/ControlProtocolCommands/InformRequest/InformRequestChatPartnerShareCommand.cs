@@ -1,0 +1,14 @@
+using KVM.Protocol.Commands;
+
+namespace KVM.Protocol.ControlProtocolCommands.InformRequest
+{
+    class InformRequestChatPartnerShareCommand : InformRequestBaseCommand
+    {
+        public InformRequestChatPartnerShareCommand() { }
+
+        /// <summary>
+        /// This request has no payload beyond the sub command.
+        /// </summary>
+        public override ushort SubCommand => 0x19;
+    }
+}

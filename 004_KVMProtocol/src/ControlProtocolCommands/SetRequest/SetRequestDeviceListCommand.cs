@@ -1,0 +1,42 @@
+using KVM.Utilities;
+using System.Collections.Generic;
+
+namespace KVM.Protocol.ControlProtocolCommands.SetRequest
+{
+	class SetRequestDeviceListCommand : SetRequestBaseCommand
+	{
+		readonly uint _pageNo;
+		readonly uint _pageMax;
+		readonly uint _length;
+		readonly string[] _names;
+		readonly int _maxNameLength;
+
+		public override ushort SubCommand => 4;
+
+		public SetRequestDeviceListCommand(uint PageNo, uint PageMax, uint Length, string[] Names, int maxNameLength)
+		{
+			_pageNo = PageNo;
+			_pageMax = PageMax;
+			_length = Length;
+			_names = Names;
+			_maxNameLength = maxNameLength;
+		}
+
+		/// <summary>
+		/// The header carries page number, page count and length, followed by each name padded or
+		/// cut to _maxNameLength. The name count comes from the array, not from _length.
+		/// </summary>
+		public override ICollection<byte> GetBytes()
+		{
+			var bytes = new ByteStream();
+			bytes.WriteUInt32(_pageNo);
+			bytes.WriteUInt32(_pageMax);
+			bytes.WriteUInt32(_length);
+			foreach (var ip in _names)
+			{
+				bytes.WriteString(ip, _maxNameLength);
+			}
+			return bytes.GetBytes();
+		}
+	}
+}

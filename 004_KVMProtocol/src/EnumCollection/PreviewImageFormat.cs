@@ -1,0 +1,8 @@
+namespace KVM.Protocol.EnumCollection
+{
+    public enum PreviewImageFormat
+    {
+        BMP,
+        JPEG
+    }
+}

@@ -1,0 +1,29 @@
+using KVM.Utilities;
+using System;
+using System.Collections.Generic;
+
+namespace KVM.Protocol.SNMP.Commands
+{
+    /// <summary>
+    /// Get Request Command to retrieve snmp value of a specific OIDs.
+    /// Available TransceiveItems:
+    ///     MAC ADDRESS (GUID)
+    /// </summary>
+    public class SnmpGetRequestCommand : SnmpBaseCommand
+    {
+        /// <summary>
+        /// Always throws; only CommandType is usable.
+        /// </summary>
+        public override SnmpCommandType CommandType => SnmpCommandType.GET_REQUEST;
+
+        public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override ICollection<byte> GetBytes()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
