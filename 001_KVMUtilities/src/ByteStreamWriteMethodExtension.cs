@@ -69,6 +69,15 @@ namespace KVM.Utilities
             _bytes.AddRange(Encoding.ASCII.GetBytes(str.PadRight(length, '\0')));
         }
 
+        /// <summary>
+        /// Writes exactly length characters, one byte each as 8-bit (Latin-1) text: a shorter
+        /// string is padded with NULs, a longer one is cut. ReadString reads it back.
+        /// </summary>
+        public void WriteBigAscii(string str, int length)
+        {
+            _bytes.AddRange(Encoding.Latin1.GetBytes(str.PadRight(length, '\0').Substring(0, length)));
+        }
+
         public void Write(byte b)
         {
             WriteByte(b);
