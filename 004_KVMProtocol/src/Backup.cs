@@ -1,4 +1,3 @@
-using Common;
 using log4net;
 using Microsoft.Extensions.Hosting;
 using System;
@@ -25,8 +24,8 @@ namespace KVM.Protocol
         private static string databaseFileName = RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? "switching_manager.db" : "switching_Manager.db";
         private static string settingsFileName = "settings.xml";
 
-        private static string sourcePath = Common.GlobalSettings.BaseFolderPath;
-        private static string backupPath = Path.Combine(Common.GlobalSettings.BaseFolderPath, "Backup");
+        private static string sourcePath = GlobalSettings.BaseFolderPath;
+        private static string backupPath = Path.Combine(GlobalSettings.BaseFolderPath, "Backup");
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using KVM.Protocol.Classes;
+using KVM.Utilities.CustomCollections;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Classes.Extender.MC_Scalable.Scalable;
 using KVM.Protocol.ControlProtocolCommands.InformRequest;

@@ -92,7 +92,7 @@ namespace KVM.Protocol
             KvmProtocol.ExtenderManager = extenderManager;
             KvmProtocol.MgsConfigManager = new MgsConfigManager();
 
-            KvmUpdaterWorker.UpdateManager = new KvmUpdateManager();
+            BaseKvmUpdaterWorker.UpdateManager = new KvmUpdateManager();
             KvmApp2FactWorker.App2FactManager = new KvmApp2FactManager();
 
             KvmProtocol.FloodSenderHandler = new FloodSenderHandler(extenderManager);
@@ -106,7 +106,7 @@ namespace KVM.Protocol
             KvmProtocol.Sender = new UDPWraper(citrixAdapterIp);
             KvmProtocol.Sender.AddCPUHandler((ICpuCommandHandler)ExtenderManager);
 
-            KvmProtocol.Sender.AddCPUHandler(KvmUpdaterWorker.UpdateManager);
+            KvmProtocol.Sender.AddCPUHandler(BaseKvmUpdaterWorker.UpdateManager);
             KvmProtocol.Sender.AddCPUHandler(KvmApp2FactWorker.App2FactManager);
 
             // A missing address with a named adapter means the adapter was offline at start. An
@@ -275,7 +275,7 @@ namespace KVM.Protocol
                 = new UDPWraper(UDPWraper.GetIPFromInterface(KVM.Protocol.GlobalSettings.Current.NetworkInterfaceName));
             KvmProtocol.Sender.AddCPUHandler((ICpuCommandHandler)ExtenderManager);
 
-            KvmProtocol.Sender.AddCPUHandler(KvmUpdaterWorker.UpdateManager);
+            KvmProtocol.Sender.AddCPUHandler(BaseKvmUpdaterWorker.UpdateManager);
             KvmProtocol.Sender.AddCPUHandler(KvmApp2FactWorker.App2FactManager);
 
             _logger.Debug("broadcast network interface connected");

@@ -4,7 +4,6 @@ using KVM.Protocol.EnumCollection;
 using KVM.Protocol.PermissionSystem;
 using System;
 using System.ComponentModel;
-using AuthenticationService = KVM.Protocol.PermissionSystem.Authentication_Service;
 
 namespace KVM.Protocol
 {

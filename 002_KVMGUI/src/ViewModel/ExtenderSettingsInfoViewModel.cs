@@ -594,7 +594,7 @@ namespace KVM.GUI.ViewModel
                 // Only available with M4k
                 if (IsM4k)
                 {
-                    return (_extender as BaseMCKvmExtender)?.LockEdid ?? false;
+                    return (_extender as BaseMCSCKvmExtender)?.LockEdid ?? false;
                 }
 
                 return false;
@@ -614,7 +614,7 @@ namespace KVM.GUI.ViewModel
                 if (IsM4k)
                 {
 
-                    (_extender as BaseMCKvmExtender).LockEdid = value;
+                    (_extender as BaseMCSCKvmExtender).LockEdid = value;
 
                 }
             }
@@ -702,7 +702,7 @@ namespace KVM.GUI.ViewModel
                 if (IsM4k)
                 {
 
-                    (_extender as BaseMCKvmExtender).UsbSaveFeature = _usbSaveFeature;
+                    (_extender as BaseMCSCKvmExtender).UsbSaveFeature = _usbSaveFeature;
                 }
             } 
         }
@@ -718,7 +718,7 @@ namespace KVM.GUI.ViewModel
                 _usbRemoteWakeup = value;
                 if (IsM4k)
                 {
-                    (_extender as BaseMCKvmExtender).UsbRemoteWakeup = _usbRemoteWakeup;
+                    (_extender as BaseMCSCKvmExtender).UsbRemoteWakeup = _usbRemoteWakeup;
                 }
             }
         }
@@ -786,7 +786,7 @@ namespace KVM.GUI.ViewModel
                     if (IsM4k)
                     {
 
-                        (_extender as BaseMCKvmExtender).UsbFallback = _usbFallback;
+                        (_extender as BaseMCSCKvmExtender).UsbFallback = _usbFallback;
                     }
                 }
             }
@@ -882,7 +882,7 @@ namespace KVM.GUI.ViewModel
                 _selectedDDCSettingValue = value;
                 if (IsM4k)
                 {
-                    (_extender as BaseMCKvmExtender).DDC = _selectedDDCSettingValue;
+                    (_extender as BaseMCSCKvmExtender).DDC = _selectedDDCSettingValue;
                 }
             }
         }
@@ -954,7 +954,7 @@ namespace KVM.GUI.ViewModel
                 _selectedKeyboardSettings = value;
                 if (IsM4k)
                 {
-                    (_extender as BaseMCKvmExtender).KeyboardLayout = (uint)_selectedKeyboardSettings;
+                    (_extender as BaseMCSCKvmExtender).KeyboardLayout = (uint)_selectedKeyboardSettings;
                 }
             }
         }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
-using KVM.Protocol.Enums;
-using KVM.Protocol.Utilities;
 using log4net;
 
 namespace KVM.Protocol.PermissionSystem

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
-using KVM.Protocol.Classes.Data;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Commands.Factory;
 using KVM.Protocol.SNMP;

@@ -10,8 +10,6 @@ using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 using KVM.Utilities;
 using KVM.Protocol.Commands;
-using KVM.Protocol.Classes.Network;
-using KVM.Protocol.Constants;
 using log4net;
 
 namespace KVM.Protocol.Update

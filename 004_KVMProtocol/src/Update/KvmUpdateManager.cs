@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using log4net;
-using KVM.Protocol.Classes.Commands;
 using KVM.Protocol.Classes.Extender;
-using KVM.Protocol.Classes.Network;
 using KVM.Protocol.Commands;
-using KVM.Protocol.Constants;
 using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 

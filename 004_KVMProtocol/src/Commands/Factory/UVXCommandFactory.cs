@@ -26,8 +26,8 @@ namespace KVM.Protocol.Commands.Factory
         public ITransceiveable MakeRebootCommand()
         {
             // The reboot command carries the PC address from the current global settings at the
-            // moment it is made.
-            return new DoRebootCommand(FactoryType, GlobalSettings.Current.PCIPAdress);
+            // moment it is made, and goes out wrapped like every other legacy command.
+            return MakeLegacyCommand(new DoRebootCommand(FactoryType, GlobalSettings.Current.PCIPAdress));
         }
 
         public ITransceiveable MakeUSBSendStringCommand(string stringvalue)
@@ -159,7 +159,7 @@ namespace KVM.Protocol.Commands.Factory
         /// <summary>
         /// Carries local firmware update data, with header type and parameter, to the extender.
         /// </summary>
-        public ITransceiveable MakeInformRequestLocalUpdateCommand(UpdateHDRType hdrType, uint hdrParam, ICollection<byte> dataBuffer)
+        public ITransceiveable MakeInformRequestLocalUpdateCommand(UpdateHDRType hdrType, uint hdrParam, ICollection<byte> dataBuffer = null)
         {
             return new UVXControlProtocolCommand(new InformRequestLocalUpdate(hdrType, hdrParam, dataBuffer));
         }

@@ -8,7 +8,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
     /// Base for requests of the GET_REQUEST CPU command. No header is stripped; Deserialize returns
     /// its input unchanged.
     /// </summary>
-    public class GetRequestBaseCommand : BaseControlProtocolCommand
+    public abstract class GetRequestBaseCommand : BaseControlProtocolCommand
     {
         #region Overrides of BaseControlProtocolCommand
 

@@ -1,4 +1,3 @@
-using KVM.Protocol.Utilities;
 using KVM.Utilities;
 using System.Collections.Generic;
 

@@ -1,8 +1,6 @@
-using KVM.Database.POCOs;
 using KVM.Protocol.Classes.Extender.UVX;
 using KVM.Protocol.Classes.Features;
 using KVM.Protocol.ControlProtocolCommands.Response;
-using KVM.Protocol.Commands.Abstract;
 using KVM.Protocol.Commands.Factory;
 using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;

@@ -1,11 +1,8 @@
-using KVM.Database.POCOs;
-using KVM.Protocol.Commands.Abstract;
 using KVM.Protocol.Commands.Factory;
 using KVM.Protocol.Interfaces;
 using KVM.Protocol.Classes.Extender.UVX;
 using KVM.Protocol.Update;
 using KVM.Protocol.EnumCollection;
-using KVM.Protocol.VideoStreamModel;
 using KVM.Utilities;
 
 namespace KVM.Protocol.Classes.Extender.UVX

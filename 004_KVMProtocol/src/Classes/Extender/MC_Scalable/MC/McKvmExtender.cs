@@ -1,7 +1,4 @@
-using KVM.Common;
-using KVM.Common.Utils;
 using KVM.Protocol.EnumCollection;
-using KVM.Protocol.Interfaces.Extender;
 using KVM.Protocol.Update;
 using System.Xml.Serialization;
 

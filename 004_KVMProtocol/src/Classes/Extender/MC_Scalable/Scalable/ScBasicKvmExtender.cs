@@ -1,6 +1,5 @@
 using KVM.Protocol.Classes.Extender.MC_Scalable.MC;
 using KVM.Protocol.EnumCollection;
-using KVM.Protocol.Interfaces.Extender;
 
 
 namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable

@@ -1,11 +1,7 @@
-using KVM.Common;
-using KVM.Common.Utils;
 using KVM.Protocol.Classes.Features;
 using KVM.Protocol.Classes.Extender.MC_Scalable.MC;
-using KVM.Protocol.Command;
 using KVM.Protocol.ControlProtocolCommands.InformRequest;
 using KVM.Protocol.EnumCollection;
-using KVM.Protocol.Interfaces.Extender;
 using KVM.Protocol.Update;
 
 using System;

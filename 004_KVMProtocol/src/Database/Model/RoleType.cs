@@ -1,0 +1,8 @@
+namespace Database.Model
+{
+    public enum RoleType
+    {
+        ADMIN,
+        USER
+    }
+}
