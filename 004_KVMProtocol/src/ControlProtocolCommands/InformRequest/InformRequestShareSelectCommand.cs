@@ -27,9 +27,9 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             var stream = new ByteStream(base.Deserialize(byt));
             PageNo = stream.ReadUInt32();
             DeviceIndex = stream.ReadUInt32();
-            // The MGS index is read only when at least 4 bytes remain after the device index.
-            // Otherwise it stays at its default of 0.
-            if (stream.RemainingBytes().Count >= 4)
+            // The MGS index is read only when it and the access mode both remain after the device
+            // index. Otherwise it stays at its default of 0.
+            if (stream.RemainingBytes().Count >= 8)
             {
                 MGSIndex = (byte) stream.ReadUInt32();
             }

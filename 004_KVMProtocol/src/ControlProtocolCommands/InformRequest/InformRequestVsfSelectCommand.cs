@@ -44,7 +44,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             // normal order.
             ScalableMonitor.VideoIp = stream.ReadUInt32Reversed();
             ScalableMonitor.VideoPort = (ushort) stream.ReadUInt32();
-            ScalableMonitor.DigitalAudioIp = (ushort) stream.ReadUInt32Reversed();
+            ScalableMonitor.DigitalAudioIp = stream.ReadUInt32Reversed();
             ScalableMonitor.DigitalAudioPort = (ushort) stream.ReadUInt32();
             ScalableMonitor.AudioIp = stream.ReadUInt32Reversed();
             ScalableMonitor.AudioPort = (ushort) stream.ReadUInt32();
