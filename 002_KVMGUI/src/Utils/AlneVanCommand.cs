@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows.Input;
 using KVM.Protocol.PermissionSystem;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace KVM.GUI.Utils
 {

@@ -10,7 +10,7 @@ using KVM.GUI.Permission;
 using KVM.Protocol;
 using KVM.Protocol.PermissionSystem;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;

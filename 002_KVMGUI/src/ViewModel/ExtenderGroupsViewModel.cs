@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
 using KVM.GUI.Utils;

@@ -31,7 +31,7 @@ using KVM.Protocol.Sender.Scanner;
 using KVM.Utilities.Extensions;
 using log4net;
 using MahApps.Metro.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace KVM.GUI.ViewModel
 {

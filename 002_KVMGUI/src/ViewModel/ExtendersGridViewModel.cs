@@ -1,6 +1,6 @@
 using KVM.Protocol.PermissionSystem;
 using KVM.GUI.Localization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Linq;
 

@@ -4,7 +4,7 @@ using GalaSoft.MvvmLight;
 using KVM.GUI.Interfaces;
 using KVM.Protocol;
 using KVM.Utilities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace KVM.GUI.ViewModel
 {

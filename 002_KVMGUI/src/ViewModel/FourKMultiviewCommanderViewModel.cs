@@ -8,7 +8,7 @@ using KVM.Protocol.Classes.Factory;
 using KVM.Protocol.Classes.Features;
 using KVM.Protocol.Enums;
 using KVM.Utilities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace KVM.GUI.ViewModel
 {

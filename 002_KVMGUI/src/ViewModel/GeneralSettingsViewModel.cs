@@ -4,7 +4,7 @@ using KVM.GUI.Utils;
 using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 using System.Windows;
 using KVM.GUI.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace KVM.GUI.ViewModel
 {

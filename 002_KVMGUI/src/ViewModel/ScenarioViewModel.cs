@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Ioc;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
 using KVM.Protocol;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.IO;
