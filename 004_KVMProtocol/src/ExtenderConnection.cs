@@ -39,7 +39,7 @@ namespace KVM.Protocol
                 }
                 // Records which multiview monitor of the remote shows this local, so Connect can
                 // select it again.
-                MvMonitor monitor = mvExt.GetMultiviewMonitor(extenderAddress: localAddress);
+                MvMonitor monitor = mvExt.GetMultiviewMonitor(partnerAddress: localAddress);
                 if (monitor != null)
                     _mvid = monitor.ID;
             }

@@ -48,5 +48,24 @@ namespace KVM.Protocol
         /// passed along with the request.
         /// </summary>
         ServiceResult DeleteAllOfflineExtenders(bool remote, string username);
+
+        /// <summary>
+        /// A new multicast group with a free id.
+        /// </summary>
+        Classes.MulticastGroup CreateMulticastGroup();
+
+        /// <summary>
+        /// Every extender seen on the network, associated or not.
+        /// </summary>
+        IList<BaseKvmExtender> AllExtenders { get; }
+
+        /// <summary>
+        /// Makes the given extenders the associated ones and saves them.
+        /// </summary>
+        void ResetAssociatedExtenders(IList<BaseKvmExtender> associated, IList<BaseKvmExtender> available);
+
+        bool SaveExtendersToFile();
+
+        bool LoadExtendersFromFile();
     }
 }

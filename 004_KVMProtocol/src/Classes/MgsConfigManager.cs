@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Database;
-using KVMProtocol_V3_ServicesAndDtos.Dtos;
 using KVM.Protocol.Classes.Features;
 using KVM.Protocol.Classes.Extender;
 using Microsoft.EntityFrameworkCore;
@@ -11,8 +10,6 @@ using Database.Model;
 using Microsoft.Extensions.Configuration;
 using KVM.Protocol.Classes.Extender.MC_Scalable.Scalable;
 using Newtonsoft.Json;
-using Common.ServicesAndDtos.Dtos;
-using Common.ServicesAndDtos.IpFunctions;
 using VirtualMonitor = KVM.Protocol.Classes.Features.VirtualMonitor;
 
 namespace KVM.Protocol.Classes
@@ -69,7 +66,7 @@ namespace KVM.Protocol.Classes
                         if (vmon.Extender is SCKvmExtender sc)
                             sc.ScalableMaster = true;
 
-                        vmon.Extender.Disconnect(save: true, delete: true);
+                        vmon.Extender.Disconnect(true, true);
                     }
                     mgsConfigs.Remove(config);
                 }
@@ -537,7 +534,7 @@ namespace KVM.Protocol.Classes
 
                                     // The database row is deleted even when updateExtender is
                                     // false.
-                                    vmon.Extender.Disconnect(save: true, delete: true);
+                                    vmon.Extender.Disconnect(true, true);
                                 }
                             }
                         }

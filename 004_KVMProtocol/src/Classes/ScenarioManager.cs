@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using static Database.Model.Extender;
+using VirtualMonitor = KVM.Protocol.Classes.Features.VirtualMonitor;
 
 namespace KVM.Protocol.Classes
 {
@@ -783,7 +784,7 @@ namespace KVM.Protocol.Classes
                     return new List<Scenario>();
                 }
 
-                if (user.Role != Enum.GetName(typeof(RoleType), RoleType.Administrator))
+                if (user.Role != Enum.GetName(typeof(RoleType), RoleType.ADMIN))
                 {
                     var grps = context.Groups.Include(x => x.Extenders).Where(x => x.Users.Any(y => y.Id == (ulong)userID) != false).ToList();
                     List<string> extendersInGroup = new List<string>();
@@ -911,7 +912,7 @@ namespace KVM.Protocol.Classes
                     {
                         return null;
                     }
-                    if (user.Role == Enum.GetName(typeof(RoleType), RoleType.Administrator))
+                    if (user.Role == Enum.GetName(typeof(RoleType), RoleType.ADMIN))
                     {
                         return KvmProtocol.ExtenderManager.AssociatedExtenders.Where(ext => ext.IsRemote == true).ToList();
                     }

@@ -670,7 +670,7 @@ namespace KVM.Protocol.PermissionSystem
 
         public static bool SaveUserRoles(string baseFolderPath, string fileName)
         {
-            return Utilities.FileSystemStorageHelper.Save(GlobalSettings.GetSettingsFilePath(baseFolderPath, fileName), typeof(List<UserRole>), s_allUserRoles);
+            return Utilities.FileSystemStorageHelper.Save(GlobalSettings.GetSettingsFilePath(baseFolderPath, fileName), typeof(List<UserRole>), s_allUserRoles, null);
         }
     }
 }

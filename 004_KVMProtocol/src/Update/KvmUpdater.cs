@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.Commands.MVX;
 using KVM.Protocol.Commands.MVX.Update;
 using KVM.Protocol.EnumCollection;
 using KVM.Utilities;

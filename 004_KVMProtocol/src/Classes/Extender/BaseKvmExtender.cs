@@ -116,7 +116,7 @@ namespace KVM.Protocol.Classes.Extender
 			KvmProtocol.Send(ExtenderID,CommandFactory.MakeGetRequestSettingCommand(key), UDPPort.CPU);
         }
 
-        private UDPPort SettingsPort { get; set; }
+        private UDPPort SettingsPort { get; set; } = UDPPort.CPU;
 
 		internal void SetSetting<T>(string key, T newValue)
 		{
@@ -166,7 +166,7 @@ namespace KVM.Protocol.Classes.Extender
 		{
 		}
 
-		internal abstract void HandleResponse(ISettingsStatus cmd);
+		internal virtual void HandleResponse(ISettingsStatus cmd) { }
 
 		#region Ping
 

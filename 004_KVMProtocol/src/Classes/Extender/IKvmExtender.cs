@@ -155,7 +155,7 @@ namespace KVM.Protocol.Classes.Extender
         void OnPreviewImageContentReceived(byte packetNumber, List<byte> packetPayload);
         void OnPropertyChanged([CallerMemberName] string propertyName = null);
         bool ReadAllSettings();
-        void SaveSettings(UvxSaveType type, bool saveToExtender);
+        void SaveSettings(UvxSaveType type = UvxSaveType.ALL_SETTINGS, bool saveToExtender = true);
         bool Reboot();
         void Refresh();
         void RequestStatus();

@@ -1,14 +1,12 @@
 #region
 
 using System;
-using Classes;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AutoMapper;
 using KVM.Protocol.Classes.Extender;
-using KVM.Protocol.Classes.Switching.Model;
 using KVM.Protocol.EnumCollection;
 using log4net;
 using Microsoft.EntityFrameworkCore;

@@ -49,7 +49,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
                 ByteStream bytStream = new ByteStream();
                 for (int index = 0; index < count; index += 4)
                 {
-                    bytStream.WriteUInt32(BitConverter.ToUInt32(EDID, index), isReversed: false);
+                    bytStream.WriteUInt32(BitConverter.ToUInt32(EDID, index), false);
                 }
                 return bytStream.GetBytes();
             }

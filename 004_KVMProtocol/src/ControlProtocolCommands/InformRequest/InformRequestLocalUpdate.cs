@@ -48,8 +48,8 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         public override ICollection<byte> GetBytes()
         {
             ByteStream bytStream = new ByteStream();
-            bytStream.WriteUInt32((uint)HdrType, isReversed: false);
-            bytStream.WriteUInt32(HdrParam, isReversed: false);
+            bytStream.WriteUInt32((uint)HdrType, false);
+            bytStream.WriteUInt32(HdrParam, false);
             if (DataBuffer != null)
             {
                 foreach (var buffer in DataBuffer)

@@ -17,7 +17,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 		{
 			var bytes = new ByteStream(base.Deserialize(byt));
 			DestinationChannel = bytes.ReadUInt32();
-			DestinationAdress = bytes.ReadUInt32();
+			DestinationAdress = bytes.ReadUInt32Reversed();
 			return null;
 		}
 	}

@@ -21,8 +21,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 			Length = bytes.ReadUInt32();
 			var data = new List<uint>();
 
-			// The loop uses <=, so it reads Length + 1 words; a Length of 0 still reads one word.
-			for (long i = 0; i <= Length; i++)
+			for (long i = 0; i < Length; i++)
 			{
 				data.Add(bytes.ReadUInt32());
 			}

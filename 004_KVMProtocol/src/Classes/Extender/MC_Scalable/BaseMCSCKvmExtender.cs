@@ -292,7 +292,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
                     la.Update(grsCmd.SettingKey, (string)grsCmd.SettingValue);
                     break;
                 case UvxGeneralSettingsDataType.ARRAY:
-                    la.Update(grsCmd.SettingKey, (List<byte>)grsCmd.SettingValue);
+                    la.Update(grsCmd.SettingKey, grsCmd.SettingValue);
                     break;
             }
             // Signalled after every response, including unknown data types that store nothing, so

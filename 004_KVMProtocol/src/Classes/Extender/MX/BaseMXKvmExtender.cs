@@ -42,6 +42,14 @@ namespace KVM.Protocol.Classes.Extender.MX
         public override string ExtenderObjectTypeString => KvmProtocol.LocalizationProvider?.GetResourceString("MX");
 
         /// <summary>
+        /// Family bit of the hardware word (0x02: fiber).
+        /// </summary>
+        internal static bool IsMxExtender(uint hardwareBytes)
+        {
+            return (hardwareBytes & 0x100) == 0x100;
+        }
+
+        /// <summary>
         /// The register array is sized from Version, which is still 0 while the object is built, so
         /// it always starts with 73 entries.
         /// </summary>
@@ -51,7 +59,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 _advancedSettings = new uint[SettingsRegisterSize];
             }
-            UpdateCommandFactory(KvmProtocol.GetCommandFactory(KvmCommandFactoryType.MX));
+            UpdateCommandFactory(KvmProtocol.GetCommandFactory());
             SettingsResponseEvent = new AutoResetEvent(initialState: false);
             _settings = new MXSettings(this);
             if (initTTL)
@@ -97,7 +105,7 @@ namespace KVM.Protocol.Classes.Extender.MX
                 // here differs from it.
                 if (CommandFactory == null)
                 {
-                    CommandFactory = KvmProtocol.GetCommandFactory(KvmCommandFactoryType.MX);
+                    CommandFactory = KvmProtocol.GetCommandFactory();
                 }
             }
         }
@@ -678,20 +686,11 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             switch (grsCmd.SettingType)
             {
-                // Keys of the BOOL type go to private fields; sync_strength is cast to uint there
-                // even though it is listed as BOOL.
+                // Of the BOOL keys only these three are MX settings.
                 case UvxGeneralSettingsDataType.BOOL:
-                    if (grsCmd.SettingKey == "usb_hid_mode")
+                    if (grsCmd.SettingKey == "usb_hid_mode" || grsCmd.SettingKey == "mouse_absolute_coordinates" || grsCmd.SettingKey == "sync_strength")
                     {
-                        _usbHidMode = (bool)grsCmd.SettingValue;
-                    }
-                    else if (grsCmd.SettingKey == "mouse_absolute_coordinates")
-                    {
-                        _usbHidAbosolute = (bool)grsCmd.SettingValue;
-                    }
-                    else if (grsCmd.SettingKey == "sync_strength")
-                    {
-                        _syncStrength = (uint)grsCmd.SettingValue;
+                        _settings.Update(grsCmd.SettingKey, grsCmd.SettingValue);
                     }
                     else
                     {
@@ -706,7 +705,7 @@ namespace KVM.Protocol.Classes.Extender.MX
                     _settings.Update(grsCmd.SettingKey, (string)grsCmd.SettingValue);
                     break;
                 case UvxGeneralSettingsDataType.ARRAY:
-                    _settings.Update(grsCmd.SettingKey, (List<byte>)grsCmd.SettingValue);
+                    _settings.Update(grsCmd.SettingKey, grsCmd.SettingValue);
                     break;
             }
         }

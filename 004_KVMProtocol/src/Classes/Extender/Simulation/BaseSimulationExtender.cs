@@ -84,6 +84,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation
             ulong tempId = (ulong)_randomAddress.Next() + (isRemote ? 365072220160UL : 730144440320UL);
 
             Address = tempId;
+            IsRemote = isRemote;
         }
 
         protected BaseSimulationExtender(BaseKvmExtender newExtender, bool isRemote)
@@ -428,7 +429,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation
             {
                 // A destination of 0 on all channels except preview clears the physical device's
                 // routing.
-                KvmProtocol.Send(PhysicalKvmExtender.Address, CommandFactory.MakeSetRequestDestinationCommand(0, MXDestinationChannel.ALL_WITHOUT_PREVIEW));
+                KvmProtocol.Send(PhysicalKvmExtender.Address, CommandFactory.MakeSetRequestDestinationCommand(0, DestinationChannel.ALL_WITHOUT_PREVIEW));
             }
         }
 
@@ -436,7 +437,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation
         {
             // This requires an attached physical extender and throws NullReferenceException when
             // none is attached.
-            var cmd = CommandFactory.MakeSetRequestDestinationCommand(PhysicalKvmExtender.Address, MXDestinationChannel.ALL_WITHOUT_PREVIEW);
+            var cmd = CommandFactory.MakeSetRequestDestinationCommand(KvmProtocol.GetAddressfromID(PhysicalKvmExtender.ExtenderID), DestinationChannel.ALL_WITHOUT_PREVIEW, 0);
 
             KvmProtocol.Send(destinationMacAddress, cmd);
         }
@@ -455,8 +456,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation
 
         public override void Share(IKvmExtender shareExtender, int? view = null)
         {
-            // The view argument is not passed on to the base method.
-            base.Share(shareExtender);
+            base.Share(shareExtender, view);
         }
 
     }

@@ -64,6 +64,8 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         /// </summary>
         public bool IsWorkplaceRedundancyUnlocked => (Hardware & 0x8000) != 0;
 
+        public bool IsSCPro => this is SCProKvmExtender;
+
         #endregion
 
         #region Public methods
@@ -137,7 +139,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
                 // so it no longer counts as part of a multihost setup.
                 monitor.Status &= ~(1u << 31);
                 monitor.Status &= ~(1u << 5);
-                monitor.DeviceType = MultihostMode.INDEPENDENT;
+                monitor.DeviceType = (uint)MultihostMode.INDEPENDENT;
 
                 SendVsfSetup(monitor);
             }
@@ -423,7 +425,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         protected override void ReadChangedSetting(string setting)
         {
             if (!string.IsNullOrEmpty(setting))
-                settings.ReadRequestedSetting(setting);
+                la.ReadRequestedSetting(setting);
         }
 
         /// <summary>
