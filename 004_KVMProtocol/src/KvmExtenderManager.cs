@@ -480,12 +480,13 @@ namespace KVM.Protocol
 
         /// <summary>
         /// A status reply: the extender is found, or created as the family its hardware word names;
-        /// with ExtenderAutoAdd it is associated.
+        /// a new one is associated when ExtenderAutoAdd is set.
         /// </summary>
         private void HandleStatus(ResponseStatusCommand cmd, ExtenderId srcId)
         {
             uint hardware = cmd.Record.Hardware;
             BaseKvmExtender ext;
+            bool created = false;
             lock (_createLock)
             {
                 ext = GetKnownExtender(srcId);
@@ -498,10 +499,11 @@ namespace KVM.Protocol
                         return;
                     }
                     ext = Create(type, srcId, cmd.Record.IsRemote, true, hardware);
+                    created = true;
                 }
             }
 
-            if (GlobalSettings.Current.ExtenderAutoAdd)
+            if (created && GlobalSettings.Current.ExtenderAutoAdd)
             {
                 Associate(ext);
             }

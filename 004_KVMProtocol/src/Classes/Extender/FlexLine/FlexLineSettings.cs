@@ -21,7 +21,7 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
 
         public FlexLineSettings(BaseFlexKvmExtender extender) : base(extender)
         {
-            Task.Run(() => SettingsReader());
+            Task.Factory.StartNew(SettingsReader, TaskCreationOptions.LongRunning);
         }
 
         public T Get<T>(string key)

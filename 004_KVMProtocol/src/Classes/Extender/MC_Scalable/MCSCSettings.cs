@@ -186,11 +186,12 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         public AutoResetEvent SettingsLoadEvent { get; set; }
 
         /// <summary>
-        /// Starts a reader loop that never ends and lives for the whole process.
+        /// Starts a reader loop on a thread of its own (not the pool's); it never ends and lives for
+        /// the whole process.
         /// </summary>
         public MCSCSettings( BaseMCSCKvmExtender extender) : base( extender ) 
         {
-            Task.Run( () => SettingsReader());
+            Task.Factory.StartNew(SettingsReader, TaskCreationOptions.LongRunning);
         }
         
         /// <summary>

@@ -17,9 +17,10 @@ namespace KVM.Protocol.Classes.Extender.MX
 
         public MXSettings( BaseMXKvmExtender extender ) : base( extender ) 
         {
-            // Starts a reader loop that never ends. It runs for the life of the process, one loop
+            // Starts a reader loop on a thread of its own (not the pool's) that never ends. It runs
+            // for the life of the process, one loop
             // per instance, even after the extender is gone.
-            Task.Run(() => SettingsReader());
+            Task.Factory.StartNew(SettingsReader, TaskCreationOptions.LongRunning);
         }
 
 #region UM_Settings

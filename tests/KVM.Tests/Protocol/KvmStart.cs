@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Database;
+using KVM.Protocol;
+using KVM.Protocol.PermissionSystem;
+using Xunit;
+
+namespace KVM.Tests.Protocol
+{
+    /// <summary>
+    /// The start's calls below the GUI, once for the collection: settings in a temporary HOME, the
+    /// database, the licences, the extender manager, KvmProtocol.Init and the UDP transport on lo
+    /// (127.0.0.1:50000). A short TTL lets inactive extenders show within seconds.
+    /// </summary>
+    public sealed class KvmStart
+    {
+        public const int TtlSeconds = 3;
+
+        public KvmExtenderManager Manager { get; }
+
+        public KvmStart()
+        {
+            string home = Directory.CreateTempSubdirectory("kvm-home").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
+            GlobalSettings.Load();
+            GlobalSettings.Current.NetworkInterfaceName = "lo";
+            GlobalSettings.Current.ExtenderTTL = TtlSeconds;
+            GlobalSettings.Current.ExtenderTTLTimerIntervall = 1;
+
+            using (var db = new SwitchingManagerContext())
+            {
+                db.Database.EnsureCreated();
+            }
+            Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
+                GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
+                GlobalSettings.Current.APITokenLicense, GlobalSettings.Current.AllowedAdminsLicense,
+                GlobalSettings.Current.SwitchingManagerLicense);
+
+            Manager = new KvmExtenderManager();
+            KvmProtocol.Init(Manager);
+            KvmProtocol.SetLocalizationProvider(null);
+            KvmProtocol.InitUDPWraper();
+        }
+    }
+
+    [CollectionDefinition("Network")]
+    public class NetworkCollection : ICollectionFixture<KvmStart>
+    {
+    }
+}
