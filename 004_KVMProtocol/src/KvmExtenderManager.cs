@@ -632,7 +632,22 @@ namespace KVM.Protocol
                     request = vsfLoad;
                     break;
                 case InformRequestSubCommandType.EDID:
-                    request = Parse<InformRequestEDIDCommand>(srcId, bytes);
+                    var edid = Parse<InformRequestEDIDCommand>(srcId, bytes);
+                    ext?.Handle_InformRequest_EDID(edid, srcIp);
+                    request = edid;
+                    break;
+                case InformRequestSubCommandType.Discover:
+                    var discover = Parse<InformRequestDiscoverCommand>(srcId, bytes);
+                    if (ext != null)
+                    {
+                        ext.Handle_InformRequest_Discover(discover, srcIp);
+                    }
+                    else
+                    {
+                        // A new extender: its status reply brings it in.
+                        KvmProtocol.SendbyAddress(srcIp, KvmProtocol.S_UVXCommandFactory.MakeGetRequestStatusCommand());
+                    }
+                    request = discover;
                     break;
                 default:
                     request = Parse<InformRequestBaseCommand>(srcId, bytes);

@@ -133,6 +133,21 @@ namespace KVM.Tests.Protocol
         }
 
         [Fact]
+        public void TheStatusNamesTheVideoPartner()
+        {
+            using var device = new KvmDevice();
+            device.Add(new PlayedExtender(24, ExtenderFamily.Uvx, false));
+            device.Add(new PlayedExtender(32, ExtenderFamily.Uvx, true));
+            List<BaseKvmExtender> found = Discover(device);
+
+            found[0].ConnectChannelTo(KvmProtocol.GetAddressfromID(found[1].ExtenderID), DestinationChannel.VIDEO);
+
+            Assert.True(WaitFor(() => found[0].VideoPartnerID.Value == found[1].ExtenderID.Value, Wait));
+            Assert.True(found[0].IsConnected);
+            Assert.Same(found[1], found[0].VideoPartner);
+        }
+
+        [Fact]
         public void TheLedGoesOnAndOff()
         {
             using var device = new KvmDevice();

@@ -236,6 +236,14 @@ namespace KVM.Protocol.Classes.Extender
         }
 
         /// <summary>
+        /// The extender announced itself (after a start): ask for its status.
+        /// </summary>
+        internal virtual void Handle_InformRequest_Discover(InformRequestDiscoverCommand cmd, IPAddress srcIp)
+        {
+            RequestStatus();
+        }
+
+        /// <summary>
         /// A setting was changed on the extender: read it again.
         /// </summary>
         internal virtual void Handle_InformRequest_SettingChange(InformRequestSettingChangedCommand cmd, IPAddress srcIp)
@@ -289,6 +297,7 @@ namespace KVM.Protocol.Classes.Extender
         // The requests of the extender's on-screen menu. The menu (device, user and share lists,
         // selections, favourites, messages, VSF scenarios) is answered by the families that have
         // one; the base leaves them unanswered.
+        internal virtual void Handle_InformRequest_EDID(InformRequestEDIDCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_GetDeviceList(InformRequestGetDeviceListCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_DeviceSelect(InformRequestDeviceSelectCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_FavouriteSelect(InformRequestFavouriteSelectCommand cmd, IPAddress srcIp) { }

@@ -174,6 +174,8 @@ namespace KVM.Protocol.Classes.Extender
 
         IKvmExtender VideoPartner { get; }
 
+        List<BaseKvmExtender> MultiheadGroupSlaveExtenders { get; }
+
         bool IsPartner(IKvmExtender extender);
     }
 }
