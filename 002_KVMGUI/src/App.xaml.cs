@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows;
+using Database;
+using KVM.GUI.Localization;
+using KVM.Protocol;
+using KVM.Protocol.PermissionSystem;
 using log4net;
 using log4net.Config;
 using Microsoft.Shell;
@@ -18,6 +22,8 @@ namespace KVM.GUI
 		private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		private const string C_UNIQUE_NAME = "KVM.GUI.SwitchingManager";
+
+		private KvmExtenderManager _extenderManager;
 
 		[STAThread]
 		public static void Main()
@@ -39,6 +45,38 @@ namespace KVM.GUI
 			XmlConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()),
 				new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
 			_logger.Info("Starting");
+
+			GlobalSettings.Load();
+
+			using (var db = new SwitchingManagerContext())
+			{
+				db.Database.EnsureCreated();
+			}
+			using (var logDb = new LoggerContext())
+			{
+				logDb.Database.EnsureCreated();
+			}
+
+			Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
+				GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
+				GlobalSettings.Current.APITokenLicense, GlobalSettings.Current.AllowedAdminsLicense,
+				GlobalSettings.Current.SwitchingManagerLicense);
+
+			_extenderManager = new KvmExtenderManager();
+			KvmProtocol.Init(_extenderManager);
+			KvmProtocol.SetLocalizationProvider(new KvmLocalizationProvider());
+			KvmProtocol.InitUDPWraper();
+			_extenderManager.LoadExtendersFromFile();
+		}
+
+		/// <summary>
+		/// Saves what the program keeps between runs.
+		/// </summary>
+		protected override void OnExit(ExitEventArgs e)
+		{
+			_extenderManager?.SaveExtendersToFile();
+			GlobalSettings.Save();
+			base.OnExit(e);
 		}
 
 		/// <summary>

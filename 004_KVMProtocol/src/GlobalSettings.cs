@@ -149,10 +149,12 @@ namespace KVM.Protocol
         }
 
         /// <summary>
-        /// Reads the settings file; a missing or unreadable file gives the defaults.
+        /// Reads the settings file; a missing or unreadable file gives the defaults. Without a file
+        /// name it reads settings.xml of the settings folder and writes it when there is none yet.
         /// </summary>
         public static void Load(string file = null)
         {
+            bool ownFile = file == null;
             file = file ?? GetSettingsFilePath(C_SETTINGS_FILENAME);
             GlobalSettings loaded = null;
             if (File.Exists(file))
@@ -160,6 +162,10 @@ namespace KVM.Protocol
                 FileSystemStorageHelper.Load(file, typeof(GlobalSettings), o => loaded = (GlobalSettings)o);
             }
             _current = loaded ?? new GlobalSettings();
+            if (ownFile && !File.Exists(file))
+            {
+                Save(file);
+            }
         }
 
         public static void Save()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using KVM.Protocol;
 using Xunit;
 
 // The program keeps static state (settings, the extender manager, the UDP transport), so the tests
@@ -24,6 +25,34 @@ namespace KVM.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
+        }
+
+        /// <summary>
+        /// Lets a test replace the settings (or the user folder) and puts the running settings back
+        /// when it is disposed.
+        /// </summary>
+        public static IDisposable KeepSettings()
+        {
+            return new SettingsKeeper();
+        }
+
+        private sealed class SettingsKeeper : IDisposable
+        {
+            private readonly string _dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            private readonly string _file = Path.Combine(Home, "running-settings.xml");
+            private readonly uint _pcAddress = GlobalSettings.Current.PCIPAdress;
+
+            public SettingsKeeper()
+            {
+                GlobalSettings.Save(_file);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
+                GlobalSettings.Load(_file);
+                GlobalSettings.Current.PCIPAdress = _pcAddress;
+            }
         }
     }
 }

@@ -15,10 +15,7 @@ namespace KVM.Tests.Protocol
         public void SettingsAreSavedAndLoadedBack()
         {
             string file = Path.Combine(TestEnvironment.Home, "exported-settings.xml");
-            string running = Path.Combine(TestEnvironment.Home, "running-settings.xml");
-            uint pcAddress = GlobalSettings.Current.PCIPAdress;
-            GlobalSettings.Save(running);
-            try
+            using (TestEnvironment.KeepSettings())
             {
                 GlobalSettings.ResetToDefault();
                 Assert.Equal("", GlobalSettings.Current.NetworkInterfaceName);
@@ -33,11 +30,6 @@ namespace KVM.Tests.Protocol
                 Assert.Equal("eth7", GlobalSettings.Current.NetworkInterfaceName);
                 Assert.Equal(12, GlobalSettings.Current.ExtenderTTL);
                 Assert.Equal(ExtendersViewLayoutType.Tree, GlobalSettings.Current.DefaultExtendersViewLayoutType);
-            }
-            finally
-            {
-                GlobalSettings.Load(running);
-                GlobalSettings.Current.PCIPAdress = pcAddress;
             }
         }
 
