@@ -22,89 +22,89 @@ namespace KVM.GUI.Permission
             {
                 "Setting", new List<Rule>
                 {
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "Update", new List<Rule>
                 {
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "sidebar", new List<Rule>
                 {
-                    new Rule(null, PermissionType.FULLACCESS), 
-                    new Rule(Group.GetUsersGroup(), PermissionType.FULLACCESS), 
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS), 
+                    new Rule(null, PermissionType.Edit), 
+                    new Rule(Group.GetUsersGroup(), PermissionType.Edit), 
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit), 
                 }
             },
             {
                 "network", new List<Rule>
                 {
-                    new Rule(null, PermissionType.FULLACCESS),
-                    new Rule(Group.GetUsersGroup(), PermissionType.FULLACCESS),
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS),
+                    new Rule(null, PermissionType.Edit),
+                    new Rule(Group.GetUsersGroup(), PermissionType.Edit),
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit),
                 }
             },
             {
                 "info", new List<Rule>
                 {
-                    new Rule(null, PermissionType.FULLACCESS),
-                    new Rule(Group.GetUsersGroup(), PermissionType.FULLACCESS),
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(null, PermissionType.Edit),
+                    new Rule(Group.GetUsersGroup(), PermissionType.Edit),
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "navigation", new List<Rule>
                 {
-                    new Rule(null, PermissionType.FULLACCESS), 
-                    new Rule(Group.GetUsersGroup(), PermissionType.FULLACCESS), 
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS),
+                    new Rule(null, PermissionType.Edit), 
+                    new Rule(Group.GetUsersGroup(), PermissionType.Edit), 
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit),
                 }
             },
             {
                 "login", new List<Rule>
                 {
-                    new Rule (null, PermissionType.FULLACCESS), 
-                    new Rule (Group.GetAdminsGroup(), PermissionType.FULLACCESS), 
-                    new Rule (Group.GetUsersGroup(), PermissionType.FULLACCESS) 
+                    new Rule (null, PermissionType.Edit), 
+                    new Rule (Group.GetAdminsGroup(), PermissionType.Edit), 
+                    new Rule (Group.GetUsersGroup(), PermissionType.Edit) 
                 }
             },
             {
                 "adduser", new List<Rule>
                 {
-                    new Rule (Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule (Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "deleteExtender", new List<Rule>
                 {
-                    new Rule (Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule (Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "MultiheadGroup", new List<Rule>
                 {
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "ExtenderGroup", new List<Rule>
                 {
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "Reboot", new List<Rule>
                 {
-                    new Rule(Group.GetAdminsGroup(), PermissionType.FULLACCESS)
+                    new Rule(Group.GetAdminsGroup(), PermissionType.Edit)
                 }
             },
             {
                 "ButtonOkCommand", new List<Rule>
                 {
-                    new Rule(null, PermissionType.FULLACCESS)
+                    new Rule(null, PermissionType.Edit)
                 }
             }
         };
