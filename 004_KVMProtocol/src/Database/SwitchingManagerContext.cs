@@ -40,6 +40,7 @@ namespace Database
             modelBuilder.Entity<Extender>().Property(e => e.Id).ValueGeneratedNever();
             modelBuilder.Entity<User>().HasMany(u => u.Groups).WithMany(g => g.Users);
             modelBuilder.Entity<Group>().HasMany(g => g.Extenders).WithMany(e => e.Groups);
+            modelBuilder.Entity<User>().HasMany(u => u.Extenders).WithMany();
             modelBuilder.Entity<User>().HasMany(u => u.FavoriteExtenders).WithMany(f => f.User);
             modelBuilder.Entity<User>().HasMany(u => u.FavoriteScenarios).WithMany(f => f.User);
             modelBuilder.Entity<Scenario>().HasMany(s => s.Connections).WithOne(c => c.Scenario).OnDelete(DeleteBehavior.Cascade);

@@ -152,5 +152,42 @@ namespace KVM.Protocol.PermissionSystem
 
             return true;
         }    
+
+        /// <summary>
+        /// The IDs of the extender groups this authority may use. The groups themselves are
+        /// looked up when asked for, so the IDs hold while the groups are loaded or replaced.
+        /// </summary>
+        public ObservableCollection<SerializationExtenderGroup> SerializedAllowedExtenderGroups
+        {
+            get { return _serializedAllowedExtenderGroups; }
+        }
+
+        [XmlIgnore]
+        [JsonIgnore]
+        public List<ExtenderGroup> AllowedExtenderGroups
+        {
+            get { return ExtenderGroup.GetAllExtenderGroups().Where(eg => _serializedAllowedExtenderGroups.Any(seg => seg.ID == eg.ID)).ToList(); }
+        }
+
+        public bool AddAllowedExtenderGroup(ExtenderGroup extenderGroup)
+        {
+            if (_serializedAllowedExtenderGroups.Any(seg => seg.ID == extenderGroup.ID))
+                return false;
+
+            _serializedAllowedExtenderGroups.Add(new SerializationExtenderGroup { ID = extenderGroup.ID });
+
+            return true;
+        }
+
+        public bool RemoveAllowedExtenderGroup(ExtenderGroup extenderGroup)
+        {
+            var toRemove = _serializedAllowedExtenderGroups.FirstOrDefault(seg => seg.ID == extenderGroup.ID);
+            if (toRemove == null)
+                return false;
+
+            _serializedAllowedExtenderGroups.Remove(toRemove);
+
+            return true;
+        }
     }
 }

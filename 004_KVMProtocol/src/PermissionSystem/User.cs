@@ -2,6 +2,7 @@ using Database;
 using Database.Model;
 using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.Classes.Serialization;
 using log4net;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -121,6 +122,32 @@ namespace KVM.Protocol.PermissionSystem
         }
 
         /// <summary>
+        /// The stored password hash, which CheckPW compares with.
+        /// </summary>
+        public string HashPW => _password;
+
+        /// <summary>
+        /// Takes the plain-text password and stores its hash (MD5, lower-case hex), also in the
+        /// user's database row once the user is saved.
+        /// </summary>
+        public string Password
+        {
+            set
+            {
+                _password = HashEnDeCoder.EncodeString(value);
+                using (SwitchingManagerContext dbContext = new SwitchingManagerContext())
+                {
+                    Database.Model.User databaseUser = dbContext.Users.FirstOrDefault(x => x.Id == (ulong)Id);
+                    if (databaseUser != null)
+                    {
+                        databaseUser.Password = _password;
+                        dbContext.SaveChanges();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns the Groups this user is in
         /// </summary>
         /// <value>The groups.</value>
@@ -212,22 +239,24 @@ namespace KVM.Protocol.PermissionSystem
         }
 
         /// <summary>
-        /// Groups must be built before users, because each user resolves its groups through
-        /// Authority.GetGroups by id. A group id that is not found adds null to user.Groups.
+        /// Replaces the known users and groups with those of the database. Groups must be built
+        /// before users, because each user resolves its groups through Authority.GetGroups by id.
+        /// A group id that is not found adds null to user.Groups. User roles are to be loaded
+        /// before, so that each user finds its role.
         /// </summary>
         public static void LoadUsersAndGroups()
         {
+            Restart();
             using (SwitchingManagerContext dbContext = new SwitchingManagerContext())
             {
                 var dbUsers = dbContext.Users
                 .Include(user => user.FavoriteExtenders)
                 .Include(user => user.FavoriteScenarios)
+                .Include(user => user.Extenders)
                 .Include(user => user.Groups)
                 .ThenInclude(group => group.Extenders).ToList();
 
-                // dbGroups is not loaded with Include here, so dbGroup.Extenders holds only what
-                // the context already tracks from the user query above.
-                var dbGroups = dbContext.Groups;
+                var dbGroups = dbContext.Groups.Include(group => group.Extenders);
 
 
                 // First load the groups and add their Extenders.
@@ -255,6 +284,20 @@ namespace KVM.Protocol.PermissionSystem
                     {
                         user.IsAdmin = true;
                     }
+                    user.Role = UserRole.GetAllUserRoles().FirstOrDefault(role => role.ID == dbUser.UserRoleId);
+
+                    foreach (var allowedExtender in dbUser.Extenders)
+                    {
+                        var ext = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)allowedExtender.Id);
+                        if (ext != null)
+                            user.AddAllowedExtender(ext);
+                        else
+                            _logger.Info("Extender with the id " + allowedExtender.Id + " is missing and cannot be allowed to the user " + user.Name);
+                    }
+                    foreach (var extenderGroupId in dbUser.ExtenderGroupIds)
+                    {
+                        user.SerializedAllowedExtenderGroups.Add(new SerializationExtenderGroup { ID = extenderGroupId });
+                    }
 
                     foreach (var dbGroup in dbUser.Groups)
                     {
@@ -279,6 +322,92 @@ namespace KVM.Protocol.PermissionSystem
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Writes the known users and groups to the database: for each user its name, password
+        /// hash, admin role, user role, groups, allowed extenders and extender groups; for each
+        /// group its name. Rows of users and groups that are no longer known are deleted. The
+        /// favourites are written when they change, the extenders of a group stay as they are.
+        /// </summary>
+        public static void SaveUsers()
+        {
+            using (SwitchingManagerContext dbContext = new SwitchingManagerContext())
+            {
+                var groups = GetGroups();
+                var users = GetUsers();
+                var dbGroups = dbContext.Groups.ToList();
+                var dbUsers = dbContext.Users.Include(user => user.Groups).Include(user => user.Extenders).ToList();
+                var dbExtenders = dbContext.Extenders.ToList();
+
+                dbContext.Users.RemoveRange(dbUsers.Where(dbUser => !users.Any(user => (ulong)user.Id == dbUser.Id)));
+                dbContext.Groups.RemoveRange(dbGroups.Where(dbGroup => !groups.Any(group => (ulong)group.Id == dbGroup.Id)));
+                dbGroups.RemoveAll(dbGroup => !groups.Any(group => (ulong)group.Id == dbGroup.Id));
+
+                foreach (var group in groups)
+                {
+                    var dbGroup = dbGroups.FirstOrDefault(x => x.Id == (ulong)group.Id);
+                    if (dbGroup == null)
+                    {
+                        dbGroup = new Database.Model.Group { Id = (ulong)group.Id };
+                        dbContext.Groups.Add(dbGroup);
+                        dbGroups.Add(dbGroup);
+                    }
+                    dbGroup.Name = group.Name;
+                    dbGroup.ViewOnly = group.ViewOnly;
+                }
+
+                foreach (var user in users)
+                {
+                    var dbUser = dbUsers.FirstOrDefault(x => x.Id == (ulong)user.Id);
+                    if (dbUser == null)
+                    {
+                        dbUser = new Database.Model.User { Id = (ulong)user.Id };
+                        dbContext.Users.Add(dbUser);
+                    }
+                    dbUser.Username = user.Name;
+                    dbUser.Password = user._password;
+                    dbUser.Role = Enum.GetName(typeof(RoleType), user.IsAdmin ? RoleType.ADMIN : RoleType.USER);
+                    dbUser.UserRoleId = user.Role?.ID;
+                    dbUser.ExtenderGroupIds = user.SerializedAllowedExtenderGroups.Select(seg => seg.ID).ToList();
+
+                    dbUser.Groups.Clear();
+                    foreach (var dbGroup in dbGroups.Where(x => user.IsInGroup((int)x.Id)))
+                    {
+                        dbUser.Groups.Add(dbGroup);
+                    }
+
+                    dbUser.Extenders.Clear();
+                    foreach (var allowedExtender in user.AllowedExtenders)
+                    {
+                        var dbExtender = dbExtenders.FirstOrDefault(x => x.Id == allowedExtender.ExtenderID.Value);
+                        if (dbExtender == null)
+                        {
+                            dbExtender = new Database.Model.Extender { Id = allowedExtender.ExtenderID.Value };
+                            dbContext.Extenders.Add(dbExtender);
+                            dbExtenders.Add(dbExtender);
+                        }
+                        dbUser.Extenders.Add(dbExtender);
+                    }
+                }
+                dbContext.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// On a database without users and groups: the groups admins (1) and users (2) and the
+        /// default admin, saved. The start calls it once the database exists.
+        /// </summary>
+        public static void InitDefaultUsersAndGroups()
+        {
+            using (SwitchingManagerContext dbContext = new SwitchingManagerContext())
+            {
+                if (dbContext.Users.Any() || dbContext.Groups.Any())
+                    return;
+            }
+            InitDefaultGroups();
+            InitDefaultUsers();
+            SaveUsers();
         }
 
         #region database
@@ -390,6 +519,7 @@ namespace KVM.Protocol.PermissionSystem
             // directly.
             admin.SetRawPW("<DEFAULT_ADMIN_PASSWORD_HASH>");
             admin.JoinGroup(Group.GetAdminsGroup());
+            admin.IsAdmin = true;
 
             return admin;
         }
@@ -524,6 +654,26 @@ namespace KVM.Protocol.PermissionSystem
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Puts the extender in the favourite slot and writes it to the database.
+        /// </summary>
+        public bool AddFavouriteExtender(BaseKvmExtender baseKvmExtender, int index)
+        {
+            return AddFavoriteExtender(baseKvmExtender, index, true);
+        }
+
+        /// <summary>
+        /// Removes the extender from the favourite slot it holds, also in the database.
+        /// </summary>
+        public bool RemoveFavouriteExtender(BaseKvmExtender baseKvmExtender)
+        {
+            var favourite = _favouriteExtenderList.FirstOrDefault(fav => fav.Extender == baseKvmExtender);
+            if (favourite == null)
+                return false;
+
+            return RemoveFavouriteExtender(baseKvmExtender.ExtenderID.Value, favourite.Index);
         }
 
         public bool RemoveFavouriteScenario(ScenarioFavourite scenario, int index)
