@@ -38,7 +38,8 @@ namespace KVM.GUI.ViewModel
                     User u = new User(0, vm.Username, "")
                     {
                         Password = vm.Password,
-                        Role = vm.UserRole
+                        Role = vm.UserRole,
+                        IsAdmin = vm.IsAdmin
                     };
                     // A user belongs to exactly one of the admins and users groups, chosen from
                     // the dialog's admin flag.
@@ -70,6 +71,7 @@ namespace KVM.GUI.ViewModel
                     }
                     _selectedUser.Role = vm.UserRole;
                     _selectedUser.Name = vm.Username;
+                    _selectedUser.IsAdmin = vm.IsAdmin;
                     if (vm.IsAdmin)
                     {
                         // The user leaves the opposite group before joining the new one, so
