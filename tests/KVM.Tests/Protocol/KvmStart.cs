@@ -27,6 +27,11 @@ namespace KVM.Tests.Protocol
             {
                 db.Database.EnsureCreated();
             }
+            using (var db = new LoggerContext())
+            {
+                db.Database.EnsureCreated();
+            }
+            User.InitDefaultUsersAndGroups();
             Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
                 GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
                 GlobalSettings.Current.APITokenLicense, GlobalSettings.Current.AllowedAdminsLicense,
