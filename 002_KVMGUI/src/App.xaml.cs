@@ -56,6 +56,7 @@ namespace KVM.GUI
 			{
 				logDb.Database.EnsureCreated();
 			}
+			User.InitDefaultUsersAndGroups();
 
 			Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
 				GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
@@ -67,6 +68,8 @@ namespace KVM.GUI
 			KvmProtocol.SetLocalizationProvider(new KvmLocalizationProvider());
 			KvmProtocol.InitUDPWraper();
 			_extenderManager.LoadExtendersFromFile();
+			UserRole.LoadUserRoles(GlobalSettings.BaseFolderPath, "userroles.xml");
+			User.LoadUsersAndGroups();
 		}
 
 		/// <summary>
