@@ -989,7 +989,7 @@ namespace KVM.GUI.ViewModel
                     "settings",
                     delegate ()
                     {
-                       Mail.SendMail(SMTPServer, SMTPPort, SenderEmail, MailTarget, EmailPW, "KVM Extender Test Mail");
+                       KVM.Utilities.Mail.SendMail(SMTPServer, SMTPPort, SenderEmail, MailTarget, EmailPW, "KVM Extender Test Mail");
                     }
                 );
             }
