@@ -403,6 +403,11 @@ namespace KVM.Protocol
             }
 
             ushort sub = new ByteStream(remainingBytes).ReadUInt16();
+            if (cmd == CpuCommandType.INFORM_REQUEST && sub == (ushort)InformRequestSubCommandType.ActiveManagerRunning)
+            {
+                InterMangerCom.AnswerPeer(srcAddress, port);
+                return true;
+            }
             try
             {
                 if (cmd == CpuCommandType.RESPONSE)
