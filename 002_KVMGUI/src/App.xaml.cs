@@ -9,6 +9,7 @@ using KVM.Protocol;
 using KVM.Protocol.PermissionSystem;
 using log4net;
 using log4net.Config;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Shell;
 
 namespace KVM.GUI
@@ -24,6 +25,7 @@ namespace KVM.GUI
 		private const string C_UNIQUE_NAME = "KVM.GUI.SwitchingManager";
 
 		private KvmExtenderManager _extenderManager;
+		private IHost _host;
 
 		[STAThread]
 		public static void Main()
@@ -70,6 +72,8 @@ namespace KVM.GUI
 			_extenderManager.LoadExtendersFromFile();
 			UserRole.LoadUserRoles(GlobalSettings.BaseFolderPath, "userroles.xml");
 			User.LoadUsersAndGroups();
+
+			_host = HostedServices.Start();
 		}
 
 		/// <summary>
@@ -79,6 +83,8 @@ namespace KVM.GUI
 		{
 			_extenderManager?.SaveExtendersToFile();
 			GlobalSettings.Save();
+			_host?.StopAsync().Wait();
+			_host?.Dispose();
 			base.OnExit(e);
 		}
 
