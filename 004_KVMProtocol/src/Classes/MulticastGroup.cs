@@ -268,6 +268,7 @@ namespace KVM.Protocol.Classes
 
         internal void DeleteAndCleanUpGroup(bool resetLastPartner, MultiCastGroupTypes mctype)
         {
+            IKvmExtender mainExtender = _mainExtender1;
             if (_mainExtender1 != null)
             {
                 //Multicast-ID auf 0 setzen
@@ -313,7 +314,7 @@ namespace KVM.Protocol.Classes
                 RemoveFromGroup(_mainExtender1);
             }
 
-            if (_mainExtender1 != null)
+            if (mainExtender != null)
             {
                 // Iterates backwards because RemoveFromGroup deletes from _passiveExtenders during
                 // the loop.
@@ -327,7 +328,7 @@ namespace KVM.Protocol.Classes
                     switch (mctype)
                     {
                         case MultiCastGroupTypes.Video:
-                            _mainExtender1.MulticastGroup = null;
+                            ext.MulticastGroup = null;
                             break;
                         case MultiCastGroupTypes.Video1:
                             if (extRot != null)

@@ -327,9 +327,17 @@ namespace KVM.Protocol.Classes.Extender
             {
                 LastExtenderConnection = null;
             }
+            // The session is the remote's (its user logged in there); its entries name the local.
             if (partner != null)
             {
-                CurrentSession?.CloseConnection(partner);
+                if (IsRemote)
+                {
+                    CurrentSession?.CloseConnection(partner);
+                }
+                else
+                {
+                    partner.CurrentSession?.CloseConnection(this);
+                }
             }
 
             VideoPartnerID = 0;

@@ -204,6 +204,8 @@ namespace KVM.Protocol.Classes.Extender
 					{
 						Active = false;
 						CheckFiberLinkStatus = true;
+						CurrentSession?.CloseSession(Session.SessionCloseReasonType.EXTENDER_INACTIVE);
+						CurrentSession = null;
 						CurrentUser = null;
                         Logger.Warn("Missing Extender:" + Name + " ID:" + ExtenderID.ToString() + " LastStatusRec: " + LastPingReceived.ToString() + "   LastStatusSent: " + LastStatusRequest.ToString());
 
