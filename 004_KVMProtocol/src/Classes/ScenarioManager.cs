@@ -836,10 +836,19 @@ namespace KVM.Protocol.Classes
         /// </summary>
         public bool ApplyScenarioListTextFilter(string filterText, Scenario scenario)
         {
+            return ApplyTextFilter(filterText, scenario.Name);
+        }
+
+        /// <summary>
+        /// The filter of ApplyScenarioListTextFilter on any name (the menu's device and share
+        /// lists filter extender names the same way).
+        /// </summary>
+        public static bool ApplyTextFilter(string filterText, string name)
+        {
             if (string.IsNullOrEmpty(filterText)) { return true; }
 
             filterText = filterText.ToLower();
-            string nameLower = scenario.Name.ToLower();
+            string nameLower = name.ToLower();
 
             bool startsWith = filterText.StartsWith("*");
             bool endsWith = filterText.EndsWith("*");

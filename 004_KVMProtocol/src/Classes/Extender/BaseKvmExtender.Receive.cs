@@ -294,19 +294,10 @@ namespace KVM.Protocol.Classes.Extender
             CurrentUser = null;
         }
 
-        // The requests of the extender's on-screen menu. The menu (device, user and share lists,
-        // selections, favourites, messages, VSF scenarios) is answered by the families that have
-        // one; the base leaves them unanswered.
+        // The EDID an extender sends goes to the GUI through the manager's OnInformRequest; the
+        // VSF requests of a scalable extender's menu are left to the scalable families. The other
+        // menu requests are answered in BaseKvmExtender.Menu.cs.
         internal virtual void Handle_InformRequest_EDID(InformRequestEDIDCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_GetDeviceList(InformRequestGetDeviceListCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_DeviceSelect(InformRequestDeviceSelectCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_FavouriteSelect(InformRequestFavouriteSelectCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_SetFavourite(InformRequestSetFavouriteCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_GetUserList(InformRequestGetUserListCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_UserSelect(InformRequestUserSelectCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_SendMessage(InformRequestSendMessageCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_GetShareList(InformRequestGetShareListCommand cmd, IPAddress srcIp) { }
-        internal virtual void Handle_InformRequest_ShareSelect(InformRequestShareSelectCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_VsfSelect(InformRequestVsfSelectCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_VsfSaveScenario(InformRequestVsfSaveScenarioCommand cmd, IPAddress srcIp) { }
         internal virtual void Handle_InformRequest_VsfLoadScenario(InformRequestVsfLoadScenarioCommand cmd, IPAddress srcIp) { }
