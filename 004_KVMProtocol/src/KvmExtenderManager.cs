@@ -49,6 +49,8 @@ namespace KVM.Protocol
         private readonly Dictionary<MulticastGroup, DateTime> _multicastGroups = new Dictionary<MulticastGroup, DateTime>();
         private readonly ConcurrentDictionary<uint, Action<uint, ExtenderId>> _packetFromAddressActions = new ConcurrentDictionary<uint, Action<uint, ExtenderId>>();
         private readonly object _createLock = new object();
+        private readonly ConcurrentDictionary<ulong, byte[]> _lastPackets = new ConcurrentDictionary<ulong, byte[]>();
+        private readonly object _floodLock = new object();
         private bool _multicastLimitsLoaded;
 
         /// <summary>
@@ -397,6 +399,15 @@ namespace KVM.Protocol
         public bool Handle(CpuCommandType cmd, ushort length, ICollection<byte> remainingBytes, IPAddress srcAddress,
             ExtenderId srcId, ushort packetId, UDPPort port)
         {
+            if (IsRepeatedPacket(srcId, packetId, cmd, remainingBytes))
+            {
+                lock (_floodLock)
+                {
+                    KvmProtocol.FloodSenderHandler?.Handle(srcId);
+                }
+                return true;
+            }
+
             if (_packetFromAddressActions.TryRemove(srcAddress.ToUInt32(), out Action<uint, ExtenderId> action))
             {
                 action(srcAddress.ToUInt32(), srcId);
@@ -416,6 +427,23 @@ namespace KVM.Protocol
                 _logger.Error("Handling " + cmd + " " + sub + " from " + srcAddress + " failed", e);
                 return true;
             }
+        }
+
+        /// <summary>
+        /// True when the packet is the same as the sender's previous one (packet id, command and
+        /// bytes): a flooding sender repeats its packets. A repeat is dropped and reported to the
+        /// FloodSenderHandler.
+        /// </summary>
+        private bool IsRepeatedPacket(ExtenderId srcId, ushort packetId, CpuCommandType cmd, ICollection<byte> bytes)
+        {
+            byte[] packet = BitConverter.GetBytes(packetId).Concat(BitConverter.GetBytes((ushort)cmd)).Concat(bytes).ToArray();
+            byte[] previous = null;
+            _lastPackets.AddOrUpdate(srcId.Value, packet, (id, last) =>
+            {
+                previous = last;
+                return packet;
+            });
+            return previous != null && previous.SequenceEqual(packet);
         }
 
         private static T Parse<T>(ExtenderId srcId, ICollection<byte> bytes) where T : BaseControlProtocolCommand

@@ -39,7 +39,7 @@ namespace KVM.Protocol
 
         public static ILocalizationProvider LocalizationProvider { get; private set; }
 
-        private static FloodSenderHandler FloodSenderHandler { get; set; }
+        internal static FloodSenderHandler FloodSenderHandler { get; private set; }
 
         public static UDPWraper Sender;
         

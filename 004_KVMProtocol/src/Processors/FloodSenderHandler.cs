@@ -29,7 +29,7 @@ namespace KVM.Protocol.Processors
         /// When a repeated packet arrives within the flood threshold, the extender is disconnected,
         /// at most once per disconnect timeout.
         /// </summary>
-        public void Handle(uint sender)
+        public void Handle(ulong sender)
         {
             _logger.Warn($"Flood :: Received flooded packet... ({sender:X8})");
 
