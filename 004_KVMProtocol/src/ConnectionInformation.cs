@@ -1,5 +1,5 @@
 using KVM.Protocol.Classes;
-using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.Classes.Serialization;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -7,14 +7,11 @@ namespace KVM.Protocol
 {
     /// <summary>
     /// Element names here define the saved file format; renaming them stops existing files from
-    /// loading. XmlInclude lists the derived extender types the serializer must accept in place of
-    /// the base type.
+    /// loading. The disconnected extenders are written by id only: the XML of whole extenders
+    /// cannot be written for every family, and the reading side looks them up by id.
     /// </summary>
     [XmlRoot("ConnectionSerializer")]
     [XmlInclude(typeof(ExtenderConnection))]
-    [XmlInclude(typeof(Classes.Extender.MX.BaseMXKvmExtender))]
-    [XmlInclude(typeof(Classes.Extender.MX.MXKvmLocalExtender))]
-    [XmlInclude(typeof(Classes.Extender.MX.MXKvmRemoteExtender))]
     public class ConnectionInformation
     {
         [XmlArray("ConnectionList")]
@@ -23,7 +20,7 @@ namespace KVM.Protocol
 
         [XmlArray("DisConnectionList")]
         [XmlArrayItem("DisConnection")]
-        public List<BaseKvmExtender> _serdissconnected = new();
+        public List<SerializationExtender> _serdissconnected = new();
 
         [XmlArray("MouseGlideSwitchList")]
         [XmlArrayItem("MouseGlideSwitch")]

@@ -2,6 +2,7 @@ using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Classes.Extender.UVX;
 using KVM.Protocol.Classes.Features;
+using KVM.Protocol.Classes.Serialization;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -22,7 +23,7 @@ namespace KVM.Protocol
         private List<BaseKvmExtender> _savedDisconnectedExtenders;
 
         private List<ExtenderConnection> _loadedConnections;
-        private List<BaseKvmExtender> _loadedDisconnectedExtenders;
+        private List<SerializationExtender> _loadedDisconnectedExtenders;
         private List<MgsConfig> _loadedMgsConfigurations;
 
 
@@ -78,9 +79,9 @@ namespace KVM.Protocol
         public void ResetConnections()
         {
             //Disconnect all Extenders
-            foreach (BaseKvmExtender ext in _loadedDisconnectedExtenders)
+            foreach (SerializationExtender ext in _loadedDisconnectedExtenders)
             {
-                BaseKvmExtender stored = _extenderservice.GetAssociatedExtender(ext.ExtenderID);
+                BaseKvmExtender stored = _extenderservice.GetAssociatedExtender(ext.ID);
                 if (stored != null)
                 {
                     // Multiview extenders drop each monitor individually and save video settings
@@ -132,7 +133,7 @@ namespace KVM.Protocol
                     ConnectionInformation connInfo = new()
                     {
                         _serconnections = _savedConnections,
-                        _serdissconnected = _savedDisconnectedExtenders,
+                        _serdissconnected = _savedDisconnectedExtenders.Select(ext => ext.AsSerializationExtender()).ToList(),
                         _mgsconfigurations = KvmProtocol.MgsConfigManager.MgsConfigurations
                     };
 
@@ -142,6 +143,43 @@ namespace KVM.Protocol
             catch (Exception e)
             {
                 _logger.Error("Saving Connections failed", e);
+            }
+        }
+
+        /// <summary>
+        /// Reads a file written by SaveConnections and restores it: its MGS configurations take
+        /// the place of those with the same id, then ResetConnections disconnects and reconnects.
+        /// Errors, including a missing file, are logged and not rethrown.
+        /// </summary>
+        public void LoadConnections(string filePath)
+        {
+            try
+            {
+                ConnectionInformation connInfo;
+                using (StreamReader reader = new(filePath))
+                {
+                    connInfo = (ConnectionInformation)new XmlSerializer(typeof(ConnectionInformation)).Deserialize(reader);
+                }
+                _loadedConnections = connInfo._serconnections;
+                _loadedDisconnectedExtenders = connInfo._serdissconnected;
+                _loadedMgsConfigurations = connInfo._mgsconfigurations;
+
+                foreach (MgsConfig conf in _loadedMgsConfigurations)
+                {
+                    if (KvmProtocol.MgsConfigManager.MgsConfigurations.Any(c => c.ID == conf.ID))
+                    {
+                        KvmProtocol.MgsConfigManager.ReplaceMGSConfiguration(conf);
+                    }
+                    else
+                    {
+                        KvmProtocol.MgsConfigManager.AddMGSConfiguration(conf);
+                    }
+                }
+                ResetConnections();
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Loading Connections failed", e);
             }
         }
 

@@ -1,6 +1,7 @@
 #region using
 
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.Classes.Serialization;
 using KVM.Protocol.EnumCollection;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
@@ -41,6 +42,16 @@ namespace KVM.Protocol.Classes.Features {
         /// zero.
         /// </summary>
         public ulong ExtenderId => Extender == null ? 0 : (ulong)Extender.ExtenderID;
+        /// <summary>
+        /// The extender by its id, as saved connections write it to XML; read back, it is looked
+        /// up among the associated extenders.
+        /// </summary>
+        [JsonIgnore]
+        public SerializationExtender SerializeExtender
+        {
+            get => Extender?.AsSerializationExtender();
+            set => Extender = value == null ? null : KvmProtocol.ExtenderManager.GetAssociatedExtender(value.ID) as IMouseGlideNSwitchExtender;
+        }
         public int SplitheadMemberCount { get; set; }
         public int SplitheadIndex { get; set; }
         public int SplitheadLayout { get; set; }
