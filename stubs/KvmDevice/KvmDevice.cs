@@ -15,7 +15,7 @@ namespace KVM.Stubs
 	/// Plays extenders on loopback UDP: one socket per extender at 127.0.0.N:50000 and one at
 	/// 127.255.255.255:50000 that hears the manager's broadcast and lets every extender answer it.
 	/// </summary>
-	public sealed class KvmDevice : IDisposable
+	public sealed partial class KvmDevice : IDisposable
 	{
 		public const int Port = 50000;
 		public static readonly IPAddress BroadcastAddress = IPAddress.Parse("127.255.255.255");
@@ -145,6 +145,7 @@ namespace KVM.Stubs
 			ushort sub = header.ReadUInt16();
 			var payload = request.Skip(HeaderLength).ToArray();
 			bool mute = extender.IsMute;
+			_manager = from;
 			Report($"{extender.Address} <- {from}{(broadcast ? " (broadcast)" : "")} {CommandName(cmd)} {sub} id {packetId}{(mute ? " (silent)" : "")}");
 			if (mute)
 				return;
@@ -160,7 +161,7 @@ namespace KVM.Stubs
 		}
 
 		/// <summary>What the extender does with a request, and its replies as (RESPONSE sub, payload).</summary>
-		private static List<KeyValuePair<ushort, ByteStream>> Replies(PlayedExtender extender, ushort cmd, ushort sub, byte[] payload)
+		private List<KeyValuePair<ushort, ByteStream>> Replies(PlayedExtender extender, ushort cmd, ushort sub, byte[] payload)
 		{
 			var replies = new List<KeyValuePair<ushort, ByteStream>>();
 			var input = new ByteStream(payload);
@@ -225,6 +226,15 @@ namespace KVM.Stubs
 						words.Add(input.ReadUInt32());
 					extender.WriteRegisters(first, words);
 					replies.Add(new KeyValuePair<ushort, ByteStream>(3, Ack(true, 3)));
+					break;
+				case SetRequest << 16 | 4: // the menu's device list, login result, user list,
+				case SetRequest << 16 | 5: // message, share list and message to the extender
+				case SetRequest << 16 | 6:
+				case SetRequest << 16 | 7:
+				case SetRequest << 16 | 8:
+				case SetRequest << 16 | 15:
+					TakeMenuReply(extender, sub, payload);
+					replies.Add(new KeyValuePair<ushort, ByteStream>(3, Ack(true, sub)));
 					break;
 				case LegacyCmd << 16 | DoRebootCmd:
 					extender.Reboot(RebootTime);
@@ -355,9 +365,10 @@ namespace KVM.Stubs
 		}
 
 		/// <summary>
-		/// Reply = [u32 0x10][u16 packetId][u16 size][u64 id][u16 RESPONSE][u16 SUB][payload padded to 4].
+		/// Reply = [u32 0x10][u16 packetId][u16 size][u64 id][u16 RESPONSE][u16 SUB][payload padded to 4]; the
+		/// menu sends its inform requests (and the login) in the same framing.
 		/// </summary>
-		private void Send(PlayedExtender extender, IPEndPoint to, ushort packetId, ushort sub, ByteStream payload)
+		private void Send(PlayedExtender extender, IPEndPoint to, ushort packetId, ushort sub, ByteStream payload, ushort cmd = Response)
 		{
 			if (!IPAddress.IsLoopback(to.Address))
 			{
@@ -372,7 +383,7 @@ namespace KVM.Stubs
 			packet.WriteUInt16(packetId);
 			packet.WriteUInt16((ushort)(5 + body.Count / 4));
 			packet.WriteUInt64(extender.Id);
-			packet.WriteUInt16(Response);
+			packet.WriteUInt16(cmd);
 			packet.WriteUInt16(sub);
 			packet.WriteBytes(body);
 			Socket socket;
@@ -381,7 +392,7 @@ namespace KVM.Stubs
 			try
 			{
 				socket?.SendTo(packet.GetBytes().ToArray(), to);
-				Report($"{extender.Address} -> {to} RESPONSE {sub} id {packetId}");
+				Report($"{extender.Address} -> {to} {CommandName(cmd)} {sub} id {packetId}");
 			}
 			catch (Exception) when (_disposed)
 			{

@@ -1,5 +1,6 @@
 // Stand-in for the KVM extender hardware, used over loopback: the console program.
 using System;
+using System.Linq;
 
 namespace KVM.Stubs
 {
@@ -9,7 +10,7 @@ namespace KVM.Stubs
 			"usage: KvmDevice family-side:N[:name[:flexproduct]] ...\n" +
 			"  family: mc, mc-special, sc, sc-pro, uvx, mx, flex; side: local, remote; N >= 2 plays 127.0.0.N:50000\n" +
 			"  flex-remote:4:MasterFlex (a product name alone after N) names the FlexLine product\n" +
-			"  e.g. KvmDevice mc-local:2:Name uvx-remote:3 flex-remote:4:MasterFlex";
+			"  e.g. KvmDevice mc-local:2:Name uvx-remote:3 flex-remote:4:MasterFlex\n" + KvmDevice.MenuUsage;
 
 		public static int Main(string[] args)
 		{
@@ -36,12 +37,27 @@ namespace KVM.Stubs
 				Console.WriteLine($"playing {extender.Family} {(extender.IsRemote ? "remote" : "local")} '{extender.Name}' " +
 					$"at {extender.Address}:{KvmDevice.Port}, id {extender.Id:X12}, hardware 0x{extender.Hardware:X}");
 			Console.WriteLine($"hearing broadcasts at {KvmDevice.BroadcastAddress}:{KvmDevice.Port}; Ctrl+C or end of input stops");
+			Console.WriteLine(KvmDevice.MenuUsage);
 
 			// Runs until Ctrl+C or the end of standard input.
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
-				// Later issues: a line here makes an extender send an inform request of its on-screen menu.
+				// "N COMMAND ..." makes the extender at 127.0.0.N send a request of its on-screen menu.
+				string[] parts = line.Trim().Split(' ', 2);
+				if (parts[0].Length == 0)
+					continue;
+				try
+				{
+					var extender = device.Extenders.FirstOrDefault(e => e.Address.GetAddressBytes()[3].ToString() == parts[0]);
+					if (extender == null || parts.Length < 2)
+						throw new ArgumentException("no played extender " + parts[0] + " or no command");
+					device.Menu(extender, parts[1]);
+				}
+				catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
+				{
+					Console.Error.WriteLine(e.Message);
+				}
 			}
 			device.Dispose();
 			return 0;
