@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using KVM.Protocol;
+using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.EnumCollection;
 using KVM.Protocol.EventArguments;
@@ -108,6 +109,31 @@ namespace KVM.Tests.Protocol
             Assert.Null(remote.MulticastGroup);
             Assert.Equal(new[] { "ConnectionOpened", "ConnectionClosed" }, remote.CurrentSession.EntryHistory.Select(e => e.TypeString));
             Assert.All(remote.CurrentSession.EntryHistory, e => Assert.Equal("Desk", e.Extender));
+        }
+
+        [Fact]
+        public void AMultiheadGroupOfRemotesDisconnectsEveryHead()
+        {
+            using var device = new KvmDevice();
+            PlayedExtender firstLocal = device.Add(new PlayedExtender(59, ExtenderFamily.Mc, false));
+            PlayedExtender secondLocal = device.Add(new PlayedExtender(60, ExtenderFamily.Mc, false));
+            PlayedExtender firstHead = device.Add(new PlayedExtender(61, ExtenderFamily.Mc, true));
+            PlayedExtender secondHead = device.Add(new PlayedExtender(62, ExtenderFamily.Mc, true));
+            List<BaseKvmExtender> found = Discover(device);
+            var heads = new MultiheadGroup { Type = MultiheadGroup.MultiheadGroupType.Remote };
+            found[2].SetMultiheadGroup(heads, 1);
+            found[3].SetMultiheadGroup(heads, 2);
+            found[0].DoConnect(found[2]);
+            found[1].DoConnect(found[3]);
+            Assert.True(WaitFor(() => HoldConnection(firstLocal, firstHead, found[0].MulticastGroup.McAddress)
+                && HoldConnection(secondLocal, secondHead, found[1].MulticastGroup.McAddress), Wait));
+
+            heads.Disconnect(true);
+
+            Assert.True(WaitFor(() => new[] { firstHead, secondHead }.All(p => p.GetDestination(Video) == null && p.GetDestination(Usb) == null), Wait));
+            Assert.True(WaitFor(() => !found[2].IsConnected && !found[3].IsConnected, Wait));
+            Assert.Null(found[2].MulticastGroup);
+            Assert.Null(found[3].MulticastGroup);
         }
 
         [Fact]
