@@ -405,7 +405,6 @@ namespace KVM.Protocol
                 {
                     KvmProtocol.FloodSenderHandler?.Handle(srcId);
                 }
-                return true;
             }
 
             if (_packetFromAddressActions.TryRemove(srcAddress.ToUInt32(), out Action<uint, ExtenderId> action))
@@ -431,8 +430,8 @@ namespace KVM.Protocol
 
         /// <summary>
         /// True when the packet is the same as the sender's previous one (packet id, command and
-        /// bytes): a flooding sender repeats its packets. A repeat is dropped and reported to the
-        /// FloodSenderHandler.
+        /// bytes): a flooding sender repeats its packets. A repeat is reported to the
+        /// FloodSenderHandler, which disconnects the sender when repeats come too fast.
         /// </summary>
         private bool IsRepeatedPacket(ExtenderId srcId, ushort packetId, CpuCommandType cmd, ICollection<byte> bytes)
         {

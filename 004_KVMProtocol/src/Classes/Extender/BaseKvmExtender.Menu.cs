@@ -197,7 +197,8 @@ namespace KVM.Protocol.Classes.Extender
         {
             _menuUserList = Authority.GetUsers().OrderBy(user => user.Name).ToList();
             uint page = cmd.PageNo;
-            string[] names = MenuPage(_menuUserList, ref page, out uint pageMax).Select(user => user.Name).ToArray();
+            string[] names = MenuPage(_menuUserList, ref page, out uint pageMax)
+                .Select(user => user.Name.Length > C_MENU_USER_NAME_LENGTH ? user.Name.Substring(0, C_MENU_USER_NAME_LENGTH) : user.Name).ToArray();
             KvmProtocol.Send(ExtenderID, CommandFactory.MakeSetRequestUserListCommand(page, pageMax, (uint)names.Length, names, C_MENU_USER_NAME_LENGTH), UDPPort.CPU);
         }
 
