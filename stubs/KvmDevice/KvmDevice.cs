@@ -239,7 +239,16 @@ namespace KVM.Stubs
 				case LegacyCmd << 16 | DoRebootCmd:
 					extender.Reboot(RebootTime);
 					break;
-				// Later issues: preview, EDID, MGS/MVC/VSF setup and the update protocols.
+				case SetRequest << 16 | MvcSetup: // MVC, MGS and VSF setups: Setups.cs
+				case SetRequest << 16 | MgsSetup:
+				case SetRequest << 16 | VsfSetup:
+				case SetRequest << 16 | VsfReset:
+				case GetRequest << 16 | MvcGet:
+				case GetRequest << 16 | MgsGet:
+				case GetRequest << 16 | VsfGet:
+					SetupReplies(extender, cmd, sub, payload, replies);
+					break;
+				// Later issues: preview, EDID and the update protocols.
 			}
 			return replies;
 		}

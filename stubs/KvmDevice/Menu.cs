@@ -19,6 +19,7 @@ namespace KVM.Stubs
 			"  devlist PAGE [FILTER] | select PAGE INDEX | fav SLOT [FAVMODE [ACCESS]] | setfav SLOT PAGE INDEX [FAVMODE]\n" +
 			"  users PAGE | user PAGE INDEX | chat TEXT | sharelist PAGE [MODE] | share PAGE INDEX [ACCESS]\n" +
 			"  login USER PASSWORD | logout | message TEXT | status | setting KEY | action ID [PARAM ...] | flood [COUNT]\n" +
+			"  vsfselect PAGE INDEX WINDOW [CHANNEL] | vsfsave SCENARIO | vsfload SCENARIO (scalable windows)\n" +
 			"  (FAVMODE 0 extender, 1 scenario; ACCESS 0 full, 1 view only, 2 private; MODE the share list mode bits)";
 
 		private const ushort LoginResponse = 6, StatusChangeRequest = 5;
@@ -122,6 +123,18 @@ namespace KVM.Stubs
 					payload.WriteUInt32((uint)Math.Max(0, words.Length - 2));
 					for (int i = 2; i < words.Length; i++)
 						payload.WriteUInt32(Word(words, i));
+					break;
+				case "vsfselect":
+					sub = 35;
+					WriteVsfSelect(extender, words, payload);
+					break;
+				case "vsfsave":
+					sub = 39;
+					WriteVsfSave(extender, words, payload);
+					break;
+				case "vsfload":
+					sub = 40;
+					payload.WriteUInt32(Word(words, 1));
 					break;
 				case "flood":
 					// A misbehaving extender: the same status change packet again and again.
