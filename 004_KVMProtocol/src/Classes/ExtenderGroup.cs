@@ -70,11 +70,18 @@ namespace KVM.Protocol.Classes
         {
             for (int i = 0; i < s_extenderGroups.Count; i++)
             {
-                // Replaces every entry whose ID matches. Children still point at the old instance
-                // through ParentExtenderGroupObject.
+                // Replaces every entry whose ID matches; the parent's child list and the children
+                // take the new instance too.
                 if (s_extenderGroups[i].ID == extenderGroup.ID)
                 {
+                    var replaced = s_extenderGroups[i];
                     s_extenderGroups[i] = extenderGroup;
+                    var siblings = extenderGroup.ParentExtenderGroupObject?.ChildExtenderGroups;
+                    if (siblings != null && siblings.Contains(replaced))
+                    {
+                        siblings[siblings.IndexOf(replaced)] = extenderGroup;
+                    }
+                    extenderGroup.ChildExtenderGroups.ForEach(child => child._parentExtenderGroup = extenderGroup);
                 }
             }
         }
@@ -84,8 +91,12 @@ namespace KVM.Protocol.Classes
             if (s_extenderGroups.Any(eg => eg.ID == toDelete.ID))
             {
                 // Remove matches by reference, so a clone with the same ID passes the check but
-                // removes nothing.
+                // removes nothing. The group leaves its parent's child list, and its children move
+                // up to that parent.
                 s_extenderGroups.Remove(toDelete);
+                var parent = toDelete.ParentExtenderGroupObject;
+                toDelete.ParentExtenderGroupObject = null;
+                toDelete.ChildExtenderGroups.ToList().ForEach(child => child.ParentExtenderGroupObject = parent);
             }
         }
 
@@ -328,9 +339,10 @@ namespace KVM.Protocol.Classes
         }
 
         /// <summary>
-        /// Shallow copy: extenders, children and parent are shared with the original, and the clone
-        /// is not added to the parent's child list. The default constructor attaches the handler,
-        /// so copying the serialized entries also fills in extenders that are not yet in the list.
+        /// Shallow copy: extenders, children and parent (object and ID) are shared with the original,
+        /// and the clone takes the original's place in the parent's child list only through
+        /// UpdateExtenderGroup. The default constructor attaches the handler, so copying the
+        /// serialized entries also fills in extenders that are not yet in the list.
         /// </summary>
         public Object Clone()
         {
@@ -338,7 +350,8 @@ namespace KVM.Protocol.Classes
             {
                 _name = this._name,
                 _id = this._id,
-                _parentExtenderGroup = this._parentExtenderGroup
+                _parentExtenderGroup = this._parentExtenderGroup,
+                ParentExtenderGroupID = this.ParentExtenderGroupID
             };
 
             foreach (var ext in this._extenders)

@@ -20,9 +20,9 @@ namespace KVM.Protocol.Classes
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // IPAddress.Parse takes a plain decimal number as a 32-bit address, which reads back
-            // the value written by WriteJson.
-            return IPAddress.Parse((string)reader.Value);
+            // The number holds the address bytes in the ToUInt32 order, which the IPAddress
+            // constructor takes back (IPAddress.Parse would read it in the reverse order).
+            return new IPAddress(uint.Parse((string)reader.Value));
         }
     }
 }
