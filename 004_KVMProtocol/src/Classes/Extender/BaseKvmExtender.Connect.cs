@@ -71,6 +71,14 @@ namespace KVM.Protocol.Classes.Extender
             }
 
             partner.AccessMode = accessMode;
+            if (MultiheadGroup != null && partner.MultiheadGroup != null)
+            {
+                // A multihead group connects to the partner's group head by head (heads of equal
+                // index), each local head sending into its own multicast groups.
+                MultiheadGroup.GetActualExtenders().OfType<BaseKvmExtender>().ToList().ForEach(head => head.EnsureMulticastGroupsExist());
+                MultiheadGroup.DoConnect(partner.MultiheadGroup);
+                return;
+            }
             PreSpecificDoConnectLogic(partner);
         }
 
@@ -278,6 +286,13 @@ namespace KVM.Protocol.Classes.Extender
         /// </summary>
         public void Disconnect(bool resetLastPartnerExtender, bool requestPartnerStatus = true)
         {
+            // A head of a multihead group of its own side takes the whole group off; the group
+            // takes each head off through SpezificDisconnectLogic.
+            if (MultiheadGroup != null && MultiheadGroup.Type == (IsRemote ? MultiheadGroup.MultiheadGroupType.Remote : MultiheadGroup.MultiheadGroupType.Local))
+            {
+                MultiheadGroup.Disconnect(resetLastPartnerExtender);
+                return;
+            }
             SpezificDisconnectLogic(resetLastPartnerExtender, requestPartnerStatus);
         }
 
