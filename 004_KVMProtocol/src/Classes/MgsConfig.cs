@@ -28,7 +28,7 @@ namespace KVM.Protocol.Classes
             // Zero means no multicast address was ever assigned. A new one is also made when
             // another group already uses the address or it is outside the service's range.
             if (mgsMulticastAddress == 0 ||                           //zero indecates no mcAddress ever assigned and a new one should be created
-                MgsMulticastService.CheckIfGroupAlreadyExists(mgsMulticastAddress) ||  //create a new address when another group already occupies the address
+                MgsMulticastService.CheckIfGroupAlreadyExists(mgsMulticastAddress, id) ||  //create a new address when another group already occupies the address
                 MgsMulticastService.AddressOutOfRange(mgsMulticastAddress))             //MgsMuticast Service defines the allowed address range of multicast addresses. When a address is outside of this range a new address needs to be generated
             {
                 this.MgsMulticastAddress = MgsMulticastService.CreateNewMgsMulticastAddress();

@@ -36,10 +36,15 @@ namespace KVM.Protocol.Classes
         public void AddMGSConfiguration(MgsConfig conf, bool updateDatabase = true)
         {
             // Configs with an empty ID are ignored. A duplicate ID keeps the first instance, and
-            // the new one is dropped silently. The updateDatabase flag is not read here.
+            // the new one is dropped silently. A config added is written to the database unless it
+            // comes from there.
             if (conf.ID != Guid.Empty)
                 if (mgsConfigs.All(c => c.ID != conf.ID))
+                {
                     mgsConfigs.Add(conf);
+                    if (updateDatabase)
+                        AddOrUpdateDatabase(conf);
+                }
         }
 
         /// <summary>
@@ -614,6 +619,35 @@ namespace KVM.Protocol.Classes
             cfg = mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
             return cfg;
         }
+        /// <summary>
+        /// Sends the extender the first configuration in which it has a monitor with USB; without
+        /// one, a multiview extender rebuilds its own setup and any other gets an empty
+        /// configuration.
+        /// </summary>
+        public void EnsureProperMgsConfigOnExtender(IMouseGlideNSwitchExtender extender)
+        {
+            if (extender != null)
+            {
+                MgsConfig validConfig = mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender == extender && v.HasUsb));
+                if (validConfig != null)
+                {
+                    extender.SendMgsConfigurationToExtender(validConfig, false);
+                }
+                else if (extender.IsMultiviewEnabled && extender is IMultiviewExtender multiview)
+                {
+                    multiview.SendCompleteMGSConfigurationForMultiview();
+                }
+                else
+                {
+                    extender.SendMgsConfigurationToExtender(new MgsConfig(), false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Compares one virtual monitor the extender reports with its configuration; true (and
+        /// the setup sent again) when they differ.
+        /// </summary>
         public bool HandleMgsSetupResponse(BaseKvmExtender extender, uint index, VirtualMonitor virtualMonitor)
         {
             bool isOutOfSync = true;
@@ -652,6 +686,11 @@ namespace KVM.Protocol.Classes
                         isOutOfSync = false;
                         break;
                     }
+                }
+                // The extender is sent its proper setup again.
+                if (isOutOfSync)
+                {
+                    EnsureProperMgsConfigOnExtender(extender as IMouseGlideNSwitchExtender);
                 }
                 return isOutOfSync;
             }

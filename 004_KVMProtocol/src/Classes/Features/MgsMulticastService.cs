@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 
@@ -13,11 +14,13 @@ namespace KVM.Protocol.Classes.Features
         private static readonly object s_lock = new object();
 
         /// <summary>
-        /// True when an MGS configuration or a video group already uses the address.
+        /// True when an MGS configuration or a video group already uses the address; the
+        /// configuration with the ID given (one being built again with its own address) does not
+        /// count.
         /// </summary>
-        public static bool CheckIfGroupAlreadyExists(uint address)
+        public static bool CheckIfGroupAlreadyExists(uint address, Guid exceptConfigId = default)
         {
-            return (KvmProtocol.MgsConfigManager?.MgsConfigurations.Any(c => c.MgsMulticastAddress == address) ?? false)
+            return (KvmProtocol.MgsConfigManager?.MgsConfigurations.Any(c => c.MgsMulticastAddress == address && c.ID != exceptConfigId) ?? false)
                 || (KvmProtocol.ExtenderManager?.GetMCGroup().Any(g => g.GetAddress() == address) ?? false);
         }
 

@@ -25,8 +25,9 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 			VirtualMonitor.Y = (UInt16)bytes.ReadUInt32();
 			VirtualMonitor.W = (UInt16)bytes.ReadUInt32();
 			VirtualMonitor.H = (UInt16)bytes.ReadUInt32();
-			VirtualMonitor.monitor_mac = bytes.ReadUInt32();
-			VirtualMonitor.usb_dst_ip = bytes.ReadUInt32();
+			// The addresses come in network order, as the set request writes them.
+			VirtualMonitor.monitor_mac = bytes.ReadUInt32Reversed();
+			VirtualMonitor.usb_dst_ip = bytes.ReadUInt32Reversed();
 			VirtualMonitor.id = (byte)bytes.ReadUInt32();
 			return bytes.RemainingBytes();
 		}
