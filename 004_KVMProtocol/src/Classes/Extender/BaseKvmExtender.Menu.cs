@@ -111,6 +111,26 @@ namespace KVM.Protocol.Classes.Extender
             }
         }
 
+        /// <summary>
+        /// The local of an entry of the device list, sending into its multicast groups (a
+        /// scalable remote shows it in a window); null for a scenario, a remote or no entry.
+        /// </summary>
+        internal BaseKvmExtender MenuWindowSource(uint page, uint index)
+        {
+            if (_menuDeviceList.Count == 0)
+            {
+                _menuDeviceList = CreateDeviceList(null);
+            }
+            Tuple<ExtenderId, string> entry = MenuEntry(_menuDeviceList, page, index);
+            BaseKvmExtender local = entry == null ? null : KvmProtocol.ExtenderManager.GetAssociatedExtender(entry.Item1);
+            if (local == null || local.IsRemote)
+            {
+                return null;
+            }
+            local.EnsureMulticastGroupsExist();
+            return local;
+        }
+
         #endregion
 
         #region Device list, select and favourites

@@ -40,16 +40,19 @@ namespace KVM.Protocol.Classes.Features
 
         /// <summary>
         /// The database Id of each monitor is left to the database on the way in, so a remapped
-        /// monitor is inserted as a new row instead of reusing the id it was loaded with.
+        /// monitor is inserted as a new row instead of reusing the id it was loaded with. The
+        /// monitor's own ID (the device's) is kept as DeviceId.
         /// </summary>
         static MapperConfiguration virtualMonitorMapperConf = new MapperConfiguration(
             cfg =>
             {
                 cfg.CreateMap<ScalableConfiguration, Database.Model.ScalableVirtualMonitorConfiguration>();
                 cfg.CreateMap<ScalableMonitor, Database.Model.ScalableMonitor>()
-                    .ForMember(x => x.Id, opt => opt.Ignore());
+                    .ForMember(x => x.Id, opt => opt.Ignore())
+                    .ForMember(x => x.DeviceId, opt => opt.MapFrom(x => x.ID));
                 cfg.CreateMap<Database.Model.ScalableVirtualMonitorConfiguration, ScalableConfiguration>();
-                cfg.CreateMap<Database.Model.ScalableMonitor, ScalableMonitor>();
+                cfg.CreateMap<Database.Model.ScalableMonitor, ScalableMonitor>()
+                    .ForMember(x => x.ID, opt => opt.MapFrom(x => x.DeviceId));
             });
 
         /// <summary>

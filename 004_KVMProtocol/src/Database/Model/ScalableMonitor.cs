@@ -27,6 +27,10 @@ namespace Database.Model
         public uint Status { get; set; }
         public uint OrigW { get; set; }
         public uint OrigH { get; set; }
+        /// <summary>
+        /// The window's ID on the device (Features.ScalableMonitor.ID; Id is the row's key).
+        /// </summary>
+        public uint DeviceId { get; set; }
         public uint MhElementNr { get; set; }
         public uint MhMaxElements { get; set; }
         public uint MhLayout { get; set; }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
 {
@@ -422,6 +423,56 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
             return true;
         }
         
+        #region VSF requests of the menu
+
+        /// <summary>
+        /// The menu chose a local of the device list for one window: the window shows the
+        /// local's video (its second video for video channel 1) and sends USB to the local; this
+        /// extender receives from that multicast group.
+        /// </summary>
+        internal override void Handle_InformRequest_VsfSelect(InformRequestVsfSelectCommand cmd, IPAddress srcIp)
+        {
+            BaseKvmExtender local = MenuWindowSource(cmd.PageNo, cmd.DeviceIndex);
+            if (local == null)
+            {
+                return;
+            }
+            bool secondVideo = cmd.VideoChannel == 1 && local.MulticastGroupVideo1 != null;
+            MulticastGroup group = secondVideo ? local.MulticastGroupVideo1 : local.MulticastGroup;
+            group.AddExtender(this);
+
+            ScalableMonitor window = cmd.ScalableMonitor;
+            window.VideoIp = (uint)group.GetAddress();
+            window.VideoPort = (ushort)(secondVideo ? UDPPort.Video1 : UDPPort.Video0);
+            window.UsbDestIp = KvmProtocol.GetAddressfromID(local.ExtenderID);
+            window.UsbDestPort = (uint)UDPPort.USBDat;
+            Task.Run(() => SendVsfSetup(window));
+        }
+
+        /// <summary>
+        /// The menu saves its windows as a scenario: they are read and stored under its index.
+        /// </summary>
+        internal override void Handle_InformRequest_VsfSaveScenario(InformRequestVsfSaveScenarioCommand cmd, IPAddress srcIp)
+        {
+            Task.Run(() => RequestVsfMonitorForScenario((int)cmd.ScenarioIndex));
+        }
+
+        /// <summary>
+        /// The menu loads a stored scenario: its windows are sent to the extender.
+        /// </summary>
+        internal override void Handle_InformRequest_VsfLoadScenario(InformRequestVsfLoadScenarioCommand cmd, IPAddress srcIp)
+        {
+            ScalableConfiguration scenario = ScalableConfigurationManager.Configurations.FirstOrDefault(x => x.Index == cmd.ScenarioIndex);
+            if (scenario == null)
+            {
+                Logger.Info(Name + ": no VSF scenario " + cmd.ScenarioIndex + " stored");
+                return;
+            }
+            Task.Run(() => scenario.ScalableMonitors.OrderBy(x => x.Index).ToList().ForEach(window => SendVsfSetup(window)));
+        }
+
+        #endregion
+
         protected override void ReadChangedSetting(string setting)
         {
             if (!string.IsNullOrEmpty(setting))
