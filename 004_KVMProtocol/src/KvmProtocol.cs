@@ -120,6 +120,15 @@ namespace KVM.Protocol
         }
 
         /// <summary>
+        /// Starts the preview manager and its listener on UDP port 53255 (UDPPort.Preview), where
+        /// the extenders send the pixels of a preview.
+        /// </summary>
+        public static void InitPreviewManager()
+        {
+            KvmProtocol.PreviewManager = new PreviewManager();
+        }
+
+        /// <summary>
         /// Versions 0 and 16 share one factory. Any other version gives null, so callers must
         /// check.
         /// </summary>

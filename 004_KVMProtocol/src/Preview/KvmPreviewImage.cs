@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Commands.Factory;
@@ -16,6 +17,8 @@ namespace KVM.Protocol.Preview
     public class KvmPreviewImage
     {
         #region Declarations
+
+        private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public const int C_PreviewImagePixelDivider = 4;
         /// <summary>
@@ -147,6 +150,19 @@ namespace KVM.Protocol.Preview
             TotalPackets = 0;
             this.IsImageComplete = false;
             IsRequestRunning = false;
+            _image_buf = new byte[BitmapWidth * BitmapHeight * 3];
+        }
+
+        /// <summary>
+        /// A copy of the pixels, BitmapWidth x BitmapHeight, 3 bytes R, G, B per pixel row by row
+        /// (stride BitmapWidth * 3), as the GUI's Rgb24 bitmap takes them.
+        /// </summary>
+        public byte[] GetImageBuffer()
+        {
+            lock (threadLock)
+            {
+                return (byte[])_image_buf.Clone();
+            }
         }
 
         /// <summary>
@@ -169,6 +185,7 @@ namespace KVM.Protocol.Preview
                 {
                     if (_currentx >= BitmapWidth)
                         break;
+                    int pos = (_currenty * BitmapWidth + _currentx) * 3;
                     switch (_encoding)
                     {
                         case ColorEncoding.YUV:
@@ -182,6 +199,9 @@ namespace KVM.Protocol.Preview
                             var green = convert.G;
                             var blue = convert.B;
 
+                            _image_buf[pos] = (byte)red;
+                            _image_buf[pos + 1] = (byte)green;
+                            _image_buf[pos + 2] = (byte)blue;
                             break;
 
                         case ColorEncoding.RGB:
@@ -189,6 +209,9 @@ namespace KVM.Protocol.Preview
                             var g = byteStream[iByt + 1];
                             var b = byteStream[iByt + 2];
 
+                            _image_buf[pos] = r;
+                            _image_buf[pos + 1] = g;
+                            _image_buf[pos + 2] = b;
                             break;
 
                         default:
@@ -215,11 +238,61 @@ namespace KVM.Protocol.Preview
         }
 
         /// <summary>
+        /// Fills the image from its first row: asks the extender for rowsPerRequest rows at a time
+        /// and waits until they have arrived (AppendBytestream), the extender stays silent too long
+        /// (400 ms for the first packet, 100 ms between packets) or ct is cancelled.
         /// rowsPerRequest: read count
         /// </summary>
         internal PreviewRequestReturnValue RequestImage(uint rowsPerRequest, CancellationToken ct, uint interpacketGap = 0)
         {
-            return default;
+            PreviewRequestReturnValue result = PreviewRequestReturnValue.Success;
+            _stopWatch = Stopwatch.StartNew();
+            lock (threadLock)
+            {
+                _currentx = 0;
+                _currenty = 0;
+                TotalPackets = 0;
+                IsImageComplete = false;
+            }
+            RequestNr = GetNextRequestNumber();
+            IsRequestRunning = true;
+            try
+            {
+                while (_currenty < BitmapHeight && result == PreviewRequestReturnValue.Success)
+                {
+                    int lastRow = Math.Min(_currenty + (int)rowsPerRequest, BitmapHeight);
+                    SendPreviewRequest(_extId, _commandFactory, RequestNr, (uint)_currenty, rowsPerRequest, interpacketGap);
+
+                    while (_currenty < lastRow)
+                    {
+                        if (ct.IsCancellationRequested)
+                        {
+                            result = PreviewRequestReturnValue.Cancelled;
+                            break;
+                        }
+                        if (HasTimedOut())
+                        {
+                            _logger.Debug("Preview of " + _extId + " timed out in row " + _currenty);
+                            result = PreviewRequestReturnValue.Timeout;
+                            break;
+                        }
+                        Thread.Sleep(5);
+                    }
+                }
+                IsImageComplete = result == PreviewRequestReturnValue.Success;
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Preview request failed", e);
+                result = PreviewRequestReturnValue.Exception;
+            }
+            finally
+            {
+                IsRequestRunning = false;
+                _stopWatch.Stop();
+                LastPreviewRequestDuration = _stopWatch.Elapsed;
+            }
+            return result;
         }
 
         private void SendPreviewRequest(ExtenderId destinationMac, ICommandFactory commandFactory, uint requestNr, uint YStartPos, uint rows, uint interpacketGap)

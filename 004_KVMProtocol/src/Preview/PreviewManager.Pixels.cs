@@ -1,3 +1,5 @@
+using System.Linq;
+using KVM.Protocol.Classes.Extender;
 using KVM.Utilities;
 
 namespace KVM.Protocol.Preview
@@ -35,6 +37,17 @@ namespace KVM.Protocol.Preview
                 image[offset + i + 2] = r;
             }
             return image;
+        }
+
+        /// <summary>
+        /// Hands the pixels of one preview packet to the extender that sent it; its preview image
+        /// (BaseKvmExtender.GetPreview) decodes them while its request runs. Packets of an unknown
+        /// sender are dropped.
+        /// </summary>
+        private void AddPixel(ExtenderId extenderId, uint packetNumber, byte[] packetData)
+        {
+            BaseKvmExtender extender = KvmProtocol.ExtenderManager?.GetAssociatedExtender(extenderId);
+            extender?.OnPreviewImageContentReceived((byte)packetNumber, packetData.ToList());
         }
     }
 }

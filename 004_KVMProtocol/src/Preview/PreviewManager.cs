@@ -49,8 +49,10 @@ namespace KVM.Protocol.Preview
 
             if (this.PreviewListener == null)
                 this.PreviewListener = new PreviewListener(UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName));
-            Task.Run(() => PreviewPackageHandler());
-            Task.Run(() => ProcessRXQueue());
+            // Both loops never end: on threads of their own, so they do not hold up the pool the
+            // listener's receive callbacks run on.
+            Task.Factory.StartNew(() => PreviewPackageHandler(), TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(() => ProcessRXQueue(), TaskCreationOptions.LongRunning);
         }
 
         private uint extenderVideoWidth { get; set; }
@@ -76,6 +78,7 @@ namespace KVM.Protocol.Preview
                     if (_previewQueue.TryTake(out tup))
                     {
                         ExtenderId ex = KvmProtocol.GetExtenderIdfromIP(tup.Item1);
+                        AddPixel(ex, tup.Item4, tup.Item5);
                       
                         if (ex != 0 && previewImages.ContainsKey(ex) && previewImagesResolution.ContainsKey(ex)
                             && tup.Item4 < ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / 160))

@@ -243,7 +243,8 @@ namespace KVM.Protocol.Classes.Extender
         public bool IsPreviewRequestRunning => PreviewImage?.IsRequestRunning ?? false;
 
         /// <summary>
-        /// Requests a preview image of PreviewWidth x PreviewHeight in the background.
+        /// Requests a preview image of PreviewWidth x PreviewHeight in the background (MX extenders
+        /// send it in YUV, the others in RGB); PreviewImageContentChanged tells when it is complete.
         /// </summary>
         public void GetPreview()
         {
@@ -253,16 +254,20 @@ namespace KVM.Protocol.Classes.Extender
             }
             if (PreviewImage == null || PreviewImage.BitmapWidth != PreviewWidth || PreviewImage.BitmapHeight != PreviewHeight)
             {
-                PreviewImage = new KvmPreviewImage(PreviewWidth, PreviewHeight, ColorEncoding.YUV, ExtenderID, CommandFactory);
+                PreviewImage = new KvmPreviewImage(PreviewWidth, PreviewHeight, IsMx ? ColorEncoding.YUV : ColorEncoding.RGB, ExtenderID, CommandFactory);
             }
             _previewCancellation = new CancellationTokenSource();
             CancellationToken token = _previewCancellation.Token;
             KvmPreviewImage image = PreviewImage;
-            Task.Run(() =>
+            // The request waits for the rows on a thread of its own, not on one of the pool's,
+            // which the pixel packets come in on.
+            Task.Factory.StartNew(() =>
             {
-                image.RequestImage(PreviewHeight, token);
-                PreviewImageContentChanged?.Invoke(this, new PreviewImageContentChangedEventArgs(image));
-            });
+                if (image.RequestImage(PreviewHeight, token) == KvmPreviewImage.PreviewRequestReturnValue.Success)
+                {
+                    PreviewImageContentChanged?.Invoke(this, new PreviewImageContentChangedEventArgs(image));
+                }
+            }, TaskCreationOptions.LongRunning);
         }
 
         public bool CancelGetPreview()
@@ -280,7 +285,13 @@ namespace KVM.Protocol.Classes.Extender
         /// </summary>
         public void OnPreviewImageContentReceived(byte packetNumber, List<byte> packetPayload)
         {
-            PreviewImage?.AppendBytestream(packetPayload);
+            KvmPreviewImage image = PreviewImage;
+            if (image == null)
+            {
+                return;
+            }
+            image.AppendBytestream(packetPayload);
+            image.LastPacketNumber = packetNumber;
         }
 
         #endregion
