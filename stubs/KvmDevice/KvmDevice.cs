@@ -152,6 +152,8 @@ namespace KVM.Stubs
 			{
 				foreach (var reply in Replies(extender, cmd, sub, payload))
 					Send(extender, from, packetId, reply.Key, reply.Value);
+				if (cmd == GetRequest && sub == 4)
+					PreviewPicture.SendRows(extender, payload, from, Report);
 			}
 			catch (Exception e)
 			{
@@ -228,6 +230,9 @@ namespace KVM.Stubs
 					break;
 				case LegacyCmd << 16 | DoRebootCmd:
 					extender.Reboot(RebootTime);
+					break;
+				case GetRequest << 16 | 4:
+					replies.Add(new KeyValuePair<ushort, ByteStream>(12, PreviewPicture.Reply(payload)));
 					break;
 				// Later issues: preview, EDID, MGS/MVC/VSF setup and the update protocols.
 			}
