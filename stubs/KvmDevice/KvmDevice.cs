@@ -234,7 +234,7 @@ namespace KVM.Stubs
 				case GetRequest << 16 | 4:
 					replies.Add(new KeyValuePair<ushort, ByteStream>(12, PreviewPicture.Reply(payload)));
 					break;
-				// Later issues: preview, EDID, MGS/MVC/VSF setup and the update protocols.
+				// Later issues: EDID, MGS/MVC/VSF setup and the update protocols.
 			}
 			return replies;
 		}
