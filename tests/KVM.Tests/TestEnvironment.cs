@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Xunit;
 
 // The program keeps static state (settings, the extender manager, the UDP transport), so the tests
@@ -24,6 +25,9 @@ namespace KVM.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
+            // On Linux socket callbacks (the preview listener's) run on the worker pool, where the test
+            // host and the program's endless loops hold threads; Windows has completion-port threads.
+            ThreadPool.SetMinThreads(16, 16);
         }
     }
 }

@@ -36,6 +36,7 @@ namespace KVM.Tests.Protocol
             KvmProtocol.Init(Manager);
             KvmProtocol.SetLocalizationProvider(null);
             KvmProtocol.InitUDPWraper();
+            KvmProtocol.InitPreviewManager();
         }
     }
 
