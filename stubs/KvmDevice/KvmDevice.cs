@@ -15,7 +15,7 @@ namespace KVM.Stubs
 	/// Plays extenders on loopback UDP: one socket per extender at 127.0.0.N:50000 and one at
 	/// 127.255.255.255:50000 that hears the manager's broadcast and lets every extender answer it.
 	/// </summary>
-	public sealed class KvmDevice : IDisposable
+	public sealed partial class KvmDevice : IDisposable
 	{
 		public const int Port = 50000;
 		public static readonly IPAddress BroadcastAddress = IPAddress.Parse("127.255.255.255");
@@ -150,6 +150,8 @@ namespace KVM.Stubs
 				return;
 			try
 			{
+				if (AnswerUpdate(extender, cmd, sub, payload, from, packetId))
+					return;
 				foreach (var reply in Replies(extender, cmd, sub, payload))
 					Send(extender, from, packetId, reply.Key, reply.Value);
 			}
@@ -357,7 +359,7 @@ namespace KVM.Stubs
 		/// <summary>
 		/// Reply = [u32 0x10][u16 packetId][u16 size][u64 id][u16 RESPONSE][u16 SUB][payload padded to 4].
 		/// </summary>
-		private void Send(PlayedExtender extender, IPEndPoint to, ushort packetId, ushort sub, ByteStream payload)
+		private void Send(PlayedExtender extender, IPEndPoint to, ushort packetId, ushort sub, ByteStream payload, ushort cmd = Response)
 		{
 			if (!IPAddress.IsLoopback(to.Address))
 			{
@@ -372,7 +374,7 @@ namespace KVM.Stubs
 			packet.WriteUInt16(packetId);
 			packet.WriteUInt16((ushort)(5 + body.Count / 4));
 			packet.WriteUInt64(extender.Id);
-			packet.WriteUInt16(Response);
+			packet.WriteUInt16(cmd);
 			packet.WriteUInt16(sub);
 			packet.WriteBytes(body);
 			Socket socket;
@@ -381,7 +383,7 @@ namespace KVM.Stubs
 			try
 			{
 				socket?.SendTo(packet.GetBytes().ToArray(), to);
-				Report($"{extender.Address} -> {to} RESPONSE {sub} id {packetId}");
+				Report($"{extender.Address} -> {to} {CommandName(cmd)} {sub} id {packetId}");
 			}
 			catch (Exception) when (_disposed)
 			{

@@ -24,7 +24,7 @@ namespace KVM.Stubs
 	/// <summary>
 	/// One extender the device plays: 127.0.0.N at UDP port 50000, id 02:00:00:00:00:NN.
 	/// </summary>
-	public sealed class PlayedExtender
+	public sealed partial class PlayedExtender
 	{
 		/// <summary>
 		/// FlexLine products in the order of KVM.Protocol.ProductType from SmartFlex on; the index is

@@ -310,7 +310,7 @@ namespace KVM.Protocol.Update
                                 {
                                     if (((KvmFlexUpdate)_update).Version[i] != '.')
                                     {
-                                        ver[verCounter] += ((KvmFlexUpdate)_update).Version[i];
+                                        ver[verCounter] += (char)((KvmFlexUpdate)_update).Version[i];
                                     }
                                     else
                                         verCounter++;
@@ -793,10 +793,9 @@ namespace KVM.Protocol.Update
 
             clearBuffer(sectorBuffer);
 
-            // The loop stays inside one sector. It always runs the first block at the sector
-            // start, and it stops when the offset reaches the next 64 KiB boundary or the end of
-            // the data (shifted by offset).
-            for (uint dataoffset = sector; (dataoffset == sector || dataoffset % c_SectorSize != 0) && dataoffset < _updateData.Count + offset; )
+            // The loop stays inside the 64 KiB from the sector start, as CheckAndRepairAll hashes
+            // it, and it stops there or at the end of the data (shifted by offset).
+            for (uint dataoffset = sector; dataoffset < sector + c_SectorSize && dataoffset < _updateData.Count + offset; )
             {
 
                 var dataForNextBlock = _updateData
@@ -811,9 +810,9 @@ namespace KVM.Protocol.Update
                 {
                     sendBuffer[bufferPos] = b;
 
-                    // The offset within the sector is dataoffset % 0x10000, so the copy that gets
+                    // The offset within the sector is dataoffset - sector, so the copy that gets
                     // hashed lines up with where the block lands in flash.
-                    sectorBuffer[(dataoffset % c_SectorSize) + bufferPos] = b;
+                    sectorBuffer[(dataoffset - sector) + bufferPos] = b;
                     bufferPos++;
                 }
 
