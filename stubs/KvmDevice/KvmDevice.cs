@@ -151,6 +151,8 @@ namespace KVM.Stubs
 				return;
 			try
 			{
+				if (AnswerUpdate(extender, cmd, sub, payload, from, packetId))
+					return;
 				foreach (var reply in Replies(extender, cmd, sub, payload))
 					Send(extender, from, packetId, reply.Key, reply.Value);
 				if (cmd == GetRequest && sub == 4)
