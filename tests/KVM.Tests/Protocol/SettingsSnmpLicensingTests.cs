@@ -54,6 +54,10 @@ namespace KVM.Tests.Protocol
         [Fact]
         public void WithoutLicenceKeysEveryFeatureIsOff()
         {
+            // As at the program's start: the endpoint count only grows, and the manager may have
+            // raised it already in this test run.
+            typeof(Licensing).GetProperty(nameof(Licensing.AllowedEndpoints)).SetValue(null, 0U);
+
             Licensing.InitLicensing("", "", "", "", "", "", "");
 
             Assert.False(Licensing.RedundantSWMEnabled);
