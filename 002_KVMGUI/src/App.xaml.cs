@@ -69,6 +69,7 @@ namespace KVM.GUI
 			KvmProtocol.Init(_extenderManager);
 			KvmProtocol.SetLocalizationProvider(new KvmLocalizationProvider());
 			KvmProtocol.InitUDPWraper();
+			KvmProtocol.InitPreviewManager();
 			_extenderManager.LoadExtendersFromFile();
 			UserRole.LoadUserRoles(GlobalSettings.BaseFolderPath, "userroles.xml");
 			User.LoadUsersAndGroups();

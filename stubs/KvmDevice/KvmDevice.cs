@@ -151,8 +151,12 @@ namespace KVM.Stubs
 				return;
 			try
 			{
+				if (AnswerUpdate(extender, cmd, sub, payload, from, packetId))
+					return;
 				foreach (var reply in Replies(extender, cmd, sub, payload))
 					Send(extender, from, packetId, reply.Key, reply.Value);
+				if (cmd == GetRequest && sub == 4)
+					PreviewPicture.SendRows(extender, payload, from, Report);
 			}
 			catch (Exception e)
 			{
@@ -239,6 +243,9 @@ namespace KVM.Stubs
 				case LegacyCmd << 16 | DoRebootCmd:
 					extender.Reboot(RebootTime);
 					break;
+				case GetRequest << 16 | 4:
+					replies.Add(new KeyValuePair<ushort, ByteStream>(12, PreviewPicture.Reply(payload)));
+					break;
 				case SetRequest << 16 | MvcSetup: // MVC, MGS and VSF setups: Setups.cs
 				case SetRequest << 16 | MgsSetup:
 				case SetRequest << 16 | VsfSetup:
@@ -248,7 +255,7 @@ namespace KVM.Stubs
 				case GetRequest << 16 | VsfGet:
 					SetupReplies(extender, cmd, sub, payload, replies);
 					break;
-				// Later issues: preview, EDID and the update protocols.
+				// Later issues: EDID.
 			}
 			return replies;
 		}
