@@ -6,6 +6,7 @@ using System.Windows;
 using Database;
 using KVM.GUI.Localization;
 using KVM.Protocol;
+using KVM.Protocol.Classes;
 using KVM.Protocol.PermissionSystem;
 using log4net;
 using log4net.Config;
@@ -73,6 +74,9 @@ namespace KVM.GUI
 			_extenderManager.LoadExtendersFromFile();
 			UserRole.LoadUserRoles(GlobalSettings.BaseFolderPath, "userroles.xml");
 			User.LoadUsersAndGroups();
+			ExtenderGroup.LoadExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
+			MultiheadGroup.LoadAllFromDatabase();
+			KvmProtocol.MgsConfigManager.LoadAllFromDatabase();
 
 			_host = HostedServices.Start();
 		}
@@ -83,6 +87,7 @@ namespace KVM.GUI
 		protected override void OnExit(ExitEventArgs e)
 		{
 			_extenderManager?.SaveExtendersToFile();
+			ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
 			GlobalSettings.Save();
 			_host?.StopAsync().Wait();
 			_host?.Dispose();
