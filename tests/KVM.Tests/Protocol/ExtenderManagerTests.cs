@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Classes.Extender.FlexLine;
@@ -160,6 +161,28 @@ namespace KVM.Tests.Protocol
 
             ext.SendNotifyLedCommand(false);
             Assert.True(WaitFor(() => !played.LedOn, Wait));
+        }
+
+        /// <summary>The settings page's communication test: answered/sent status requests.</summary>
+        [Fact]
+        public void TheComTestCountsTheStatusRequestsTheExtenderAnswersUntilStopped()
+        {
+            using var device = new KvmDevice();
+            PlayedExtender played = device.Add(new PlayedExtender(33, ExtenderFamily.Mc, false));
+            BaseKvmExtender ext = Discover(device)[0];
+            int Answered() => int.Parse(ext.ComTestResult.Split('/')[0]);
+            int Sent() => int.Parse(ext.ComTestResult.Split('/')[1]);
+
+            ext.RunComTest();
+            Assert.True(WaitFor(() => ext.ComTestResult.Length > 0 && Answered() >= 5, Wait));
+            played.Silent = true;
+            Assert.True(WaitFor(() => Sent() - Answered() >= 3, Wait));
+            ext.StopComTest = true;
+            Thread.Sleep(300);
+            string stopped = ext.ComTestResult;
+            Thread.Sleep(300);
+
+            Assert.Equal(stopped, ext.ComTestResult);
         }
 
         [Fact]

@@ -863,5 +863,52 @@ namespace KVM.Protocol.Classes.Extender
         }
 
         #endregion
+
+        #region Communication test
+
+        private const int C_COM_TEST_INTERVAL = 100;
+        private volatile bool _stopComTest;
+        private string _comTestResult = string.Empty;
+
+        /// <summary>
+        /// Asks the extender for its status every 100 ms in the background, until StopComTest is
+        /// set, and counts the requests it answers in time ("answered/sent" in ComTestResult).
+        /// </summary>
+        public void RunComTest()
+        {
+            _stopComTest = false;
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                int sent = 0;
+                int answered = 0;
+                while (!_stopComTest)
+                {
+                    DateTime? lastReply = LastPingReceived;
+                    RequestStatus();
+                    sent++;
+                    Thread.Sleep(C_COM_TEST_INTERVAL);
+                    if (LastPingReceived != lastReply)
+                    {
+                        answered++;
+                    }
+                    ComTestResult = answered + "/" + sent;
+                }
+            });
+        }
+
+        [XmlIgnore]
+        public bool StopComTest
+        {
+            set => _stopComTest = value;
+        }
+
+        [XmlIgnore]
+        public string ComTestResult
+        {
+            get => _comTestResult;
+            private set => SetProperty(ref _comTestResult, value);
+        }
+
+        #endregion
     }
 }
