@@ -144,7 +144,7 @@ namespace KVM.GUI.Classes {
 		/// Returns a fresh collection each call, so callers do not see later changes to
 		/// AllExtenderViewModels.
 		/// </summary>
-		public virtual KvmObservableCollection<LocalExtenderViewModel> GetLocalExtenderModels(bool hideInactive, bool groupByMultiheadGroup, Func<ExtenderViewModelBase, bool> filterExpression = null) {
+		public virtual KvmObservableCollection<LocalExtenderViewModel> GetLocalExtenderModels(bool hideInactive = false, bool groupByMultiheadGroup = false, Func<ExtenderViewModelBase, bool> filterExpression = null) {
 			var localExtenders = AllExtenderViewModels.OfType<LocalExtenderViewModel>().ToList();
 
 			if (hideInactive)
@@ -153,7 +153,7 @@ namespace KVM.GUI.Classes {
 			// Non-master members of a local multihead group are left out of the list and added to
 			// the master's slave list instead, so each group shows as one entry.
 			if (groupByMultiheadGroup) {
-				var mhgs = MultiheadGroup.GetAllMultiHeadGroups().Where(mhg => mhg.Type == MultiheadGroup.MultiheadGroupType.LocalMultihead);
+				var mhgs = MultiheadGroup.GetAllMultiHeadGroups().Where(mhg => mhg.Type == MultiheadGroup.MultiheadGroupType.Local);
 				foreach (var mhg in mhgs) {
 					foreach (var mhExt in mhg.Extenders) {
 						var mhModel = localExtenders.FirstOrDefault(m => m.BaseKvmExtender == mhExt);
@@ -179,14 +179,14 @@ namespace KVM.GUI.Classes {
 		/// Same steps as GetLocalExtenderModels, but for remote extenders and remote multihead
 		/// groups.
 		/// </summary>
-		public virtual KvmObservableCollection<RemoteExtenderViewModel> GetRemoteExtenderModels(bool hideInactive, bool groupByMultiheadGroup, Func<ExtenderViewModelBase, bool> filterExpression = null) {
+		public virtual KvmObservableCollection<RemoteExtenderViewModel> GetRemoteExtenderModels(bool hideInactive = false, bool groupByMultiheadGroup = false, Func<ExtenderViewModelBase, bool> filterExpression = null) {
 			var remoteExtenders = AllExtenderViewModels.OfType<RemoteExtenderViewModel>().ToList();
 
 			if (hideInactive)
 				remoteExtenders = remoteExtenders.Where(ext => ext.BaseKvmExtender.Active).ToList();
 
 			if (groupByMultiheadGroup) {
-				var mhgs = MultiheadGroup.GetAllMultiHeadGroups().Where(mhg => mhg.Type == MultiheadGroup.MultiheadGroupType.RemoteMultihead);
+				var mhgs = MultiheadGroup.GetAllMultiHeadGroups().Where(mhg => mhg.Type == MultiheadGroup.MultiheadGroupType.Remote);
 				foreach (var mhg in mhgs) {
 					foreach (var mhExt in mhg.Extenders) {
 						var mhModel = remoteExtenders.FirstOrDefault(m => m.BaseKvmExtender == mhExt);

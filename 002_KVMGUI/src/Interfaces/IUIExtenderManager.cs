@@ -21,8 +21,8 @@ namespace KVM.GUI.Interfaces {
 		/// Both getters return new collections; hideInactive drops inactive extenders and
 		/// groupByMultiheadGroup hides non-master multihead members.
 		/// </summary>
-		KvmObservableCollection<LocalExtenderViewModel> GetLocalExtenderModels(bool hideInactive, bool groupByMultiheadGroup, Func<ExtenderViewModelBase, bool> filterExpression = null);
-		KvmObservableCollection<RemoteExtenderViewModel> GetRemoteExtenderModels(bool hideInactive, bool groupByMultiheadGroup, Func<ExtenderViewModelBase, bool> filterExpression = null);
+		KvmObservableCollection<LocalExtenderViewModel> GetLocalExtenderModels(bool hideInactive = false, bool groupByMultiheadGroup = false, Func<ExtenderViewModelBase, bool> filterExpression = null);
+		KvmObservableCollection<RemoteExtenderViewModel> GetRemoteExtenderModels(bool hideInactive = false, bool groupByMultiheadGroup = false, Func<ExtenderViewModelBase, bool> filterExpression = null);
 
 		void Remove(ExtenderViewModelBase extenderViewModelBase);
 	}

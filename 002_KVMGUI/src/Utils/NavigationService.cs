@@ -59,6 +59,16 @@ namespace KVM.GUI.Utils {
             }
         }
 
+        internal static void ShowSelectExtenderListWindow(string title, SelectExtenderListViewModel viewModel) {
+            var window = new MetroWindow() {
+                SizeToContent = SizeToContent.WidthAndHeight,
+                ResizeMode = ResizeMode.CanResizeWithGrip,
+                Title = title,
+                Content = new SelectExtenderListControl(viewModel)
+            };
+            window.ShowDialog();
+        }
+
         internal static void Navigate(KvmViewModelBase from, KvmViewModelBase to) {
             if (to == null) {
                 _logger.Warn("Unable to navigate to view because it is NULL!");
@@ -136,7 +146,11 @@ namespace KVM.GUI.Utils {
             window.Show();
         }
 
-        internal static bool OpenDialogWindow(KvmViewModelBase vm, bool fullscreen = false, bool allowResize = false, double width = 0, double height = 0) {
+        /// <summary>
+        /// The window hands showOkButton and showCancelButton to the dialog's view as its resources
+        /// "ShowOkButton" and "ShowCancelButton".
+        /// </summary>
+        internal static bool OpenDialogWindow(KvmViewModelBase vm, bool fullscreen = false, bool allowResize = false, double width = 0, double height = 0, bool showOkButton = true, bool showCancelButton = true) {
             if (vm == null) {
                 return false;
             }
@@ -151,6 +165,8 @@ namespace KVM.GUI.Utils {
                 Height = height,
                 Title = vm.VmName
             };
+            window.Resources["ShowOkButton"] = showOkButton;
+            window.Resources["ShowCancelButton"] = showCancelButton;
 
             return window.ShowDialog().GetValueOrDefault(false);
         }

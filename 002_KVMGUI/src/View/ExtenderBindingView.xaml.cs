@@ -1,13 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
-using KVM.GUI.Constants;
 
 namespace KVM.GUI.View
 {
     /// <summary>
     /// Interaction logic for ExtenderBindingView.xaml
     /// </summary>
-    public partial class ExtenderBindingView : Controls.ChangeTrackingBaseUserControl
+    public partial class ExtenderBindingView : KVM.GUI.Controls.ChangeTrackingBaseUserControl
     {
         /// <summary>
         /// Code-behind only loads the XAML; change tracking and saving are inherited from

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using KVM.GUI.Constants;
 
 namespace KVM.GUI.View
 {

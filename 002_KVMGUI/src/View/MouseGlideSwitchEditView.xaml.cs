@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using KVM.GUI.Constants;
 using KVM.GUI.ViewModel;
 using System.Threading;
 using KVM.GUI.Utils;
@@ -15,7 +14,7 @@ namespace KVM.GUI.View
     /// <summary>
     /// Interaction logic for MouseGlideSwitchEditView.xaml
     /// </summary>
-    public partial class MouseGlideSwitchEditView : Controls.ChangeTrackingBaseUserControl
+    public partial class MouseGlideSwitchEditView : KVM.GUI.Controls.ChangeTrackingBaseUserControl
     {
         /// <summary>
         /// Snap distances and minimum size are in canvas units, the same units as the monitor

@@ -238,7 +238,7 @@ namespace KVM.GUI.ViewModel
             }),
             new SidebarGroup(Strings.SidebarUsers, new List<SidebarPage> {
                 new SidebarPage(ServiceLocator.Current.GetInstance<UserSettingsViewModel>()),
-                new SidebarPage(ServiceLocator.Current.GetInstance<User.UserRolesViewModel>()),
+                new SidebarPage(ServiceLocator.Current.GetInstance<Users.UserRolesViewModel>()),
                 new SidebarPage(ServiceLocator.Current.GetInstance<UserExtenderBindingViewModel>()),
             }),
             new SidebarGroup(Strings.SidebarFeatures, new List<SidebarPage> {

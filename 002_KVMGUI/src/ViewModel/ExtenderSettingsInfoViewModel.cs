@@ -12,22 +12,17 @@ using System.Windows.Media.Imaging;
 using KVM.GUI.Enumerations;
 using KVM.GUI.Localization;
 using KVM.GUI.Model;
-using KVM.GUI.Resources;
 using KVM.GUI.Utils;
 using KVM.GUI.ViewModel.ExtenderSettingsInfoView.SettingsVisibility;
 using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Classes.Extender.FlexLine;
-using KVM.Protocol.Classes.Extender.MC;
+using KVM.Protocol.Classes.Extender.MC_Scalable;
+using KVM.Protocol.Classes.Extender.MC_Scalable.MC;
 using KVM.Protocol.Classes.Extender.MX;
 using KVM.Protocol.Classes.Extender.UVX;
-using KVM.Protocol.Classes.Scanner;
 using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
-using KVM.Protocol.Receivers;
-using KVM.Protocol.Sender;
-using KVM.Protocol.Sender.Extender;
-using KVM.Protocol.Sender.Scanner;
 using KVM.Utilities.Extensions;
 using log4net;
 using MahApps.Metro.Controls;
@@ -375,7 +370,7 @@ namespace KVM.GUI.ViewModel
                 else
                 {
                     // unknown product
-                    return ProductType.Unknown.GetLocalizedEnumValueDisplayName(typeof (Strings));
+                    return ProductType.UNKNOWN.GetLocalizedEnumValueDisplayName(typeof (Strings));
                 }
             }
         }
@@ -508,27 +503,27 @@ namespace KVM.GUI.ViewModel
                 DisplayState? displayState = _extender?.Register_DisplayState;
                 if (displayState != null)
                 {
-                    if (displayState == DisplayState.NoVideoDetected)
+                    if (displayState == DisplayState.NONE)
                     {
                         return Strings.VideoNoVideoFromPc;
                     }
-                    // Several native, converted and RTC states, local or remote, all collapse into
-                    // a single label. Only VGA versus DVI is told apart.
-                    if (displayState == DisplayState.NativeVideoFromRemoteExtender
-                        || displayState == DisplayState.NativeRtcTXVideoFromRemoteExtender
-                        || displayState == DisplayState.ConvertedVGAVideoFromRemoteExtender
-                        || displayState == DisplayState.ConvertedVGARtcTXVideoFromRemoteExtender
-                        || displayState == DisplayState.NativeVideoFromLocalExtender)
+                    // The VGA states and the DVI states each collapse into a single label. Only VGA
+                    // versus DVI is told apart.
+                    if (displayState == DisplayState.VGA
+                        || displayState == DisplayState.VGA_NOTIFY_ON
+                        || displayState == DisplayState.VGA_NOTIFY_OFF
+                        || displayState == DisplayState.VGA_INI_CHIP
+                        || displayState == DisplayState.VGA_CHECK)
                     {
-                        return DisplayState.NativeVideoFromRemoteExtender.GetLocalizedEnumValueDisplayName(typeof(Strings));
+                        return DisplayState.VGA.GetLocalizedEnumValueDisplayName(typeof(Strings));
                     }
-                    if (displayState == DisplayState.NativeDviVideoFromRemoteExtender
-                        || displayState == DisplayState.NativeDviRtcTXVideoFromRemoteExtender
-                        || displayState == DisplayState.ConvertedDVIVideoFromRemoteExtender
-                        || displayState == DisplayState.ConvertedDVIRtcTXVideoFromRemoteExtender
-                        || displayState == DisplayState.NativeDviVideoFromLocalExtender)
+                    if (displayState == DisplayState.DVI
+                        || displayState == DisplayState.DVI_NOTIFY_ON
+                        || displayState == DisplayState.DVI_NOTIFY_OFF
+                        || displayState == DisplayState.DVI_INI_CHIP
+                        || displayState == DisplayState.DVI_CHECK)
                     {
-                        return DisplayState.NativeDviVideoFromRemoteExtender.GetLocalizedEnumValueDisplayName(typeof(Strings));
+                        return DisplayState.DVI.GetLocalizedEnumValueDisplayName(typeof(Strings));
                     }
                 }
 

@@ -4,9 +4,7 @@ using GalaSoft.MvvmLight.Ioc;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
 using KVM.Protocol;
-using KVM.Protocol.Classes.Factory;
 using KVM.Protocol.Classes.Features;
-using KVM.Protocol.Enums;
 using KVM.Utilities;
 using CommonServiceLocator;
 

@@ -5,6 +5,8 @@ using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
+using KVM.Protocol;
+using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Features;
 using KVM.Protocol.Classes.Extender;
 
@@ -23,7 +25,7 @@ namespace KVM.GUI.ViewModel
         #region Fields
         private List<IMouseGlideNSwitchExtender> _deletedExtenders;
         private string _name;
-        private MGSConfiguration _conf;
+        private MgsConfig _conf;
         #endregion
 
         #region Properties
@@ -65,7 +67,7 @@ namespace KVM.GUI.ViewModel
         /// Ctor to edit an existing configuration
         /// </summary>
         /// <param name="conf"></param>
-        public MouseGlideSwitchEditViewModel(MGSConfiguration conf)
+        public MouseGlideSwitchEditViewModel(MgsConfig conf)
         {
             // Save configuration for later deletion of extenders
             _conf = conf;
@@ -96,7 +98,7 @@ namespace KVM.GUI.ViewModel
             if (vmon == null)
                 return;
             // Check if there are more configurations besides this one, since usb can't be resized if in another configuration
-            bool moreConfigurations = MGSConfiguration.AllMGSConfigurations.Where(conf => conf != _conf).Any(
+            bool moreConfigurations = KvmProtocol.MgsConfigManager.MgsConfigurations.Where(conf => conf != _conf).Any(
                 conf => conf.ConfiguredVirtualMonitors.Any(_vmon => _vmon.Extender == vmon.Extender));
 
             // The third argument allows resizing only when no other configuration uses this
@@ -181,11 +183,11 @@ namespace KVM.GUI.ViewModel
         /// Gets the configuration saved in this viewmodel
         /// </summary>
         /// <returns></returns>
-        public MGSConfiguration GetMGSConfigurationFromViewModel()
+        public MgsConfig GetMGSConfigurationFromViewModel()
         {
             // An existing configuration keeps its ID, so saving updates it instead of creating
             // another.
-            MGSConfiguration result = _conf == null ? new MGSConfiguration(Name) : new MGSConfiguration(_conf.ID, Name);
+            MgsConfig result = _conf == null ? new MgsConfig(Name) : new MgsConfig(_conf.ID, Name, _conf.MgsMulticastAddress);
             result.ConfiguredVirtualMonitors.Clear();
             foreach (var vmon in VirtualMonitorViewModels)
             {

@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
 using KVM.Protocol;
+using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Features;
 using System.Collections.ObjectModel;
 
@@ -9,11 +10,11 @@ namespace KVM.GUI.ViewModel
 {
     /// <summary>
     /// Sidebar page listing glide-and-switch setups; each command opens an edit dialog or asks for
-    /// confirmation and then writes all setups to mouseglideswitch.xml.
+    /// confirmation, and the MGS manager keeps the setups in the database.
     /// </summary>
     internal class MouseGlideSwitchViewModel : KvmViewModelBase
     {
-        private MGSConfiguration _selectedmgsconfiguration;
+        private MgsConfig _selectedmgsconfiguration;
 
         public override string VmName
         {
@@ -29,15 +30,15 @@ namespace KVM.GUI.ViewModel
         /// A fresh copy of the global list, so raising MGSConfigurations is needed after any add,
         /// update or delete.
         /// </summary>
-        public ObservableCollection<MGSConfiguration> MGSConfigurations
+        public ObservableCollection<MgsConfig> MGSConfigurations
         {
             get
             {
-                return new ObservableCollection<MGSConfiguration>(MGSConfiguration.AllMGSConfigurations);
+                return new ObservableCollection<MgsConfig>(KvmProtocol.MgsConfigManager.MgsConfigurations);
             }
         }
 
-        public MGSConfiguration SelectedMGSConfiguration
+        public MgsConfig SelectedMGSConfiguration
         {
             get
             {
@@ -64,11 +65,12 @@ namespace KVM.GUI.ViewModel
                         // The dialog is 1600 by 800; the setup is added only when it returns true.
                         if (NavigationService.OpenDialogWindow(mvm, false, true, 1600, 800))
                         {
-                            MGSConfiguration.AddMGSConfiguration(mvm.GetMGSConfigurationFromViewModel());
+                            MgsConfig conf = mvm.GetMGSConfigurationFromViewModel();
+                            KvmProtocol.MgsConfigManager.AddMGSConfiguration(conf);
+                            // A new setup is sent to its extenders.
+                            KvmProtocol.MgsConfigManager.UpdateMGSConfiguration(conf, true, true);
                             RaisePropertyChanged("MGSConfigurations");
                         }
-                        // The file is saved even when the dialog was cancelled.
-                        MGSConfiguration.SaveAllMGSConfigurations(GlobalSettings.BaseFolderPath, "mouseglideswitch.xml");
                     }
                 );
             }
@@ -84,17 +86,16 @@ namespace KVM.GUI.ViewModel
                         MouseGlideSwitchEditViewModel mvm = new MouseGlideSwitchEditViewModel(_selectedmgsconfiguration);
                         if (NavigationService.OpenDialogWindow(mvm, false, true, 1600, 800))
                         {
-                            MGSConfiguration.UpdateMGSConfiguration(mvm.GetMGSConfigurationFromViewModel(), true, false);
+                            KvmProtocol.MgsConfigManager.UpdateMGSConfiguration(mvm.GetMGSConfigurationFromViewModel(), true, false);
                             // Extenders dropped from the setup in the dialog still carry its
                             // settings, so each is cleaned after the update.
                             foreach (IMouseGlideNSwitchExtender removed in mvm.DeletedExtenders)
                             {
                                 // The ext. was removed from the MGSCFG, so ensure it is not part of the ext. settings anymore
-                                MGSConfiguration.EnsureProperMgsConfigOnExtender(removed);
+                                removed.SendMgsConfigurationToExtender(new MgsConfig(), false);
                             }
                             RaisePropertyChanged("MGSConfigurations");
                         }
-                        MGSConfiguration.SaveAllMGSConfigurations(GlobalSettings.BaseFolderPath, "mouseglideswitch.xml");
                     },
                     () =>
                     {
@@ -115,10 +116,9 @@ namespace KVM.GUI.ViewModel
                         // name.
                         if (NavigationService.ShowMessageBox(Strings.MGSDeleteConfirmationMessage + SelectedMGSConfiguration.Name, Strings.MGSDelConfig, KvmMessageBoxButtons.YesNo) == KvmMessageBoxResult.Yes)
                         {
-                            MGSConfiguration.DeleteMGSConfiguration(_selectedmgsconfiguration, true);
+                            KvmProtocol.MgsConfigManager.DeleteMGSConfiguration(_selectedmgsconfiguration, true);
                             RaisePropertyChanged("MGSConfigurations");
                         }
-                        MGSConfiguration.SaveAllMGSConfigurations(GlobalSettings.BaseFolderPath, "mouseglideswitch.xml");
                     },
                     () =>
                     {

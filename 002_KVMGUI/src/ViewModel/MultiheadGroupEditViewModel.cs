@@ -6,7 +6,7 @@ using KVM.GUI.Model;
 using KVM.GUI.Utils;
 using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
-using KVM.Protocol.Classes.MultiheadGroup;
+using static KVM.Protocol.Classes.MultiheadGroup;
 using KVM.Utilities.Extensions;
 using System;
 using System.Collections;

@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Command;
 using KVM.GUI.Localization;
-using KVM.GUI.Utils.Logging;
-using KVM.GUI.ViewModel.Enums;
 using KVM.Protocol.Classes.Extender;
 
 namespace KVM.GUI.ViewModel

@@ -184,20 +184,25 @@ namespace KVM.GUI.ViewModel
                 if (global::System.Windows.Application.Current != null)
                     switch (upd.Target)
                     {
-                        case BaseKvmUpdate.UpdateTarget.UvxUpdate:
+                        case BaseKvmUpdate.UpdateTarget.UVX:
                             // The collections are bound to the view, so additions are queued to
                             // the UI thread rather than made from this background thread.
                             Application.Current.Dispatcher.BeginInvoke((Action) (() => UvxUpdates.Add(upd)));
                             break;
-                        case BaseKvmUpdate.UpdateTarget.FlexUpdate:
+                        case BaseKvmUpdate.UpdateTarget.Flex:
                             Application.Current.Dispatcher.BeginInvoke((Action)(() => FlexUpdates.Add(upd)));
                             break;
-                        // Both MVX targets, ARM and CPLD, share one list and one selection.
-                        case BaseKvmUpdate.UpdateTarget.MvxArmUpdate:
-                        case BaseKvmUpdate.UpdateTarget.MvxCpldUpdate:
+                        // The module images (KvmUpdate) of every target share one list and one
+                        // selection.
+                        case BaseKvmUpdate.UpdateTarget.COPPER:
+                        case BaseKvmUpdate.UpdateTarget.LWL:
+                        case BaseKvmUpdate.UpdateTarget.SVX:
+                        case BaseKvmUpdate.UpdateTarget.MVX:
+                        case BaseKvmUpdate.UpdateTarget.MX:
                             Application.Current.Dispatcher.BeginInvoke((Action)(() => MvxUpdates.Add(upd)));
                             break;
-                        case BaseKvmUpdate.UpdateTarget.McUpdate:
+                        case BaseKvmUpdate.UpdateTarget.MC:
+                        case BaseKvmUpdate.UpdateTarget.SC:
                             Application.Current.Dispatcher.BeginInvoke((Action) (() => McUpdates.Add(upd)));
                             break;
                         default:

@@ -5,7 +5,6 @@ using System.Linq;
 using GalaSoft.MvvmLight.CommandWpf;
 using KVM.GUI.Controls;
 using KVM.GUI.Localization;
-using KVM.GUI.ViewModel.UserManager;
 using KVM.Protocol.Classes.Extender;
 using KVM.GUI.Utils;
 

@@ -36,8 +36,6 @@ namespace KVM.GUI.ViewModel
                 // Every list and command depends on the user, so all are raised together; the
                 // commands are recreated on read and their can-execute rechecked.
                 _selectedUser = value;
-                RaisePropertyChanged(nameof(AvailableExtenders));
-                RaisePropertyChanged(nameof(AvailableExtenderGroups));
                 RaisePropertyChanged(nameof(ExtendersOfUser));
                 RaisePropertyChanged(nameof(ExtenderGroupsOfUser));
                 RaisePropertyChanged(nameof(BindExtenders));

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using KVM.GUI.ViewModel;
-using KVM.Protocol.Messages;
 
 namespace KVM.GUI.View.Controls
 {

@@ -57,9 +57,9 @@ namespace KVM.GUI.ViewModel.General
                     () =>
                     {
                         _model.BaseKvmExtender.Name = Name;
-                        // Writes the new name to the extender's settings; only the XML metadata is
-                        // saved.
-                        _model.BaseKvmExtender.SaveSettings(UvxSaveType.OnlyXmlMetadata, true);
+                        // Writes the new name to the extender, which keeps it among its general
+                        // settings.
+                        _model.BaseKvmExtender.SaveSettings(UvxSaveType.GENERAL_SETTINGS, true);
                     }, 
                     () => !string.IsNullOrEmpty(Name));
             }

@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight;
 using KVM.Protocol.PermissionSystem;
 using KVM.GUI.Localization;
 
-namespace KVM.GUI.ViewModel.User
+namespace KVM.GUI.ViewModel.Users
 {
     internal class UserRolesEditViewModel : ChangeTrackingBaseViewModel
     {

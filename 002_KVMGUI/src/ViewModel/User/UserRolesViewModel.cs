@@ -6,7 +6,7 @@ using KVM.Protocol.PermissionSystem;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
 
-namespace KVM.GUI.ViewModel.User
+namespace KVM.GUI.ViewModel.Users
 {
     /// <summary>
     /// Lists the user roles and opens a dialog to create or edit one; every create, edit or delete

@@ -1,4 +1,3 @@
-using KVM.Protocol.Data;
 using System.Xml.Serialization;
 
 namespace KVM.GUI.ViewModel.ExtenderSettingsInfoView.Settings

@@ -1,4 +1,3 @@
-using KVM.Protocol.Data;
 
 namespace KVM.GUI.ViewModel.ExtenderSettingsInfoView.Settings
 {

@@ -27,6 +27,7 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
         private const string C_KEY_MY_NAME = "my_name";
         private const string C_KEY_EDID_MODE = "update_edid_mode";
         private const string C_KEY_VIDEO_PARAMETERS = "video_parameters";
+        private const string C_KEY_EASY_LINE = "easy_line";
 
         /// <summary>
         /// Settings status fields whose setting key is not their name's.
@@ -69,6 +70,15 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
 
         [XmlIgnore]
         public bool IsEasyLine => ProductType >= ProductType.SmartEasy && ProductType <= ProductType.MaxEasyDual;
+
+        /// <summary>
+        /// Switches the extender between FlexLine and EasyLine, a setting of the extender like its
+        /// other options; it names the new product in the hardware word of its next status.
+        /// </summary>
+        public void ToggleFlexEasy()
+        {
+            _settings.Set(C_KEY_EASY_LINE, !IsEasyLine);
+        }
 
         public override string ExtenderObjectTypeString => IsEasyLine ? "EasyLine" : "FlexLine";
 
