@@ -51,8 +51,8 @@ namespace KVM.GUI.Utils
             try
             {
 				XmlSerializer serializer = new XmlSerializer(typeof(KvmTheme));
-				StreamReader reader = new StreamReader(KVM.Protocol.GlobalSettings.GetSettingsFilePath(C_THEME_FILENAME));
-				SelectedTheme = serializer.Deserialize(reader) as KvmTheme;
+				using (StreamReader reader = new StreamReader(KVM.Protocol.GlobalSettings.GetSettingsFilePath(C_THEME_FILENAME)))
+					SelectedTheme = serializer.Deserialize(reader) as KvmTheme;
 
             }
             catch { }
@@ -67,7 +67,8 @@ namespace KVM.GUI.Utils
             {
                 
                 XmlSerializer serializer = new XmlSerializer(typeof(KvmTheme));
-                serializer.Serialize(new StreamWriter(KVM.Protocol.GlobalSettings.GetSettingsFilePath(C_THEME_FILENAME)), SelectedTheme);
+                using (StreamWriter writer = new StreamWriter(KVM.Protocol.GlobalSettings.GetSettingsFilePath(C_THEME_FILENAME)))
+                    serializer.Serialize(writer, SelectedTheme);
             }
             catch (Exception)
             {

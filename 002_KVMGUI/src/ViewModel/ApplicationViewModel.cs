@@ -110,6 +110,7 @@ namespace KVM.GUI.ViewModel
                 return false;
             }
             NavigationVisible = true;
+            RaisePropertyChanged("SidebarGroups");
             RaisePropertyChanged("SidebarPages");
             ServiceLocator.Current.GetInstance<GeneralSettingsViewModel>();
             RaisePropertyChanged("CurrentUser");
@@ -133,6 +134,8 @@ namespace KVM.GUI.ViewModel
         {
             RaisePropertyChanged("OpenSettings");
             RaisePropertyChanged("CurrentUser");
+            RaisePropertyChanged("SidebarGroups");
+            RaisePropertyChanged("SidebarPages");
         }
 
         private bool _navigationvisible;

@@ -1246,7 +1246,7 @@ namespace KVM.GUI.ViewModel
         public void PasswordChanged(object sender, RoutedEventArgs routedEventArgs)
         {
             var pwbox = (PasswordBox)sender;
-            MenuLockedPassword = (uint)pwbox.Password.Length;
+            MenuLockedPasswordString = pwbox.Password;
         }
 
         public AlneVanCommand SelectStaticPartnerCommand

@@ -80,12 +80,12 @@ namespace KVM.GUI.ViewModel
 		}
 
 		/// <summary>
-		/// A Remote group lists local extenders and any other type lists remote ones.
+		/// A Local group lists local extenders and any other type lists remote ones.
 		/// AvailableExtenders uses the same split.
 		/// </summary>
 		private ObservableCollection<ExtenderViewModelBase> GetPossibleExtenders(Func<ExtenderViewModelBase, bool> addditionalFilter)
 		{
-			if (GroupType == MultiheadGroupType.Remote)
+			if (GroupType == MultiheadGroupType.Local)
 			{
                 return new ObservableCollection<ExtenderViewModelBase>(
 					GetUIExtenderManager().GetLocalExtenderModels(
@@ -156,7 +156,7 @@ namespace KVM.GUI.ViewModel
 				// A fresh collection is built on every read. It leaves out current members (by
 				// Address) and extenders that are already multihead. For remote ones it also
 				// leaves out MVC-enabled ones.
-				if (this.GroupType != MultiheadGroupType.Remote)
+				if (this.GroupType != MultiheadGroupType.Local)
 				{
 					return new ObservableCollection<ExtenderViewModelBase>(
                         this.GetUIExtenderManager().GetRemoteExtenderModels(
@@ -257,11 +257,11 @@ namespace KVM.GUI.ViewModel
                         // Lazy query over the live selection. It is evaluated again by each
                         // Any/All and by the loop.
                         IEnumerable<ExtenderViewModelBase> selectedExtenders = _selectedExtenderListToAdd.OfType<ExtenderViewModelBase>();
-						// Mixed selections are rejected silently. A Remote group takes only
-						// non-remote extenders, a Local group only remote ones. For any other type
+						// Mixed selections are rejected silently. A Local group takes only
+						// non-remote extenders, a Remote group only remote ones. For any other type
 						// nothing is added.
-						if ((this.GroupType == MultiheadGroupType.Remote && !selectedExtenders.Any(e => e.BaseKvmExtender.IsRemote)) ||
-							(this.GroupType == MultiheadGroupType.Local && selectedExtenders.All(e => e.BaseKvmExtender.IsRemote)))
+						if ((this.GroupType == MultiheadGroupType.Local && !selectedExtenders.Any(e => e.BaseKvmExtender.IsRemote)) ||
+							(this.GroupType == MultiheadGroupType.Remote && selectedExtenders.All(e => e.BaseKvmExtender.IsRemote)))
 						{
 							foreach (var item in selectedExtenders)
 							{

@@ -23,7 +23,7 @@ namespace KVM.GUI.ViewModel
         /// Rebuilt on every read, so each read gives a new collection sorted by name; null when no
         /// user is chosen.
         /// </summary>
-        private ObservableCollection<ExtenderGroup> ExtenderGroupsOfUser =>
+        public ObservableCollection<ExtenderGroup> ExtenderGroupsOfUser =>
             _selectedUser == null
                 ? null
                 : new ObservableCollection<ExtenderGroup>(_selectedUser.AllowedExtenderGroups.OrderBy(eg => eg.Name));
@@ -70,6 +70,7 @@ namespace KVM.GUI.ViewModel
                     ExtendersOfUser.Where(evm => !vm.Extenders.Select(_evm => _evm.BaseKvmExtender).Contains(evm.BaseKvmExtender))
                         .ToList()
                         .ForEach(e => _selectedUser.RemoveAllowedExtender(e.BaseKvmExtender));
+                    User.SaveUsers();
 
                     RaisePropertyChanged(nameof(BindExtenders));
                     RaisePropertyChanged(nameof(ExtendersOfUser));
@@ -98,6 +99,7 @@ namespace KVM.GUI.ViewModel
                     ExtenderGroupsOfUser.Where(evm => !vm.ExtenderGroups.Contains(evm))
                         .ToList()
                         .ForEach(eg => _selectedUser.RemoveAllowedExtenderGroup(eg));
+                    User.SaveUsers();
 
                     RaisePropertyChanged(nameof(BindExtenderGroups));
                     RaisePropertyChanged(nameof(ExtenderGroupsOfUser));
@@ -112,7 +114,7 @@ namespace KVM.GUI.ViewModel
         /// Only devices known to the manager appear; a right for a device it does not hold is
         /// neither shown nor removed by the dialog diff.
         /// </summary>
-        private IList<ExtenderViewModelBase> ExtendersOfUser =>
+        public IList<ExtenderViewModelBase> ExtendersOfUser =>
             _selectedUser == null
                 ? null
                 : GetUIExtenderManager().AllExtenderViewModels.Where(ext => _selectedUser.AllowedExtenders.Contains(ext.BaseKvmExtender)).OrderBy(ext => ext.Name).ToList();

@@ -136,12 +136,12 @@ namespace KVM.GUI.ViewModel
 				return new AlneVanCommand("UserFavorites",
 					() =>
 					{
-						// The list is a snapshot copy that Remove never shrinks. With a non-empty
-						// selection, this loop does not end.
-						while (_selectedExtenderListToDelete.Count > 0)
+						// The list is a snapshot copy, emptied here once its items are removed.
+						foreach (ExtenderFavourite favourite in _selectedExtenderListToDelete)
 						{
-							this.Extenders.Remove(_selectedExtenderListToDelete.First());
+							this.Extenders.Remove(favourite);
 						}
+						_selectedExtenderListToDelete.Clear();
 
 						this.Changed = true;
 						this.RaisePropertyChanged("AvailableExtenders");

@@ -151,7 +151,7 @@ namespace KVM.GUI.ViewModel.ListView
         public RemoteExtenderViewModel SelectedRemoteExtender
         {
             get { return _selectedRemoteExtender; }
-            private set
+            set
             {
                 Set(ref _selectedRemoteExtender, value);
                 Set(ref _selectedExtender, value);
@@ -206,7 +206,7 @@ namespace KVM.GUI.ViewModel.ListView
         public LocalExtenderViewModel SelectedLocalExtender
         {
             get { return _selectedLocalExtender; }
-            private set
+            set
             {
                 Set(ref _selectedLocalExtender, value);
                 Set(ref _selectedExtender, value);

@@ -150,6 +150,7 @@ namespace KVM.GUI.ViewModel.TreeView
                             ExtenderGroup.AddExtenderGroup(new ExtenderGroup(name, _extenderGroup));
                             // Group changes are not reflected in place; the root rebuilds the
                             // whole tree instead.
+                            ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
                             _rootViewModel?.UpdateLayout();
                         }
                     }, 
@@ -182,6 +183,7 @@ namespace KVM.GUI.ViewModel.TreeView
                                     selectedExtenderModel.ParentTreeViewItem = this;
                                 }
                             }
+                            ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
                             _rootViewModel?.UpdateLayout();
                         }
                     },
@@ -221,6 +223,7 @@ namespace KVM.GUI.ViewModel.TreeView
                                     selectedExtenderGroupModel.ExtenderGroup.ParentExtenderGroupObject = _extenderGroup;
                                 }
                             }
+                            ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
                             _rootViewModel?.UpdateLayout();
                         }
                     },
@@ -240,6 +243,7 @@ namespace KVM.GUI.ViewModel.TreeView
                             // Detaches the group without deleting it, so it becomes a top-level
                             // group after the layout is rebuilt.
                             ExtenderGroup.ParentExtenderGroupObject = null;
+                            ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
                             _rootViewModel?.UpdateLayout();
                         }
                     },
@@ -257,6 +261,7 @@ namespace KVM.GUI.ViewModel.TreeView
                         if (NavigationService.ShowMessageBox("Do you really want to delete the Extender Group '" + _extenderGroup.Name + "'?", "Delete Extender Group", KvmMessageBoxButtons.YesNo) == KvmMessageBoxResult.Yes)
                         {
                             ExtenderGroup.DeleteExtenderGroup(_extenderGroup);
+                            ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
                             _rootViewModel?.UpdateLayout();
                         }
                     },
