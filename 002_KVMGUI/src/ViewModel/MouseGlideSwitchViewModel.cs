@@ -92,7 +92,7 @@ namespace KVM.GUI.ViewModel
                             foreach (IMouseGlideNSwitchExtender removed in mvm.DeletedExtenders)
                             {
                                 // The ext. was removed from the MGSCFG, so ensure it is not part of the ext. settings anymore
-                                removed.SendMgsConfigurationToExtender(new MgsConfig(), false);
+                                KvmProtocol.MgsConfigManager.EnsureProperMgsConfigOnExtender(removed);
                             }
                             RaisePropertyChanged("MGSConfigurations");
                         }
