@@ -265,10 +265,13 @@ namespace KVM.Protocol.Classes
         {
             if (conf != null)
             {
-                // The extender push only happens if the config is already loaded. The database
-                // write below runs either way, so an unloaded config is still persisted.
-                if (mgsConfigs.FindIndex(c => c.ID == conf.ID) >= 0)
+                // The extender push only happens if the config is already loaded; the config given
+                // (an edited one built again with the ID) takes the place of the one held. The
+                // database write below runs either way, so an unloaded config is still persisted.
+                int index = mgsConfigs.FindIndex(c => c.ID == conf.ID);
+                if (index >= 0)
                 {
+                    mgsConfigs[index] = conf;
                     if (updateExtender)
                     {
                         // Monitors sharing a monitor_mac are pushed to only once, using the first

@@ -203,6 +203,35 @@ namespace KVM.Tests.Protocol
             Assert.Null(afterDelete.GetConfigurationByID(conf.ID));
         }
 
+        /// <summary>
+        /// The MGS page's edit: the layout built again with the configuration's ID takes the place
+        /// of the one held, so an extender dropped from it is cleared.
+        /// </summary>
+        [Fact]
+        public void AnEditedMgsLayoutReplacesTheHeldOneAndADroppedExtenderIsCleared()
+        {
+            using var device = new KvmDevice();
+            device.Add(new PlayedExtender(120, ExtenderFamily.Mc, true));
+            PlayedExtender dropped = device.Add(new PlayedExtender(121, ExtenderFamily.Mc, true));
+            List<BaseKvmExtender> found = Discover(device);
+            var conf = new MgsConfig("Desk");
+            conf.ConfiguredVirtualMonitors.Add(new VirtualMonitor((IMouseGlideNSwitchExtender)found[0], true) { id = 0, active = 1, W = 1920, H = 1080, monitor_mac = Address(found[0]) });
+            conf.ConfiguredVirtualMonitors.Add(new VirtualMonitor((IMouseGlideNSwitchExtender)found[1], true) { id = 1, active = 1, X = 1920, W = 1920, H = 1080, monitor_mac = Address(found[1]) });
+            MgsConfigManager manager = KvmProtocol.MgsConfigManager;
+            manager.AddMGSConfiguration(conf);
+            manager.UpdateMGSConfiguration(conf, true, true);
+            Assert.True(WaitFor(() => dropped.MgsSetup.Values.Count(s => s.Active) == 2, Wait));
+
+            var edited = new MgsConfig(conf.ID, "Desk alone", conf.MgsMulticastAddress);
+            edited.ConfiguredVirtualMonitors.Add(conf.ConfiguredVirtualMonitors[0]);
+            manager.UpdateMGSConfiguration(edited, true, false);
+            manager.EnsureProperMgsConfigOnExtender((IMouseGlideNSwitchExtender)found[1]);
+
+            Assert.Same(edited, manager.GetConfigurationByID(conf.ID));
+            Assert.True(WaitFor(() => dropped.MgsSetup.Values.All(s => !s.Active), Wait));
+            manager.DeleteMGSConfiguration(edited);
+        }
+
         [Fact]
         public void AScalableWindowSentIsReadStoredAndLoadedBackAndAResetClearsIt()
         {
