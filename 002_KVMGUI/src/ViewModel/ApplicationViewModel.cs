@@ -110,6 +110,7 @@ namespace KVM.GUI.ViewModel
                 return false;
             }
             NavigationVisible = true;
+            RaisePropertyChanged("SidebarGroups");
             RaisePropertyChanged("SidebarPages");
             ServiceLocator.Current.GetInstance<GeneralSettingsViewModel>();
             RaisePropertyChanged("CurrentUser");
@@ -133,6 +134,8 @@ namespace KVM.GUI.ViewModel
         {
             RaisePropertyChanged("OpenSettings");
             RaisePropertyChanged("CurrentUser");
+            RaisePropertyChanged("SidebarGroups");
+            RaisePropertyChanged("SidebarPages");
         }
 
         private bool _navigationvisible;
@@ -238,7 +241,7 @@ namespace KVM.GUI.ViewModel
             }),
             new SidebarGroup(Strings.SidebarUsers, new List<SidebarPage> {
                 new SidebarPage(ServiceLocator.Current.GetInstance<UserSettingsViewModel>()),
-                new SidebarPage(ServiceLocator.Current.GetInstance<User.UserRolesViewModel>()),
+                new SidebarPage(ServiceLocator.Current.GetInstance<Users.UserRolesViewModel>()),
                 new SidebarPage(ServiceLocator.Current.GetInstance<UserExtenderBindingViewModel>()),
             }),
             new SidebarGroup(Strings.SidebarFeatures, new List<SidebarPage> {
