@@ -22,40 +22,12 @@ namespace KVM.Tests.Protocol
     /// not get in the way; the manager forgets them after the test.
     /// </summary>
     [Collection("Network")]
-    public class ExtenderManagerTests : IDisposable
+    public class ExtenderManagerTests : NetworkTest
     {
-        private const int Wait = 5000;
 
-        private readonly KvmExtenderManager _manager;
-        private readonly List<BaseKvmExtender> _found = new List<BaseKvmExtender>();
 
-        public ExtenderManagerTests(KvmStart start)
+        public ExtenderManagerTests(KvmStart start) : base(start)
         {
-            _manager = start.Manager;
-        }
-
-        public void Dispose()
-        {
-            foreach (BaseKvmExtender ext in _found)
-                _manager.Remove(ext);
-        }
-
-        /// <summary>
-        /// Starts the device, searches, and waits until each played extender is active and named.
-        /// </summary>
-        private List<BaseKvmExtender> Discover(KvmDevice device)
-        {
-            device.Start();
-            _manager.BroadcastStatusRequest();
-            var found = new List<BaseKvmExtender>();
-            foreach (PlayedExtender played in device.Extenders)
-            {
-                Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active && e.Name == played.Name, Wait),
-                    "not found: " + played.Name);
-                found.Add(_manager.GetAssociatedExtender(played.Id));
-            }
-            _found.AddRange(found);
-            return found;
         }
 
         [Fact]

@@ -22,36 +22,13 @@ namespace KVM.Tests.Protocol
     /// is loaded back.
     /// </summary>
     [Collection("Network")]
-    public class FeatureTests : IDisposable
+    public class FeatureTests : NetworkTest
     {
-        private const int Wait = 5000;
         private const uint Video = (uint)DestinationChannel.VIDEO, Usb = (uint)DestinationChannel.USB, Mgs = (uint)DestinationChannel.MGS;
 
-        private readonly KvmExtenderManager _manager;
-        private readonly List<BaseKvmExtender> _found = new List<BaseKvmExtender>();
 
-        public FeatureTests(KvmStart start)
+        public FeatureTests(KvmStart start) : base(start)
         {
-            _manager = start.Manager;
-        }
-
-        public void Dispose()
-        {
-            foreach (BaseKvmExtender ext in _found)
-                _manager.Remove(ext);
-        }
-
-        private List<BaseKvmExtender> Discover(KvmDevice device)
-        {
-            device.Start();
-            _manager.BroadcastStatusRequest();
-            foreach (PlayedExtender played in device.Extenders)
-            {
-                Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active && e.Name == played.Name, Wait),
-                    "not found: " + played.Name);
-                _found.Add(_manager.GetAssociatedExtender(played.Id));
-            }
-            return _found.ToList();
         }
 
         /// <summary>

@@ -1,5 +1,9 @@
+using System;
+using System.Collections.Generic;
 using Database;
 using KVM.Protocol;
+using KVM.Protocol.Classes.Extender;
+using KVM.Stubs;
 using KVM.Protocol.PermissionSystem;
 using Xunit;
 
@@ -48,5 +52,46 @@ namespace KVM.Tests.Protocol
     [CollectionDefinition("Network")]
     public class NetworkCollection : ICollectionFixture<KvmStart>
     {
+    }
+
+    /// <summary>
+    /// Base of the tests that play their own extenders with stubs/KvmDevice (each its own
+    /// 127.0.0.N): they are found through the shared manager, which forgets them after the test.
+    /// </summary>
+    public abstract class NetworkTest : IDisposable
+    {
+        protected const int Wait = 5000;
+
+        protected readonly KvmExtenderManager _manager;
+        protected readonly List<BaseKvmExtender> _found = new List<BaseKvmExtender>();
+
+        protected NetworkTest(KvmStart start)
+        {
+            _manager = start.Manager;
+        }
+
+        public void Dispose()
+        {
+            foreach (BaseKvmExtender ext in _found)
+                _manager.Remove(ext);
+        }
+
+        /// <summary>
+        /// Starts the device, searches, and waits until each played extender is active and named.
+        /// </summary>
+        protected List<BaseKvmExtender> Discover(KvmDevice device)
+        {
+            device.Start();
+            _manager.BroadcastStatusRequest();
+            var found = new List<BaseKvmExtender>();
+            foreach (PlayedExtender played in device.Extenders)
+            {
+                Assert.True(ExtenderTests.WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active && e.Name == played.Name, Wait),
+                    "not found: " + played.Name);
+                found.Add(_manager.GetAssociatedExtender(played.Id));
+            }
+            _found.AddRange(found);
+            return found;
+        }
     }
 }

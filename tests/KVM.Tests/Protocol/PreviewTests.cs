@@ -15,29 +15,11 @@ namespace KVM.Tests.Protocol
     /// to the extender's KvmPreviewImage.
     /// </summary>
     [Collection("Network")]
-    public class PreviewTests : IDisposable
+    public class PreviewTests : NetworkTest
     {
-        private readonly KvmExtenderManager _manager;
-        private BaseKvmExtender _found;
 
-        public PreviewTests(KvmStart start)
+        public PreviewTests(KvmStart start) : base(start)
         {
-            _manager = start.Manager;
-        }
-
-        public void Dispose()
-        {
-            if (_found != null)
-                _manager.Remove(_found);
-        }
-
-        private BaseKvmExtender Discover(KvmDevice device, PlayedExtender played)
-        {
-            device.Start();
-            _manager.BroadcastStatusRequest();
-            Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active, 5000));
-            _found = _manager.GetAssociatedExtender(played.Id);
-            return _found;
         }
 
         /// <summary>MC sends RGB, MX sends YUV that the manager turns into RGB.</summary>
@@ -48,7 +30,7 @@ namespace KVM.Tests.Protocol
         {
             using var device = new KvmDevice();
             PlayedExtender played = device.Add(new PlayedExtender(110, family, false));
-            BaseKvmExtender ext = Discover(device, played);
+            BaseKvmExtender ext = Discover(device)[0];
             ext.PreviewWidth = 400;
             ext.PreviewHeight = 30;
             var complete = new ManualResetEventSlim();
@@ -82,7 +64,7 @@ namespace KVM.Tests.Protocol
         {
             using var device = new KvmDevice();
             PlayedExtender played = device.Add(new PlayedExtender(111, ExtenderFamily.Mc, false));
-            BaseKvmExtender ext = Discover(device, played);
+            BaseKvmExtender ext = Discover(device)[0];
             played.Silent = true;
             bool changed = false;
             ext.PreviewImageContentChanged += (sender, e) => changed = true;

@@ -25,26 +25,17 @@ namespace KVM.Tests.Protocol
     /// images: the byte stream as RGB565 pixels of a bitmap).
     /// </summary>
     [Collection("Network")]
-    public class UpdateTests : IDisposable
+    public class UpdateTests : NetworkTest
     {
         private const uint FidVersion = 0x16, FidUvxR128 = 0x18, FidUvxL128 = 0x1A, FidMcR256 = 0x1C, FidMcL256 = 0x1D,
             FidFlexC = 0x30, FidFlexSL = 0x31, FidFlexSR = 0x32;
         private const int FlexFirmwareAddress = 0x128000;
 
-        private readonly KvmExtenderManager _manager;
-        private readonly List<BaseKvmExtender> _found = new List<BaseKvmExtender>();
         private readonly string _folder = Path.Combine(TestEnvironment.Home, "firmware-" + Guid.NewGuid().ToString("N"));
 
-        public UpdateTests(KvmStart start)
+        public UpdateTests(KvmStart start) : base(start)
         {
-            _manager = start.Manager;
             Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            foreach (BaseKvmExtender ext in _found)
-                _manager.Remove(ext);
         }
 
         [Fact]
@@ -199,24 +190,6 @@ namespace KVM.Tests.Protocol
             Assert.True(WaitFor(() => ext.UpdateInfoMessage?.StartsWith("Update failed") == true, 30000), ext.UpdateInfoMessage);
             Assert.True(played.Silent);
             Assert.False(ext.IsUpdating);
-        }
-
-        /// <summary>
-        /// Starts the device, searches, and waits until each played extender is active and named.
-        /// </summary>
-        private List<BaseKvmExtender> Discover(KvmDevice device)
-        {
-            device.Start();
-            _manager.BroadcastStatusRequest();
-            var found = new List<BaseKvmExtender>();
-            foreach (PlayedExtender played in device.Extenders)
-            {
-                Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active && e.Name == played.Name, 5000),
-                    "not found: " + played.Name);
-                found.Add(_manager.GetAssociatedExtender(played.Id));
-            }
-            _found.AddRange(found);
-            return found;
         }
 
         /// <summary>
