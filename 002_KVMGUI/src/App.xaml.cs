@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Windows;
 using Database;
 using KVM.GUI.Localization;
+using KVM.GUI.Utils;
+using KVM.GUI.ViewModel;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
 using KVM.Protocol.PermissionSystem;
@@ -50,6 +52,8 @@ namespace KVM.GUI
 			_logger.Info("Starting");
 
 			GlobalSettings.Load();
+			ViewModelLocator.SetApplicationLanguage(GlobalSettings.Current.DefaultLanguageCode);
+			KvmTheme.Load();
 
 			using (var db = new SwitchingManagerContext())
 			{
@@ -68,6 +72,8 @@ namespace KVM.GUI
 
 			_extenderManager = new KvmExtenderManager();
 			KvmProtocol.Init(_extenderManager);
+			// Before any extender comes in, so the GUI's extender manager mirrors each of them.
+			ViewModelLocator.RegisterServices(_extenderManager);
 			KvmProtocol.SetLocalizationProvider(new KvmLocalizationProvider());
 			KvmProtocol.InitUDPWraper();
 			KvmProtocol.InitPreviewManager();
@@ -79,6 +85,8 @@ namespace KVM.GUI
 			KvmProtocol.MgsConfigManager.LoadAllFromDatabase();
 
 			_host = HostedServices.Start();
+
+			ViewModelLocator.RegisterViewModels();
 		}
 
 		/// <summary>
@@ -89,6 +97,7 @@ namespace KVM.GUI
 			_extenderManager?.SaveExtendersToFile();
 			ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, "extender_groups.xml");
 			GlobalSettings.Save();
+			KvmTheme.Save();
 			_host?.StopAsync().Wait();
 			_host?.Dispose();
 			base.OnExit(e);
