@@ -6,6 +6,7 @@ using System.Windows;
 using Database;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
+using KVM.GUI.View;
 using KVM.GUI.ViewModel;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
@@ -87,6 +88,8 @@ namespace KVM.GUI
 			_host = HostedServices.Start();
 
 			ViewModelLocator.RegisterViewModels();
+			MainWindow = new MainWindow { DataContext = new ApplicationViewModel() };
+			MainWindow.Show();
 		}
 
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using KVM.GUI.Enumerations;
 using KVM.GUI.ViewModel.ListView;
 using KVM.GUI.Localization;
 using KVM.GUI.Utils;
@@ -114,6 +115,7 @@ namespace KVM.GUI.ViewModel
             RaisePropertyChanged("SidebarPages");
             ServiceLocator.Current.GetInstance<GeneralSettingsViewModel>();
             RaisePropertyChanged("CurrentUser");
+            CurrentSidebarPage = SidebarPages.First(p => GlobalSettings.Current.DefaultExtendersViewLayoutType == ExtendersViewLayoutType.List ? p.Vm is ExtenderListViewModel : p.Vm is ExtendersGridViewModel);
             return true;
         }
 
