@@ -155,6 +155,7 @@ namespace KVM.GUI.ViewModel.ListView
             {
                 Set(ref _selectedRemoteExtender, value);
                 Set(ref _selectedExtender, value);
+                RaiseSelectionCommands();
                 if (_waitforConnection != null)
                 {
                     if (_waitforConnection.BaseKvmExtender.IsRemote)
@@ -210,6 +211,7 @@ namespace KVM.GUI.ViewModel.ListView
             {
                 Set(ref _selectedLocalExtender, value);
                 Set(ref _selectedExtender, value);
+                RaiseSelectionCommands();
                 if (_waitforConnection != null)
                 {
                     if (_waitforConnection.BaseKvmExtender.IsRemote)
@@ -234,6 +236,19 @@ namespace KVM.GUI.ViewModel.ListView
             _selectedRemoteExtender = null;
             RaisePropertyChanged(nameof(SelectedRemoteExtender));
             RaisePropertyChanged(nameof(SelectedLocalExtender));
+            RaiseSelectionCommands();
+        }
+
+        /// <summary>
+        /// The commands can run only with an extender chosen; raising them hands the view new
+        /// commands, whose can-execute is read again.
+        /// </summary>
+        private void RaiseSelectionCommands()
+        {
+            RaisePropertyChanged(nameof(OpenSettings));
+            RaisePropertyChanged(nameof(ConnectTo));
+            RaisePropertyChanged(nameof(ShareTo));
+            RaisePropertyChanged(nameof(Disconnect));
         }
         #endregion
 
