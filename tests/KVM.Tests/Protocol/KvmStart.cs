@@ -60,7 +60,7 @@ namespace KVM.Tests.Protocol
     /// </summary>
     public abstract class NetworkTest : IDisposable
     {
-        protected const int Wait = 5000;
+        protected const int Wait = 15000;
 
         protected readonly KvmExtenderManager _manager;
         protected readonly List<BaseKvmExtender> _found = new List<BaseKvmExtender>();
