@@ -1,6 +1,6 @@
 // Stand-in for the KVM extender hardware, used over loopback: the two firmware update protocols (the local
 // one of UVX, MC, SC and FlexLine, and the legacy one of MVX/MX), written from the manager's updaters
-// (KVM.Protocol Update/KvmLocalUpdater, KvmApp2FactWorker, KvmUpdater) and tools/PROTOCOL.md.
+// (KVM.Protocol Update/KvmLocalUpdater, KvmApp2FactWorker, KvmUpdater).
 using System;
 using System.Linq;
 using System.Net;

@@ -1,5 +1,7 @@
 // Stand-in for the KVM extender hardware, used over loopback: the sockets and the answers of the played
-// extenders, in the byte layouts of tools/PROTOCOL.md (written here, not taken from KVM.Protocol).
+// extenders, in the byte layouts the manager's commands and parsers have (written here, not taken from
+// KVM.Protocol): requests framed as UVXControlProtocolCommand writes them, replies with the header UDPWraper
+// reads ([u32 0x10][u16 echoed packet id][u16 size in words][u64 extender id][u16 CMD][u16 SUB]).
 using System;
 using System.Collections.Generic;
 using System.Linq;

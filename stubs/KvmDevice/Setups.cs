@@ -1,6 +1,6 @@
 // Stand-in for the KVM extender hardware, used over loopback: the mouse glide and switch (MGS), multiview
 // (MVC) and scalable window (VSF) setups a played extender keeps, their replies, and the VSF requests of an
-// SC extender's on-screen menu. Layouts as tools/PROTOCOL.md and the manager's parsers have them; address
+// SC extender's on-screen menu. Layouts as the manager's commands and parsers have them; address
 // words travel in network order and are kept as the addresses they name.
 using System;
 using System.Collections.Concurrent;
