@@ -302,20 +302,35 @@ namespace KVM.Stubs
 			{
 				case ExtenderFamily.Mx:
 					// hActive, vActive, shareAnyKey, usbSave, usbFallback, usbCompatibility, receivedVideo
-					words = new uint[] { width, height, 0, 0, 0, 0, receivedVideo };
+					words = new uint[] { width, height }
+						.Concat(Words(extender, "share_any_key", "usb_save_feature", "usb_fallback_mode", "usb_compatibility"))
+						.Concat(new[] { receivedVideo }).ToArray();
 					break;
 				case ExtenderFamily.Flex:
-					// temperature, video 0 and 1, link 0/1, power 0/1, 21 USB/audio/menu/EDID words, receivedVideo
+					// temperature, video 0 and 1, link 0/1, power 0/1, 21 USB/audio/menu/EDID settings, receivedVideo
 					words = new uint[] { temperature, width, height, 0, 0, 1, 0, 1, 0 }
-						.Concat(new uint[21]).Concat(new[] { receivedVideo }).ToArray();
+						.Concat(Words(extender, "usb_save_feature", "usb_fallback_mode", "usb_compatibility", "usb_linux_legacy_mode",
+							"share_any_key", "audio_gain_rem_loc", "audio_gain_loc_rem", "power_save_mode", "hide_status_screen",
+							"menu_locked", "menu_locked_time", "menu_locked_password", "broadband_reduction", "lock_edid",
+							"static_partner", "is_highview_active", "is_highview_transparent", "does_highview_on_viewchange",
+							"does_highview_on_mouse_move", "update_edid_mode", "update_edid_mode_1"))
+						.Concat(new[] { receivedVideo }).ToArray();
 					break;
 				default:
 					// temperature, video, link 0/1, power 0/1, usbFallback, uncompressed, lockEdid, receivedVideo
-					words = new uint[] { temperature, width, height, 1, 0, 1, 0, 0, 0, 0, receivedVideo };
+					words = new uint[] { temperature, width, height, 1, 0, 1, 0 }
+						.Concat(Words(extender, "usb_fallback_mode", "uncompressed_video", "lock_edid"))
+						.Concat(new[] { receivedVideo }).ToArray();
 					break;
 			}
 			foreach (uint word in words)
 				output.WriteUInt32(word);
+		}
+
+		/// <summary>The settings of the given keys as status words: 0 for a key not held, 1 for true.</summary>
+		private static IEnumerable<uint> Words(PlayedExtender extender, params string[] keys)
+		{
+			return keys.Select(key => extender.Settings.TryGetValue(key, out var value) ? Convert.ToUInt32(value) : 0u);
 		}
 
 		/// <summary>[u32 type][value]: BOOL 1 and INT 2 one word, STRING 3 ASCII + NUL, ARRAY 4 [u32 n][n bytes].</summary>

@@ -134,6 +134,7 @@ namespace KVM.Tests.Protocol
             Assert.True(WaitFor(() => found[2].VideoPartnerID.Value == found[0].ExtenderID.Value && found[2].IsConnected, Wait));
             Assert.Null(secondPlayed.GetDestination(Usb));
             Assert.True(found[2].IsPassiveMulticast);
+            Assert.False(found[1].IsPassiveMulticast);
             Assert.True(HoldConnection(localPlayed, firstPlayed, group));
         }
 

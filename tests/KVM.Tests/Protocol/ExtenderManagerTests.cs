@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using KVM.Protocol;
+using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
 using KVM.Protocol.Classes.Extender.FlexLine;
 using KVM.Protocol.Classes.Extender.MC_Scalable.MC;
@@ -91,18 +93,54 @@ namespace KVM.Tests.Protocol
                 loaded.Remove(ext);
         }
 
+        private static bool Held(PlayedExtender played, string key, object value)
+        {
+            return played.Settings.TryGetValue(key, out object held) && Equals(held, value);
+        }
+
+        /// <summary>
+        /// The extender settings window: what the device holds is read when the extender turns
+        /// active, so the window's constructor finds it; the IP configuration and the FlexLine
+        /// static partner are written to the device.
+        /// </summary>
         [Fact]
-        public void ASettingIsReadFromTheDeviceAndOneWrittenIsHeldByIt()
+        public void TheSettingsWindowFindsTheDevicesValuesAndWritesIpConfigAndTheStaticPartner()
         {
             using var device = new KvmDevice();
-            PlayedExtender played = device.Add(new PlayedExtender(25, ExtenderFamily.Mc, false));
-            played.Settings["mouse_speed"] = 9u;
-            var ext = (MCKvmExtender)Discover(device)[0];
+            PlayedExtender mcPlayed = device.Add(new PlayedExtender(25, ExtenderFamily.Mc, false));
+            PlayedExtender flexPlayed = device.Add(new PlayedExtender(34, ExtenderFamily.Flex, false));
+            PlayedExtender partnerPlayed = device.Add(new PlayedExtender(35, ExtenderFamily.Flex, true));
+            mcPlayed.Settings["mouse_speed"] = 9u;
+            mcPlayed.Settings["update_edid_mode"] = 3u;
+            flexPlayed.Settings["shortcut_main"] = 5u;
+            flexPlayed.Settings["update_edid_mode"] = 3u;
+            flexPlayed.Settings["ip_config"] = 2u;
+            flexPlayed.Settings["static_ip_0"] = IPAddress.Parse("10.0.0.5").ToUInt32();
+            partnerPlayed.Settings["static_partner"] = flexPlayed.Address.ToUInt32();
+            long lastRead = DateTime.UtcNow.Ticks;
+            device.Log += line =>
+            {
+                if (line.Contains(" GET_REQUEST 5 "))
+                    Interlocked.Exchange(ref lastRead, DateTime.UtcNow.Ticks);
+            };
+            List<BaseKvmExtender> found = Discover(device);
+            var mc = (MCKvmExtender)found[0];
+            var flex = (BaseFlexKvmExtender)found[1];
+            Assert.True(WaitFor(() => DateTime.UtcNow.Ticks - Interlocked.Read(ref lastRead) > TimeSpan.TicksPerSecond, Wait));
 
-            Assert.True(WaitFor(() => ext.MouseSpeed == 9, Wait));
+            Assert.Equal((9u, (DDCSetting)3), (mc.MouseSpeed, mc.DDC));
+            Assert.Equal((5u, (DDCSetting)3, 2u), (flex.ShortcutMain, flex.DDC, flex.IpConfig));
+            Assert.Equal("10.0.0.5", flex.StaticIP0.ToString());
+            Assert.Equal("0.0.0.0", flex.StaticIP1.ToString());
+            Assert.Equal(flex.ExtenderID.Value, found[2].StaticPartnerAddress.Value);
 
-            ext.KeyboardLayout = 3;
-            Assert.True(WaitFor(() => played.Settings.TryGetValue("keyboard_locale", out object v) && Equals(v, 3u), Wait));
+            found[0].StaticIP0 = IPAddress.Parse("127.0.0.20");
+            found[0].IpConfig = 1;
+            found[0].SaveSettings();
+            flex.SetStaticPartner(found[2]);
+
+            Assert.True(WaitFor(() => Held(mcPlayed, "ip_config", 1u) && Held(mcPlayed, "static_ip_0", IPAddress.Parse("127.0.0.20").ToUInt32())
+                && mcPlayed.Settings.ContainsKey("save_settings_cmd") && Held(flexPlayed, "static_partner", partnerPlayed.Address.ToUInt32()), Wait));
         }
 
         [Fact]

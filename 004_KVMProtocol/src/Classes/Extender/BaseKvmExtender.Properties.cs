@@ -512,11 +512,12 @@ namespace KVM.Protocol.Classes.Extender
         public ushort Register_MulticastGroupID { get; set; }
 
         /// <summary>
-        /// A remote that receives the video of a local's multicast group without being its USB
-        /// partner.
+        /// A remote that receives the video of a local's multicast group without being the remote
+        /// the local is connected to (its video partner): one added by Share.
         /// </summary>
         [XmlIgnore]
-        public bool IsPassiveMulticast => IsRemote && MulticastGroup != null && !MulticastGroup.IsMainExtender(this);
+        public bool IsPassiveMulticast => IsRemote && MulticastGroup != null && !MulticastGroup.IsMainExtender(this)
+            && MulticastGroup.GetMainLocalExtender()?.VideoPartnerID.Value != ExtenderID.Value;
 
         [XmlIgnore]
         public bool IsMulticastState => MulticastGroup != null;
@@ -689,13 +690,54 @@ namespace KVM.Protocol.Classes.Extender
         [XmlIgnore] public virtual bool DhcpOnly { get; set; }
         [XmlIgnore] public virtual uint VideoHeight => Register_VDisp;
         [XmlIgnore] public virtual uint VideoWidth => Register_HDisp;
-        [XmlIgnore] public IPAddress StaticIP0 { get; set; }
-        [XmlIgnore] public IPAddress StaticIP1 { get; set; }
+
+        /// <summary>
+        /// The family's settings cache; null for an extender without one (simulation), whose IP
+        /// settings read as 0 and are not written.
+        /// </summary>
+        internal virtual BaseSettings SettingsCache => null;
+
+        [XmlIgnore]
+        public IPAddress StaticIP0
+        {
+            get => new IPAddress(SettingsCache?.StaticIp0 ?? 0);
+            set
+            {
+                if (SettingsCache != null)
+                {
+                    SettingsCache.StaticIp0 = value.ToUInt32();
+                }
+            }
+        }
+
+        [XmlIgnore]
+        public IPAddress StaticIP1
+        {
+            get => new IPAddress(SettingsCache?.StaticIp1 ?? 0);
+            set
+            {
+                if (SettingsCache != null)
+                {
+                    SettingsCache.StaticIp1 = value.ToUInt32();
+                }
+            }
+        }
 
         /// <summary>
         /// 0 DHCP, 1 static, 2 DHCP with static fallback.
         /// </summary>
-        [XmlIgnore] public uint IpConfig { get; set; }
+        [XmlIgnore]
+        public uint IpConfig
+        {
+            get => SettingsCache?.IpConfig ?? 0;
+            set
+            {
+                if (SettingsCache != null)
+                {
+                    SettingsCache.IpConfig = value;
+                }
+            }
+        }
 
         [XmlIgnore]
         public virtual bool IsMultiviewEnabled

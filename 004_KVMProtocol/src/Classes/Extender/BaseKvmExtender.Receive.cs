@@ -56,7 +56,7 @@ namespace KVM.Protocol.Classes.Extender
         /// <summary>
         /// Takes the status reply: status word, hardware word, versions and video partner; the
         /// extender is active from now on and its TTL count starts again. An extender that was
-        /// inactive is asked for its settings status as well.
+        /// inactive is asked for its settings status and its settings as well.
         /// </summary>
         internal virtual void HandleResponse(ResponseStatusCommand cmd)
         {
@@ -85,6 +85,7 @@ namespace KVM.Protocol.Classes.Extender
             if (!wasActive)
             {
                 KvmProtocol.Send(ExtenderID, CommandFactory.MakeGetRequestSettingsStatusCommand(), UDPPort.CPU);
+                ReadAllSettings();
             }
         }
 

@@ -111,31 +111,65 @@ namespace KVM.Protocol.Classes.Extender
         }
 
         /// <summary>
+        /// 0 DHCP, 1 static, 2 DHCP with static fallback.
+        /// </summary>
+        public uint IpConfig
+        {
+            get => ReadSetting<uint>(PropNameToSettingKey());
+            set => StoreSetting(PropNameToSettingKey(), value);
+        }
+
+        /// <summary>
+        /// The static addresses, with the address bytes in the order IpAddressArithmetics.ToUInt32
+        /// gives.
+        /// </summary>
+        public uint StaticIp0
+        {
+            get => ReadSetting<uint>(PropNameToSettingKey());
+            set => StoreSetting(PropNameToSettingKey(), value);
+        }
+
+        public uint StaticIp1
+        {
+            get => ReadSetting<uint>(PropNameToSettingKey());
+            set => StoreSetting(PropNameToSettingKey(), value);
+        }
+
+        /// <summary>
         /// Queues every setting this class reads for a fresh request from the extender: each
         /// readable property is read once while reads are forced, so the keys are the ones the
-        /// properties use.
+        /// properties use. A family whose extender class holds its setting properties (FlexLine)
+        /// passes the extender, whose own properties are read the same way.
         /// </summary>
-        public void UpdateFromExtender()
+        public void UpdateFromExtender(BaseKvmExtender holder = null)
         {
             _forceRead = true;
             try
             {
-                foreach (PropertyInfo prop in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.DeclaringType != typeof(BaseSettings)))
+                ReadProperties(this, BindingFlags.Public | BindingFlags.Instance);
+                if (holder != null)
                 {
-                    try
-                    {
-                        prop.GetValue(this);
-                    }
-                    catch (Exception e)
-                    {
-                        Logger.Debug("Reading " + prop.Name + " failed: " + e.Message);
-                    }
+                    ReadProperties(holder, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 }
             }
             finally
             {
                 _forceRead = false;
+            }
+        }
+
+        private static void ReadProperties(object source, BindingFlags flags)
+        {
+            foreach (PropertyInfo prop in source.GetType().GetProperties(flags).Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+            {
+                try
+                {
+                    prop.GetValue(source);
+                }
+                catch (Exception e)
+                {
+                    Logger.Debug("Reading " + prop.Name + " failed: " + e.Message);
+                }
             }
         }
 

@@ -28,6 +28,7 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
         private const string C_KEY_EDID_MODE = "update_edid_mode";
         private const string C_KEY_VIDEO_PARAMETERS = "video_parameters";
         private const string C_KEY_EASY_LINE = "easy_line";
+        private const string C_KEY_STATIC_PARTNER = "static_partner";
 
         /// <summary>
         /// Settings status fields whose setting key is not their name's.
@@ -168,9 +169,14 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
             }
         }
 
+        internal override BaseSettings SettingsCache => _settings;
+
+        /// <summary>
+        /// The FlexLine settings are properties of the extender, so they are read from there.
+        /// </summary>
         public override bool ReadAllSettings()
         {
-            System.Threading.Tasks.Task.Run(() => _settings.UpdateFromExtender());
+            System.Threading.Tasks.Task.Run(() => _settings.UpdateFromExtender(this));
             return Active;
         }
 
@@ -256,6 +262,16 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
         [XmlIgnore] public uint MenuLockedTime { get => _settings.Get<uint>("menu_locked_time"); set => _settings.Set("menu_locked_time", value); }
         [XmlIgnore] public uint MenuLockedPassword { get => _settings.Get<uint>("menu_locked_password"); set => _settings.Set("menu_locked_password", value); }
         [XmlIgnore] public uint BroadbandReduction { get => _settings.Get<uint>("broadband_reduction"); set => _settings.Set("broadband_reduction", value); }
+        /// <summary>
+        /// The setting static_partner, the partner's address (the settings status carries it).
+        /// </summary>
+        [XmlIgnore]
+        public override ExtenderId StaticPartnerAddress
+        {
+            get => KvmProtocol.GetExtenderIdfromIP(_settings.Get<uint>(C_KEY_STATIC_PARTNER));
+            set => _settings.Set(C_KEY_STATIC_PARTNER, KvmProtocol.GetAddressfromID(value));
+        }
+
         [XmlIgnore] public bool MouseAbsoluteCoords { get => _settings.Get<bool>("mouse_absolute_coordinates"); set => _settings.Set("mouse_absolute_coordinates", value); }
 
         #endregion

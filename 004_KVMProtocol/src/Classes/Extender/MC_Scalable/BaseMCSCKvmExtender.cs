@@ -258,6 +258,8 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         }
         #region Settings Management
 
+        internal override BaseSettings SettingsCache => la;
+
         /// <summary>
         /// Fire-and-forget. The return value is the current Active flag, not whether the read
         /// succeeded.

@@ -183,6 +183,8 @@ namespace KVM.Protocol.Classes.Extender.MX
         /// </summary>
         public override string FirmwareVersionFormatted => $"{(byte)(Version >> 16)}.{(byte)(Version >> 8)} Rev {(byte)Version}";
 
+        internal override BaseSettings SettingsCache => _settings;
+
         public override bool ReadAllSettings()
         {
             if (!Active || IsSendingAsyncExtenderSettings())

@@ -54,6 +54,8 @@ namespace KVM.Protocol.Classes.Extender.UVX
 
         #region Settings
 
+        internal override BaseSettings SettingsCache => _settings;
+
         public override string Name
         {
             get
