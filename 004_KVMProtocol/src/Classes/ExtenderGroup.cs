@@ -71,7 +71,7 @@ namespace KVM.Protocol.Classes
             for (int i = 0; i < s_extenderGroups.Count; i++)
             {
                 // Replaces every entry whose ID matches; the parent's child list and the children
-                // take the new instance too.
+                // take the new instance too, and a parent it left drops the old one.
                 if (s_extenderGroups[i].ID == extenderGroup.ID)
                 {
                     var replaced = s_extenderGroups[i];
@@ -80,6 +80,11 @@ namespace KVM.Protocol.Classes
                     if (siblings != null && siblings.Contains(replaced))
                     {
                         siblings[siblings.IndexOf(replaced)] = extenderGroup;
+                    }
+                    // Moved to another parent (or to the top): the old parent loses it.
+                    if (replaced.ParentExtenderGroupObject != extenderGroup.ParentExtenderGroupObject)
+                    {
+                        replaced.ParentExtenderGroupObject?.ChildExtenderGroups.Remove(replaced);
                     }
                     extenderGroup.ChildExtenderGroups.ForEach(child => child._parentExtenderGroup = extenderGroup);
                 }

@@ -199,7 +199,6 @@ namespace KVM.Protocol.Classes
                         if (baseKvmExtender != null)
                         {
                             baseKvmExtender.SetMultiheadGroup(multiheadGroup, extenderIndex.Index);
-                            multiheadGroup.Extenders.Add(baseKvmExtender);
                         }
                         else
                         {

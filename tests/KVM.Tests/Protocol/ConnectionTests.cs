@@ -6,6 +6,7 @@ using System.Net;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.Classes.Features;
 using KVM.Protocol.EnumCollection;
 using KVM.Protocol.EventArguments;
 using KVM.Protocol.PermissionSystem;
@@ -228,8 +229,19 @@ namespace KVM.Tests.Protocol
             using var device = new KvmDevice();
             PlayedExtender localPlayed = device.Add(new PlayedExtender(55, ExtenderFamily.Mc, false));
             PlayedExtender remotePlayed = device.Add(new PlayedExtender(56, ExtenderFamily.Mc, true));
+            PlayedExtender consolePlayed = device.Add(new PlayedExtender(63, ExtenderFamily.Uvx, true));
+            consolePlayed.Settings["is_mv_enabled"] = true;
             List<BaseKvmExtender> found = Discover(device);
             BaseKvmExtender local = found[0], remote = found[1];
+            // A multiview console shows the local on a monitor; after a restart (a new extender
+            // object) the monitor is read back from the device.
+            Assert.True(WaitFor(() => found[2].IsMultiviewEnabled, Wait));
+            local.DoConnect(found[2]);
+            Assert.True(WaitFor(() => consolePlayed.MvcSetup.TryGetValue(0, out MvcMonitor shown) && localPlayed.Address.Equals(shown.UsbDestination), Wait));
+            _manager.Remove(found[2]);
+            var console = (IMultiviewExtender)Discover(device)[2];
+            Assert.NotSame(found[2], console);
+            Assert.True(WaitFor(() => console.GetMultiviewMonitor(0)?.PartnerAdress.Value == local.ExtenderID.Value, Wait));
             local.DoConnect(remote);
             Assert.True(WaitFor(() => local.IsConnected && remote.IsConnected, Wait));
             string file = Path.Combine(TestEnvironment.Home, "connections.xml");
@@ -237,8 +249,11 @@ namespace KVM.Tests.Protocol
             local.Disconnect(true);
             Assert.True(WaitFor(() => remotePlayed.GetDestination(Video) == null && !local.IsConnected && !remote.IsConnected, Wait));
 
-            new ConnectionManager(_manager).LoadConnections(file);
+            // The console is listed as not connected: its monitors are taken off.
+            Assert.True(System.Threading.Tasks.Task.Run(() => new ConnectionManager(_manager).LoadConnections(file)).Wait(Wait));
 
+            Assert.Empty(console.MvMonitors);
+            Assert.True(WaitFor(() => IPAddress.Any.Equals(consolePlayed.MvcSetup[0].UsbDestination), Wait));
             Assert.NotNull(local.MulticastGroup);
             Assert.True(WaitFor(() => HoldConnection(localPlayed, remotePlayed, local.MulticastGroup.McAddress), Wait));
             Assert.True(WaitFor(() => remote.VideoPartnerID.Value == local.ExtenderID.Value && remote.IsConnected, Wait));

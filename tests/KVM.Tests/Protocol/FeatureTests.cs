@@ -67,8 +67,11 @@ namespace KVM.Tests.Protocol
             var edited = (ExtenderGroup)floor.Clone();
             edited.Name = "First floor";
             ExtenderGroup.UpdateExtenderGroup(edited);
-            ExtenderGroup.DeleteExtenderGroup(old);
+            var moved = (ExtenderGroup)old.Clone();
+            moved.ParentExtenderGroupObject = null;
+            ExtenderGroup.UpdateExtenderGroup(moved);
             Assert.Same(edited, building.ChildExtenderGroups.Single());
+            ExtenderGroup.DeleteExtenderGroup(moved);
 
             Assert.True(ExtenderGroup.SaveExtenderGroups(GlobalSettings.BaseFolderPath, file));
             Assert.True(ExtenderGroup.LoadExtenderGroups(GlobalSettings.BaseFolderPath, file));
@@ -109,7 +112,7 @@ namespace KVM.Tests.Protocol
             MultiheadGroup.LoadAllFromDatabase();
 
             MultiheadGroup wallBack = MultiheadGroup.GetMultiHeadGroupByID(wall.ID);
-            Assert.Equal(("Wall", MultiheadGroup.MultiheadGroupType.Remote), (wallBack.Name, wallBack.Type));
+            Assert.Equal(("Wall", MultiheadGroup.MultiheadGroupType.Remote, 2), (wallBack.Name, wallBack.Type, wallBack.Extenders.Count));
             Assert.Equal(new[] { (wallBack, 1), (wallBack, 2) }, new[] { found[3], found[2] }.Select(ext => (ext.MultiheadGroup, ext.MultiheadGroupIndex)));
             Assert.Same(found[0], MultiheadGroup.GetMultiHeadGroupByID(desk.ID).GetMaster());
 
@@ -144,8 +147,8 @@ namespace KVM.Tests.Protocol
             stored.LoadAllFromDatabase();
             MgsConfig back = stored.GetConfigurationByID(conf.ID);
             Assert.Equal((conf.Name, conf.MgsMulticastAddress), (back.Name, back.MgsMulticastAddress));
-            Assert.Equal(conf.ConfiguredVirtualMonitors.Select(v => (v.Extender, v.HasUsb, v.id, v.active, v.X, v.W, v.H)),
-                back.ConfiguredVirtualMonitors.Select(v => (v.Extender, v.HasUsb, v.id, v.active, v.X, v.W, v.H)));
+            Assert.Equal(conf.ConfiguredVirtualMonitors.Select(v => (v.Extender, v.HasUsb, v.id, v.active, v.X, v.W, v.H, v.monitor_mac, v.usb_dst_ip)),
+                back.ConfiguredVirtualMonitors.Select(v => (v.Extender, v.HasUsb, v.id, v.active, v.X, v.W, v.H, v.monitor_mac, v.usb_dst_ip)));
 
             manager.UpdateMGSConfiguration(conf, true, true);
 
@@ -157,7 +160,10 @@ namespace KVM.Tests.Protocol
             Assert.Equal(new[] { 0u, 1u }, first.MgsSetup.Where(s => s.Value.Active).Select(s => s.Key).OrderBy(k => k));
             Assert.DoesNotContain(second.MgsSetup.Values, s => s.Active);
 
-            // Read back after the device lost a monitor: the layout is sent again, once.
+            // Read back when the extender is found again after the device lost a monitor: the
+            // layout is sent again, once.
+            first.Silent = true;
+            Assert.True(WaitFor(() => !found[0].Active, (KvmStart.TtlSeconds + 4) * 1000));
             int sets = 0, gets = 0;
             device.Log += line =>
             {
@@ -167,10 +173,12 @@ namespace KVM.Tests.Protocol
                     Interlocked.Increment(ref gets);
             };
             first.MgsSetup.TryRemove(1, out _);
-            found[0].StartReadMgsSetupFromExtender();
+            first.Silent = false;
+            _manager.BroadcastStatusRequest();
             Assert.True(WaitFor(() => Volatile.Read(ref gets) == 16, Wait));
             Assert.True(first.MgsSetup[1].Active);
-            Assert.Equal(16, Volatile.Read(ref sets));
+            // One more may be the monitor sent when the extender went inactive.
+            Assert.InRange(Volatile.Read(ref sets), 16, 17);
 
             Assert.Equal(ServiceResultType.Success, manager.DeleteMGSConfiguration(conf).Type);
 

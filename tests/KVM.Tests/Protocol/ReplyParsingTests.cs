@@ -141,7 +141,7 @@ namespace KVM.Tests.Protocol
         public void SetupAndPreviewRepliesAreRead()
         {
             var mvc = Parse<ResponseGetRequestMvcSetup>(Words(From(10), 2, 0x0A0B0C0D, 0x01020304));
-            Assert.Equal((2, 0x0A0B0C0DU, 0x01020304U), (mvc.Id, mvc.VideoAdress, mvc.UsbDestinationAdress));
+            Assert.Equal(((byte)2, Ip("10.11.12.13"), Ip("1.2.3.4")), (mvc.Id, mvc.VideoAdress, mvc.UsbDestinationAdress));
 
             var vsf = From(0xD);
             Words(vsf, 3, 1, 10, 20, 1, 0, 0, 1920, 1080);

@@ -3,6 +3,8 @@ using System.Buffers.Binary;
 using System.Linq;
 using System.Net;
 using KVM.Protocol.Classes.Extender.MC_Scalable.Scalable;
+using KVM.Protocol.Classes.Extender.UVX;
+using KVM.Protocol.Classes.Features;
 using KVM.Protocol.Commands.MVX;
 using KVM.Protocol.ControlProtocolCommands.InformRequest;
 using KVM.Protocol.ControlProtocolCommands.Response;
@@ -56,7 +58,9 @@ namespace KVM.Protocol.Classes.Extender
         /// <summary>
         /// Takes the status reply: status word, hardware word, versions and video partner; the
         /// extender is active from now on and its TTL count starts again. An extender that was
-        /// inactive is asked for its settings status and its settings as well.
+        /// inactive is asked for its settings status and its settings as well, a multiview extender
+        /// for its monitors, and an extender of a stored mouse glide and switch layout for its
+        /// setup (sent again when it differs).
         /// </summary>
         internal virtual void HandleResponse(ResponseStatusCommand cmd)
         {
@@ -86,6 +90,17 @@ namespace KVM.Protocol.Classes.Extender
             {
                 KvmProtocol.Send(ExtenderID, CommandFactory.MakeGetRequestSettingsStatusCommand(), UDPPort.CPU);
                 ReadAllSettings();
+                if (this is IMultiviewExtender)
+                {
+                    for (byte id = 0; id < BaseUVXKvmExtender.C_MULTIVIEW_MONITORS; id++)
+                    {
+                        KvmProtocol.Send(ExtenderID, CommandFactory.MakeGetRequestMVCSetupCommand(id), UDPPort.CPU);
+                    }
+                }
+                if (this is IMouseGlideNSwitchExtender mgs && KvmProtocol.MgsConfigManager?.IsExtenderInConfig(this) == true)
+                {
+                    mgs.StartReadMgsSetupFromExtender();
+                }
             }
         }
 

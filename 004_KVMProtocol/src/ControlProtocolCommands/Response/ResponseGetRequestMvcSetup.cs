@@ -19,8 +19,9 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 		{
 			var bytes = new ByteStream(base.Deserialize(byt));
 			Id = (byte)bytes.ReadUInt32();
-			VideoAdress = bytes.ReadUInt32();
-			UsbDestinationAdress = bytes.ReadUInt32();
+			// The addresses come in network order, as the set request writes them.
+			VideoAdress = bytes.ReadUInt32Reversed();
+			UsbDestinationAdress = bytes.ReadUInt32Reversed();
 			return bytes.RemainingBytes();
 		}
 

@@ -26,7 +26,7 @@ namespace KVM.Protocol.Classes.Extender.UVX
         /// </summary>
         private const uint C_NO_FULLSCREEN = 0xFF;
 
-        private const int C_MULTIVIEW_MONITORS = 4;
+        internal const int C_MULTIVIEW_MONITORS = 4;
 
         private const string C_KEY_MY_NAME = "my_name";
 
@@ -269,7 +269,7 @@ namespace KVM.Protocol.Classes.Extender.UVX
             KvmProtocol.Send(ExtenderID, CommandFactory.MakeSetRequestMVCSetupCommand(id, 0, 0), UDPPort.CPU);
             lock (_multiviewMonitorLock)
             {
-                monitor.PartnerAdress = 0;
+                MvMonitors.Remove(monitor);
             }
             if (resetLastPartnerExtender)
             {
