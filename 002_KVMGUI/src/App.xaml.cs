@@ -64,12 +64,12 @@ namespace KVM.GUI
 			{
 				logDb.Database.EnsureCreated();
 			}
-			User.InitDefaultUsersAndGroups();
-
+			// The licence first: it holds the number of admins, the default admin among them.
 			Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
 				GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
 				GlobalSettings.Current.APITokenLicense, GlobalSettings.Current.AllowedAdminsLicense,
 				GlobalSettings.Current.SwitchingManagerLicense);
+			User.InitDefaultUsersAndGroups();
 
 			_extenderManager = new KvmExtenderManager();
 			KvmProtocol.Init(_extenderManager);

@@ -149,8 +149,9 @@ namespace KVM.Protocol
         }
 
         /// <summary>
-        /// Reads the settings file; a missing or unreadable file gives the defaults. Without a file
-        /// name it reads settings.xml of the settings folder and writes it when there is none yet.
+        /// Reads the settings file. Without a file name it reads settings.xml of the settings
+        /// folder, where a missing or unreadable file gives the defaults, and writes it when there
+        /// is none yet; a given file that cannot be read leaves the current settings.
         /// </summary>
         public static void Load(string file = null)
         {
@@ -161,7 +162,10 @@ namespace KVM.Protocol
             {
                 FileSystemStorageHelper.Load(file, typeof(GlobalSettings), o => loaded = (GlobalSettings)o);
             }
-            _current = loaded ?? new GlobalSettings();
+            if (loaded != null || ownFile)
+            {
+                _current = loaded ?? new GlobalSettings();
+            }
             if (ownFile && !File.Exists(file))
             {
                 Save(file);

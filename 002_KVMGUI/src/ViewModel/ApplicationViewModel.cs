@@ -115,7 +115,9 @@ namespace KVM.GUI.ViewModel
             RaisePropertyChanged("SidebarPages");
             ServiceLocator.Current.GetInstance<GeneralSettingsViewModel>();
             RaisePropertyChanged("CurrentUser");
-            CurrentSidebarPage = SidebarPages.First(p => GlobalSettings.Current.DefaultExtendersViewLayoutType == ExtendersViewLayoutType.List ? p.Vm is ExtenderListViewModel : p.Vm is ExtendersGridViewModel);
+            ExtendersViewLayoutType layout = GlobalSettings.Current.DefaultExtendersViewLayoutType;
+            CurrentSidebarPage = SidebarPages.First(p => layout == ExtendersViewLayoutType.List ? p.Vm is ExtenderListViewModel
+                : layout == ExtendersViewLayoutType.Tree ? p.Vm is TreeView.TreeViewRootNodeViewModel : p.Vm is ExtendersGridViewModel);
             return true;
         }
 
@@ -254,6 +256,7 @@ namespace KVM.GUI.ViewModel
             new SidebarGroup(Strings.SidebarLayout, new List<SidebarPage> {
                 new SidebarPage(ServiceLocator.Current.GetInstance<ExtenderListViewModel>()),
                 new SidebarPage(ServiceLocator.Current.GetInstance<ExtendersGridViewModel>()),
+                new SidebarPage(ServiceLocator.Current.GetInstance<TreeView.TreeViewRootNodeViewModel>()),
             }),
             new SidebarGroup(Strings.SidebarSystem, new List<SidebarPage> {
                 new SidebarPage(ServiceLocator.Current.GetInstance<GeneralSettingsViewModel>()),

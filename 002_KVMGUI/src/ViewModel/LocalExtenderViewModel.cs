@@ -1,4 +1,5 @@
 using System.Threading;
+using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
 
 namespace KVM.GUI.ViewModel
@@ -15,8 +16,12 @@ namespace KVM.GUI.ViewModel
 
         private Timer _previewTimer;
 
+        /// <summary>
+        /// With Grid preview on, the new tile refreshes its preview from the start.
+        /// </summary>
         public LocalExtenderViewModel(BaseKvmExtender extender) : base(extender)
         {
+            AutoRefreshPreviewImage = GlobalSettings.Current.EnableGridPreview;
         }
 
         /// <summary>

@@ -42,8 +42,8 @@ namespace KVM.GUI.ViewModel
                         IsAdmin = vm.IsAdmin
                     };
                     // A user belongs to exactly one of the admins and users groups, chosen from
-                    // the dialog's admin flag.
-                    if (vm.IsAdmin)
+                    // the admin flag the user took (the licence may refuse the dialog's).
+                    if (u.IsAdmin)
                     {
                         u.JoinGroup(Group.GetAdminsGroup());
                     }
@@ -72,7 +72,7 @@ namespace KVM.GUI.ViewModel
                     _selectedUser.Role = vm.UserRole;
                     _selectedUser.Name = vm.Username;
                     _selectedUser.IsAdmin = vm.IsAdmin;
-                    if (vm.IsAdmin)
+                    if (_selectedUser.IsAdmin)
                     {
                         // The user leaves the opposite group before joining the new one, so
                         // switching the admin flag never leaves them in both groups.

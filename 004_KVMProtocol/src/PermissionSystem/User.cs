@@ -177,10 +177,25 @@ namespace KVM.Protocol.PermissionSystem
             return (extenders).Distinct().ToList();
         }
 
+        private bool _isAdmin;
+
         /// <summary>
-        /// Sets this user to be admin.
+        /// Sets this user to be admin; no user is made an admin past the number of admins the
+        /// licence allows (Licensing.AllowedAdmins).
         /// </summary>
-        public bool IsAdmin { get; set; }
+        public bool IsAdmin
+        {
+            get => _isAdmin;
+            set
+            {
+                if (value && !_isAdmin && GetUsers().Count(u => u.IsAdmin) >= Licensing.AllowedAdmins)
+                {
+                    _logger.Warn("User " + Name + " not made an admin: the licence allows " + Licensing.AllowedAdmins + " admins");
+                    return;
+                }
+                _isAdmin = value;
+            }
+        }
 
         /// <summary>
         /// Checks if this user is in the group identified by the passed GroupId

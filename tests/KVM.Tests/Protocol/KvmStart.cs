@@ -35,11 +35,11 @@ namespace KVM.Tests.Protocol
             {
                 db.Database.EnsureCreated();
             }
-            User.InitDefaultUsersAndGroups();
             Licensing.InitLicensing(GlobalSettings.Current.RedundancyLicense, GlobalSettings.Current.NotifyLicense,
                 GlobalSettings.Current.HealthStateLicense, GlobalSettings.Current.AllowedEndpointsLicense,
                 GlobalSettings.Current.APITokenLicense, GlobalSettings.Current.AllowedAdminsLicense,
                 GlobalSettings.Current.SwitchingManagerLicense);
+            User.InitDefaultUsersAndGroups();
 
             Manager = new KvmExtenderManager();
             KvmProtocol.Init(Manager);

@@ -38,14 +38,20 @@ namespace KVM.Tests.Protocol
             public IEnumerable<Rule> Rules { get; }
         }
 
+        /// <summary>
+        /// Also the admin licence: without a key it allows one admin, the default admin, so a
+        /// user added with the admin box is not made an admin.
+        /// </summary>
         [Fact]
         public void AUserWithItsPasswordGroupsAdminFlagAndRoleIsLoadedBack()
         {
             User.LoadUsersAndGroups();
+            Assert.True(User.GetById(1).IsAdmin);
             var role = new UserRole(Guid.NewGuid(), "Operator", 7);
             UserRole.AddUserRole(role);
             var user = new User(0, "anna", "") { Password = "secret" };
             var admin = new User(0, "bert", "") { IsAdmin = true, Role = role };
+            Assert.False(admin.IsAdmin);
             admin.JoinGroup(Group.GetAdminsGroup());
             admin.JoinGroup(Group.GetUsersGroup());
             User.SaveUsers();
@@ -59,7 +65,7 @@ namespace KVM.Tests.Protocol
             Assert.False(anna.IsAdmin);
             Assert.Null(anna.Role);
             User bert = User.GetByName("bert");
-            Assert.True(bert.IsAdmin);
+            Assert.False(bert.IsAdmin);
             Assert.Equal(new[] { 1, 2 }, bert.Groups.Select(g => g.Id).OrderBy(id => id));
             Assert.Same(Group.GetAdminsGroup(), bert.Groups.Single(g => g.Id == 1));
             Assert.Equal(role.ID, bert.Role.ID);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text;
-using KVM.GUI.Enumerations;
 using KVM.Protocol;
 using KVM.Protocol.PermissionSystem;
 using KVM.Protocol.SNMP;
@@ -11,25 +10,21 @@ namespace KVM.Tests.Protocol
 {
     public class SettingsSnmpLicensingTests
     {
+        /// <summary>
+        /// General settings › Load general settings with a file that is not a settings file.
+        /// </summary>
         [Fact]
-        public void SettingsAreSavedAndLoadedBack()
+        public void LoadingAFileThatIsNotASettingsFileKeepsTheSettings()
         {
-            string file = Path.Combine(TestEnvironment.Home, "exported-settings.xml");
+            string file = Path.Combine(TestEnvironment.Home, "extenders-not-settings.xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><ArrayOfSavedExtender><SavedExtender><ID>5</ID></SavedExtender></ArrayOfSavedExtender>");
             using (TestEnvironment.KeepSettings())
             {
-                GlobalSettings.ResetToDefault();
-                Assert.Equal("", GlobalSettings.Current.NetworkInterfaceName);
                 GlobalSettings.Current.NetworkInterfaceName = "eth7";
-                GlobalSettings.Current.ExtenderTTL = 12;
-                GlobalSettings.Current.DefaultExtendersViewLayoutType = ExtendersViewLayoutType.Tree;
-                GlobalSettings.Save(file);
 
-                GlobalSettings.ResetToDefault();
                 GlobalSettings.Load(file);
 
                 Assert.Equal("eth7", GlobalSettings.Current.NetworkInterfaceName);
-                Assert.Equal(12, GlobalSettings.Current.ExtenderTTL);
-                Assert.Equal(ExtendersViewLayoutType.Tree, GlobalSettings.Current.DefaultExtendersViewLayoutType);
             }
         }
 
