@@ -24,7 +24,8 @@ namespace KVM.Stubs
 		public static readonly TimeSpan RebootTime = TimeSpan.FromSeconds(1);
 
 		private const ushort GetRequest = 0x80, SetRequest = 0x81, InformRequest = 0x82, Response = 0x83, LegacyCmd = 0xFD;
-		private const ushort DoRebootCmd = 0x2F;
+		private const ushort DoRebootCmd = 0x2F, EdidSub = 0x0A;
+		private const uint VideoWidth = 1920, VideoHeight = 1080;
 		private const uint ProtocolVersion = 0x10;
 		private const int HeaderLength = 20;
 
@@ -155,6 +156,11 @@ namespace KVM.Stubs
 			{
 				if (AnswerUpdate(extender, cmd, sub, payload, from, packetId))
 					return;
+				if (cmd == InformRequest && sub == EdidSub && payload.Length == 0)
+				{
+					Send(extender, from, packetId, EdidSub, Edid(extender), InformRequest);
+					return;
+				}
 				foreach (var reply in Replies(extender, cmd, sub, payload))
 					Send(extender, from, packetId, reply.Key, reply.Value);
 				if (cmd == GetRequest && sub == 4)
@@ -257,7 +263,6 @@ namespace KVM.Stubs
 				case GetRequest << 16 | VsfGet:
 					SetupReplies(extender, cmd, sub, payload, replies);
 					break;
-				// Later issues: EDID.
 			}
 			return replies;
 		}
@@ -286,7 +291,7 @@ namespace KVM.Stubs
 		/// </summary>
 		private static void WriteSettingsStatus(PlayedExtender extender, ByteStream output)
 		{
-			const uint temperature = 45, width = 1920, height = 1080;
+			const uint temperature = 45, width = VideoWidth, height = VideoHeight;
 			uint receivedVideo = extender.GetDestinationValue(1) != 0 ? 1u : 0u;
 			if (extender.Family == ExtenderFamily.Uvx)
 			{
@@ -331,6 +336,39 @@ namespace KVM.Stubs
 		private static IEnumerable<uint> Words(PlayedExtender extender, params string[] keys)
 		{
 			return keys.Select(key => extender.Settings.TryGetValue(key, out var value) ? Convert.ToUInt32(value) : 0u);
+		}
+
+		/// <summary>
+		/// The EDID (one 128-byte block, version 1.3) of the monitor the extender shows: the resolution
+		/// it reports as the preferred timing (60 Hz), its name as the monitor name. Each 4 bytes go as
+		/// the word of their little-endian value, as InformRequestEDIDCommand reads them back.
+		/// </summary>
+		private static ByteStream Edid(PlayedExtender extender)
+		{
+			const uint hBlank = 280, vBlank = 45;
+			var edid = new byte[128];
+			new byte[] { 0, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0 }.CopyTo(edid, 0);
+			BitConverter.GetBytes((uint)extender.Id).CopyTo(edid, 12);
+			edid[18] = 1;
+			edid[19] = 3;
+			edid[20] = 0x80;
+			// Detailed timing: pixel clock in 10 kHz, active and blanking low bytes, their high nibbles.
+			BitConverter.GetBytes((ushort)((VideoWidth + hBlank) * (VideoHeight + vBlank) * 60 / 10000)).CopyTo(edid, 54);
+			edid[56] = (byte)(VideoWidth & 0xFF);
+			edid[57] = (byte)(hBlank & 0xFF);
+			edid[58] = (byte)((VideoWidth >> 8) << 4 | hBlank >> 8);
+			edid[59] = (byte)(VideoHeight & 0xFF);
+			edid[60] = (byte)(vBlank & 0xFF);
+			edid[61] = (byte)((VideoHeight >> 8) << 4 | vBlank >> 8);
+			// Monitor name descriptor: 13 characters, ended by a line feed, padded with spaces.
+			edid[75] = 0xFC;
+			string name = extender.Name.Length > 12 ? extender.Name.Substring(0, 12) : extender.Name;
+			Encoding.ASCII.GetBytes((name + "\n").PadRight(13)).CopyTo(edid, 77);
+			edid[127] = (byte)(256 - edid.Sum(b => b) % 256);
+			var output = new ByteStream();
+			for (int i = 0; i < edid.Length; i += 4)
+				output.WriteUInt32(BitConverter.ToUInt32(edid, i));
+			return output;
 		}
 
 		/// <summary>[u32 type][value]: BOOL 1 and INT 2 one word, STRING 3 ASCII + NUL, ARRAY 4 [u32 n][n bytes].</summary>

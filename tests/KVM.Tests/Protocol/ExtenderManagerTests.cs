@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
@@ -11,6 +12,7 @@ using KVM.Protocol.Classes.Extender.MC_Scalable.MC;
 using KVM.Protocol.Classes.Extender.MC_Scalable.Scalable;
 using KVM.Protocol.Classes.Extender.MX;
 using KVM.Protocol.Classes.Extender.UVX;
+using KVM.Protocol.ControlProtocolCommands.InformRequest;
 using KVM.Protocol.EnumCollection;
 using KVM.Stubs;
 using Xunit;
@@ -141,6 +143,34 @@ namespace KVM.Tests.Protocol
 
             Assert.True(WaitFor(() => Held(mcPlayed, "ip_config", 1u) && Held(mcPlayed, "static_ip_0", IPAddress.Parse("127.0.0.20").ToUInt32())
                 && mcPlayed.Settings.ContainsKey("save_settings_cmd") && Held(flexPlayed, "static_partner", partnerPlayed.Address.ToUInt32()), Wait));
+        }
+
+        /// <summary>The settings window's "Get EDID": the EDID the device sends reaches the GUI's OnInformRequest.</summary>
+        [Fact]
+        public void GetEdidRaisesOnInformRequestWithTheDevicesEdid()
+        {
+            using var device = new KvmDevice();
+            device.Add(new PlayedExtender(36, ExtenderFamily.Uvx, true, "Wall screen"));
+            var uvx = (BaseUVXKvmExtender)Discover(device)[0];
+            InformRequestEDIDCommand edid = null;
+            EventHandler<InformRequestBaseCommand> informed = (sender, request) =>
+            {
+                if (sender == uvx && request is InformRequestEDIDCommand command)
+                    edid = command;
+            };
+            _manager.OnInformRequest += informed;
+            try
+            {
+                uvx.RequestEDID();
+
+                Assert.True(WaitFor(() => edid != null, Wait));
+            }
+            finally
+            {
+                _manager.OnInformRequest -= informed;
+            }
+            Assert.Equal(new byte[] { 0, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0 }, edid.EDID.Take(8));
+            Assert.Equal("Wall screen\n ", Encoding.ASCII.GetString(edid.EDID, 77, 13));
         }
 
         [Fact]
