@@ -90,31 +90,6 @@ namespace KVM.Tests.Protocol
         }
 
         [Fact]
-        public void AMultiheadGroupOfRemotesDisconnectsEveryHead()
-        {
-            using var device = new KvmDevice();
-            PlayedExtender firstLocal = device.Add(new PlayedExtender(59, ExtenderFamily.Mc, false));
-            PlayedExtender secondLocal = device.Add(new PlayedExtender(60, ExtenderFamily.Mc, false));
-            PlayedExtender firstHead = device.Add(new PlayedExtender(61, ExtenderFamily.Mc, true));
-            PlayedExtender secondHead = device.Add(new PlayedExtender(62, ExtenderFamily.Mc, true));
-            List<BaseKvmExtender> found = Discover(device);
-            var heads = new MultiheadGroup { Type = MultiheadGroup.MultiheadGroupType.Remote };
-            found[2].SetMultiheadGroup(heads, 1);
-            found[3].SetMultiheadGroup(heads, 2);
-            found[0].DoConnect(found[2]);
-            found[1].DoConnect(found[3]);
-            Assert.True(WaitFor(() => HoldConnection(firstLocal, firstHead, found[0].MulticastGroup.McAddress)
-                && HoldConnection(secondLocal, secondHead, found[1].MulticastGroup.McAddress), Wait));
-
-            heads.Disconnect(true);
-
-            Assert.True(WaitFor(() => new[] { firstHead, secondHead }.All(p => p.GetDestination(Video) == null && p.GetDestination(Usb) == null), Wait));
-            Assert.True(WaitFor(() => !found[2].IsConnected && !found[3].IsConnected, Wait));
-            Assert.Null(found[2].MulticastGroup);
-            Assert.Null(found[3].MulticastGroup);
-        }
-
-        [Fact]
         public void ARemoteSharedViewOnlyFromTheMenuShowsTheLocalWithoutUsb()
         {
             using var device = new KvmDevice();

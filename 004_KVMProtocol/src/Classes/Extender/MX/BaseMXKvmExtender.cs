@@ -42,7 +42,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         public override string ExtenderObjectTypeString => KvmProtocol.LocalizationProvider?.GetResourceString("MX");
 
         /// <summary>
-        /// Family bit of the hardware word (0x02: fiber).
+        /// Family bit of the hardware word (0x100).
         /// </summary>
         internal static bool IsMxExtender(uint hardwareBytes)
         {
