@@ -240,6 +240,9 @@ namespace KVM.Network
         _packetReceiver.Stop();
         _packetCommunicator.Dispose();
         _packetCommunicator = null;
+        // Wakes the processor's Take before the queue goes; a Take waiting on a disposed queue
+        // never returns.
+        _queue.CompleteAdding();
         _queue.Dispose();
         _queue = null;
       }
