@@ -291,7 +291,7 @@ namespace KVM.Stubs
 		/// </summary>
 		private static void WriteSettingsStatus(PlayedExtender extender, ByteStream output)
 		{
-			const uint temperature = 45, width = VideoWidth, height = VideoHeight;
+			const uint temperature = 45;
 			uint receivedVideo = extender.GetDestinationValue(1) != 0 ? 1u : 0u;
 			if (extender.Family == ExtenderFamily.Uvx)
 			{
@@ -307,13 +307,13 @@ namespace KVM.Stubs
 			{
 				case ExtenderFamily.Mx:
 					// hActive, vActive, shareAnyKey, usbSave, usbFallback, usbCompatibility, receivedVideo
-					words = new uint[] { width, height }
+					words = new uint[] { VideoWidth, VideoHeight }
 						.Concat(Words(extender, "share_any_key", "usb_save_feature", "usb_fallback_mode", "usb_compatibility"))
 						.Concat(new[] { receivedVideo }).ToArray();
 					break;
 				case ExtenderFamily.Flex:
 					// temperature, video 0 and 1, link 0/1, power 0/1, 21 USB/audio/menu/EDID settings, receivedVideo
-					words = new uint[] { temperature, width, height, 0, 0, 1, 0, 1, 0 }
+					words = new uint[] { temperature, VideoWidth, VideoHeight, 0, 0, 1, 0, 1, 0 }
 						.Concat(Words(extender, "usb_save_feature", "usb_fallback_mode", "usb_compatibility", "usb_linux_legacy_mode",
 							"share_any_key", "audio_gain_rem_loc", "audio_gain_loc_rem", "power_save_mode", "hide_status_screen",
 							"menu_locked", "menu_locked_time", "menu_locked_password", "broadband_reduction", "lock_edid",
@@ -323,7 +323,7 @@ namespace KVM.Stubs
 					break;
 				default:
 					// temperature, video, link 0/1, power 0/1, usbFallback, uncompressed, lockEdid, receivedVideo
-					words = new uint[] { temperature, width, height, 1, 0, 1, 0 }
+					words = new uint[] { temperature, VideoWidth, VideoHeight, 1, 0, 1, 0 }
 						.Concat(Words(extender, "usb_fallback_mode", "uncompressed_video", "lock_edid"))
 						.Concat(new[] { receivedVideo }).ToArray();
 					break;
