@@ -162,8 +162,6 @@ namespace KVM.Tests.Protocol
 
             // Read back when the extender is found again after the device lost a monitor: the
             // layout is sent again, once.
-            first.Silent = true;
-            Assert.True(WaitFor(() => !found[0].Active, (KvmStart.TtlSeconds + 4) * 1000));
             int sets = 0, gets = 0;
             device.Log += line =>
             {
@@ -172,13 +170,18 @@ namespace KVM.Tests.Protocol
                 if (line.StartsWith(first.Address + " <- ") && line.Contains("GET_REQUEST 7 "))
                     Interlocked.Increment(ref gets);
             };
+            first.Silent = true;
+            Assert.True(WaitFor(() => !found[0].Active, (KvmStart.TtlSeconds + 4) * 1000));
+            // Going inactive, the remote's monitor is sent once more (UpdateMGSConfiguredMonitor);
+            // that send ends before the extender answers again.
+            Assert.True(WaitFor(() => Volatile.Read(ref sets) == 1, Wait));
+            Interlocked.Exchange(ref sets, 0);
             first.MgsSetup.TryRemove(1, out _);
             first.Silent = false;
             _manager.BroadcastStatusRequest();
             Assert.True(WaitFor(() => Volatile.Read(ref gets) == 16, Wait));
             Assert.True(first.MgsSetup[1].Active);
-            // One more may be the monitor sent when the extender went inactive.
-            Assert.InRange(Volatile.Read(ref sets), 16, 17);
+            Assert.Equal(16, Volatile.Read(ref sets));
 
             Assert.Equal(ServiceResultType.Success, manager.DeleteMGSConfiguration(conf).Type);
 
