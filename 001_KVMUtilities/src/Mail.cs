@@ -27,6 +27,9 @@ namespace KVM.Utilities
             };
             mailmessage.To.Add(new MailboxAddress("", targetMail));
             client.Connect(server, port, sscg.SecureSocketOptions.StartTls);
+            // A server that needs no login is given no password.
+            if (!String.IsNullOrEmpty(pw))
+                client.Authenticate(sourceMail, pw);
             client.Send(mailmessage);
             client.Disconnect(true);
         }

@@ -1,7 +1,7 @@
 // Stands in for the mail server that the settings name (SMTPServer, SMTPPort) for the test mail of
 // KVM.Utilities.Mail: an SMTP server on 127.0.0.1 that speaks EHLO, STARTTLS (with the certificate
-// for localhost that .ci/run makes and trusts on the machine), MAIL FROM, RCPT TO, DATA, RSET, NOOP
-// and QUIT, and hands each message it receives to its caller.
+// for localhost that .ci/run makes and trusts on the machine), AUTH PLAIN after STARTTLS, MAIL FROM,
+// RCPT TO, DATA, RSET, NOOP and QUIT, and hands each message it receives to its caller.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,10 +15,13 @@ using System.Threading.Tasks;
 namespace KVM.Stubs
 {
     /// <summary>
-    /// A message as the server received it: the envelope and the text after DATA.
+    /// A message as the server received it: the login of its session (null without AUTH), the
+    /// envelope and the text after DATA.
     /// </summary>
     public sealed class ReceivedMail
     {
+        public string User { get; set; }
+        public string Password { get; set; }
         public string MailFrom { get; set; }
         public List<string> Recipients { get; } = new List<string>();
         public string Data { get; set; }
@@ -85,6 +88,7 @@ namespace KVM.Stubs
                 bool secure = false;
                 var reader = new StreamReader(stream, Encoding.ASCII);
                 ReceivedMail mail = new ReceivedMail();
+                string[] login = null;
                 await ReplyAsync(stream, "220 localhost SMTP stand-in ready");
                 string line;
                 while ((line = await reader.ReadLineAsync()) != null)
@@ -94,7 +98,7 @@ namespace KVM.Stubs
                     {
                         case "EHLO":
                         case "HELO":
-                            await ReplyAsync(stream, secure ? "250 localhost" : "250-localhost\r\n250 STARTTLS");
+                            await ReplyAsync(stream, secure ? "250-localhost\r\n250 AUTH PLAIN" : "250-localhost\r\n250 STARTTLS");
                             break;
                         case "STARTTLS":
                             await ReplyAsync(stream, "220 Go ahead");
@@ -104,6 +108,23 @@ namespace KVM.Stubs
                             reader = new StreamReader(ssl, Encoding.ASCII);
                             secure = true;
                             mail = new ReceivedMail();
+                            break;
+                        case "AUTH":
+                            // PLAIN: base64 of "authorization id NUL user NUL password", on the line
+                            // or after an empty 334 challenge.
+                            string[] words = line.Split(' ');
+                            if (!secure || words.Length < 2 || words[1].ToUpperInvariant() != "PLAIN")
+                            {
+                                await ReplyAsync(stream, "504 Unrecognized authentication type");
+                                break;
+                            }
+                            if (words.Length < 3)
+                            {
+                                await ReplyAsync(stream, "334 ");
+                                words = new[] { "", "", await reader.ReadLineAsync() };
+                            }
+                            login = Encoding.UTF8.GetString(Convert.FromBase64String(words[2])).Split('\0');
+                            await ReplyAsync(stream, "235 Authentication successful");
                             break;
                         case "MAIL":
                         case "RCPT":
@@ -130,6 +151,8 @@ namespace KVM.Stubs
                             {
                                 await ReplyAsync(stream, "354 End data with <CR><LF>.<CR><LF>");
                                 mail.Data = await ReadDataAsync(reader);
+                                mail.User = login?[1];
+                                mail.Password = login?[2];
                                 await ReplyAsync(stream, "250 OK");
                                 _firstMail.TrySetResult(mail);
                                 mail = new ReceivedMail();

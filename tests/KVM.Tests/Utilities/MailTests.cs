@@ -22,11 +22,26 @@ namespace KVM.Tests.Utilities
 
             Assert.True(server.FirstMail.Wait(5000));
             ReceivedMail mail = server.FirstMail.Result;
+            Assert.Null(mail.User);
             Assert.Equal("manager@example.org", mail.MailFrom);
             Assert.Equal(new[] { "admin@example.org" }, mail.Recipients);
             MimeMessage message = MimeMessage.Load(new MemoryStream(Encoding.ASCII.GetBytes(mail.Data)));
             Assert.Equal("KVM Manager Alert", message.Subject);
             Assert.Equal("KVM Extender Test Mail", message.TextBody.Trim());
+        }
+
+        /// <summary>
+        /// With a password the test mail logs in as its sender before it sends.
+        /// </summary>
+        [Fact]
+        public void TestMailWithAPasswordLogsInAsTheSender()
+        {
+            using var server = new SmtpServer();
+
+            KVM.Utilities.Mail.SendMail("localhost", server.Port, "manager@example.org", "admin@example.org", "secret", "KVM Extender Test Mail");
+
+            Assert.True(server.FirstMail.Wait(5000));
+            Assert.Equal(("manager@example.org", "secret"), (server.FirstMail.Result.User, server.FirstMail.Result.Password));
         }
 
         /// <summary>
