@@ -37,7 +37,7 @@ namespace KVM.GUI.Utils
 
         public virtual void Execute(object parameter)
         {
-            if (!CanExecute(null)) throw new Exception("Execute called even tough command can't execute...");
+            if (!CanExecute(parameter)) throw new Exception("Execute called even tough command can't execute...");
         }
     }
     public class AlneVanCommand : BaseAlneVanCommand
