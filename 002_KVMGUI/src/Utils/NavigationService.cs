@@ -93,8 +93,13 @@ namespace KVM.GUI.Utils {
 
             // wait until network connection was established successfully..
             while (!connected) {
-                NavigationService.ShowMessageBox(ownerWindow, "Network Interface is not available!\n\nPress YES to retry connecting.\nPress NO to select another network interface.\nPress CANCEL to close the application.",
+                KvmMessageBoxResult result = NavigationService.ShowMessageBox(ownerWindow, "Network Interface is not available!\n\nPress YES to retry connecting.\nPress NO to select another network interface.\nPress CANCEL to close the application.",
                                                         "Network Error", KvmMessageBoxButtons.YesNoCancel);
+                if (result == KvmMessageBoxResult.Cancel) {
+                    Application.Current.Shutdown();
+                    return false;
+                }
+                return true;
             }
 
             return false;
