@@ -56,7 +56,7 @@ namespace KVM.GUI.ViewModel
         private void ChangeViewModel(KvmViewModelBase viewModel)
         {
             CurrentPageViewModel = viewModel;
-            if (CurrentSidebarPage.Vm != viewModel && SidebarPages.Any(p => p.Vm == viewModel))
+            if (CurrentSidebarPage?.Vm != viewModel && SidebarPages.Any(p => p.Vm == viewModel))
             {
                 CurrentSidebarPage = SidebarPages.First(p => p.Vm == viewModel);
             }
