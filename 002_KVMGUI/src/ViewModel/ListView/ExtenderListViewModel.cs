@@ -181,6 +181,7 @@ namespace KVM.GUI.ViewModel.ListView
                             RaisePropertyChanged(nameof(Locals));
                             RaisePropertyChanged(nameof(Remotes));
                         }
+                        _waitforConnection = null;
                         
                         ResetSellectedExtender();
                     }
@@ -197,6 +198,7 @@ namespace KVM.GUI.ViewModel.ListView
                     else
                     {
                         _waitforShare.BaseKvmExtender.Share(value.BaseKvmExtender);
+                        _waitforShare = null;
                         ResetSellectedExtender();
                     }
                 }
@@ -217,6 +219,7 @@ namespace KVM.GUI.ViewModel.ListView
                     if (_waitforConnection.BaseKvmExtender.IsRemote)
                     {
                         _waitforConnection.BaseKvmExtender.DoConnect(value.BaseKvmExtender);
+                        _waitforConnection = null;
                         ResetSellectedExtender();
                     }
                     else
