@@ -138,8 +138,18 @@ namespace KVM.GUI.ViewModel
                     Loading = true;
                     // The folder scan runs on the thread pool so the UI stays responsive while
                     // Loading is shown.
-                    await Task.Run(() => LoadBitmaps());
-                    Loading = false;
+                    try
+                    {
+                        await Task.Run(() => LoadBitmaps());
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Error("Loading update images failed", ex);
+                    }
+                    finally
+                    {
+                        Loading = false;
+                    }
                 });
             }
         }
@@ -478,10 +488,10 @@ namespace KVM.GUI.ViewModel
                     {
                         foreach (var ext in SelectedExtenders.Where(ext => !ext.IsUpdating))
                         {
-                            // The cast throws InvalidCastException if a selected extender is not a
-                            // BaseFlexKvmExtender, which stops the loop for the remaining
-                            // extenders. Mode 0 is the send-only variant.
-                            if (((BaseFlexKvmExtender)ext.BaseKvmExtender).StartUpdate(SelectedFlexUpdate,
+                            // A selected extender that is not a BaseFlexKvmExtender is skipped.
+                            // Mode 0 is the send-only variant.
+                            var flex = ext.BaseKvmExtender as BaseFlexKvmExtender;
+                            if (flex != null && flex.StartUpdate(SelectedFlexUpdate,
                                                                                        0))
                                 ext.OnUpdateProcessStarted();
                         }
@@ -502,7 +512,8 @@ namespace KVM.GUI.ViewModel
                         foreach (var ext in SelectedExtenders.Where(ext => !ext.IsUpdating))
                         {
                             // Mode 1 is the copy-only variant of the same call.
-                            if (((BaseFlexKvmExtender)ext.BaseKvmExtender).StartUpdate(SelectedFlexUpdate,
+                            var flex = ext.BaseKvmExtender as BaseFlexKvmExtender;
+                            if (flex != null && flex.StartUpdate(SelectedFlexUpdate,
                                                                                        1))
                                 ext.OnUpdateProcessStarted();
                         }
@@ -523,7 +534,8 @@ namespace KVM.GUI.ViewModel
                         foreach (var ext in SelectedExtenders.Where(ext => !ext.IsUpdating))
                         {
                             // Mode 2 is the combined send-and-copy variant.
-                            if (((BaseFlexKvmExtender)ext.BaseKvmExtender).StartUpdate(SelectedFlexUpdate,
+                            var flex = ext.BaseKvmExtender as BaseFlexKvmExtender;
+                            if (flex != null && flex.StartUpdate(SelectedFlexUpdate,
                                                                                        2))
                                 ext.OnUpdateProcessStarted();
                         }
