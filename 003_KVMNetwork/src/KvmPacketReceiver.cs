@@ -107,9 +107,6 @@ namespace KVM.Network
           if (pcapRet == PacketCommunicatorReceiveResult.Ok)
             Handler(packet);
         }
-        // Completing the queue is what makes the processor's Take throw and its loop end, so both
-        // workers stop together.
-        _queue.CompleteAdding();
         e.Cancel = _bw.CancellationPending;
       }
       catch (InvalidOperationException ex)
@@ -119,6 +116,12 @@ namespace KVM.Network
       catch (Exception ex)
       {
         _logger.Error("KvmPacketReceiver General Exception...", ex);
+      }
+      finally
+      {
+        // Completing the queue is what makes the processor's Take throw and its loop end, so both
+        // workers stop together.
+        _queue.CompleteAdding();
       }
 
       _logger.Info("PacketReceiver finished...");
@@ -215,7 +218,7 @@ namespace KVM.Network
     private static bool IsBroadcast(ulong dst)
     {
       // Tests the group bit of the first MAC byte, so multicast destinations count here too.
-      return ((dst & 0x800000000000) != 0);
+      return ((dst & 0x010000000000) != 0);
     }
 
     private static bool IsRoguePacket(ulong src, ulong dst)
