@@ -222,6 +222,7 @@ namespace KVM.Network
         return false;
       }
 
+      StopReceiving();
       var success = Open(networkInterfaceName, enablePromiscousMode);
 
       if (success && !IsActive)
