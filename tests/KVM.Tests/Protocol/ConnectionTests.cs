@@ -74,6 +74,9 @@ namespace KVM.Tests.Protocol
 
             IPAddress group = local.MulticastGroup.McAddress;
             Assert.True(WaitFor(() => HoldConnection(localPlayed, remotePlayed, group), Wait));
+            // The local's Video1 and uncompressed Video1 streams go to their own groups.
+            Assert.True(WaitFor(() => local.MulticastGroupVideo1.McAddress.Equals(localPlayed.GetDestination((uint)DestinationChannel.VIDEO1))
+                && local.MulticastGroupUncompVideo1.McAddress.Equals(localPlayed.GetDestination((uint)DestinationChannel.UVIDEO1)), Wait));
             Assert.True(WaitFor(() => remote.IsConnected && remote.VideoPartnerID.Value == local.ExtenderID.Value
                 && local.VideoPartnerID.Value == remote.ExtenderID.Value, Wait));
             Assert.Equal(remote.ExtenderID.Value, connected.remoteExtenderID.Value);

@@ -55,11 +55,11 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.MC
                     {
                         remote.ConnectChannelTo(MulticastGroup.McAddress.ToUInt32(), DestinationChannel.UVIDEO0);
 
-                        // The swap choice uses the partner's flag, but the partner still joins the
-                        // primary group's address while being placed in the Video1 group.
+                        // The swap choice uses the partner's flag; the partner joins the
+                        // Video1 group's address and is placed in the Video1 group.
                         if (remote.CompressedVideoSwap)
                         {
-                            remote.ConnectChannelTo(MulticastGroup.McAddress.ToUInt32(), DestinationChannel.VIDEO1);
+                            remote.ConnectChannelTo(MulticastGroupVideo1.McAddress.ToUInt32(), DestinationChannel.VIDEO1);
                             MulticastGroupVideo1.AddExtender(remote);
                             remote.MulticastGroup = MulticastGroupVideo1;
                         }
@@ -139,8 +139,8 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.MC
                 }
                 
                 MulticastGroupUncompVideo1.AddExtender(this);
-                // The uncompressed group is also connected on the VIDEO1 channel.
-                ConnectChannelTo(MulticastGroupUncompVideo1.McAddress.ToUInt32(), DestinationChannel.VIDEO1);
+                // The uncompressed group is connected on the UVIDEO1 channel.
+                ConnectChannelTo(MulticastGroupUncompVideo1.McAddress.ToUInt32(), DestinationChannel.UVIDEO1);
                 Logger.Info("ExtenderId -> " + ExtenderID + " ; New IP; MulticastGroupVideo1Id -> " + MulticastGroupUncompVideo1.ID);
             }
         }
