@@ -95,10 +95,10 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         }
 
         /// <summary>
-        /// Static, so the scenario index is shared by every scalable unit; a request on one unit
-        /// changes how responses from all units are filed.
+        /// Per unit, so a request on one unit does not change how responses from other units
+        /// are filed.
         /// </summary>
-        private static int currentScenarioIndex = -5;
+        private int currentScenarioIndex = -5;
         /// <summary>
         /// Rereads every monitor setup first, then blanks each monitor whose video source is this
         /// local's primary or Video1 group, shows the red frame and sends the change back.
@@ -343,9 +343,9 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
             {
                 var remoteExtenderList = new List<IKvmExtender>();
                 remoteExtenderList.AddRange(MulticastGroup.PassiveExtenders);
-                // AddRange throws if Video1 is null, since the null-conditional yields a null
-                // collection.
-                remoteExtenderList.AddRange(MulticastGroupVideo1?.PassiveExtenders);
+                // The Video1 partners are only added when the Video1 group exists.
+                if (MulticastGroupVideo1 != null)
+                    remoteExtenderList.AddRange(MulticastGroupVideo1.PassiveExtenders);
 
                 foreach (var remote in remoteExtenderList)
                 {
@@ -515,7 +515,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
             else // local
             {
                 //remote extender to list with same multicast address
-                if (extender.IsConnected && ((MulticastGroupLocal == extender.MulticastGroup.McAddress.Address) || (this.MulticastGroup != null && extender.MulticastGroup != null && this.MulticastGroup.ID == extender.MulticastGroup.ID))) // partner
+                if (extender.IsConnected && ((extender.MulticastGroup != null && MulticastGroupLocal == extender.MulticastGroup.McAddress.Address) || (this.MulticastGroup != null && extender.MulticastGroup != null && this.MulticastGroup.ID == extender.MulticastGroup.ID))) // partner
                     sBuilder.Append(C_DEVICE_LIST_ENTRY_STATE_TEXT_PARTNER.PadRight(8)); // partner is currently remote
 
                 else if (extender.IsConnected && extender.UsbPartnerID != 0)
