@@ -70,10 +70,10 @@ namespace KVM.Protocol.Classes.Extender.Simulation
         }
 
         /// <summary>
-        /// Each instance seeds from the tick count, so two extenders created within the same tick
-        /// can draw the same random part of their address.
+        /// Each instance seeds from a new Guid, so extenders created in quick succession draw
+        /// independent random parts of their address.
         /// </summary>
-        private System.Random _randomAddress = new System.Random((int)DateTime.UtcNow.Ticks);
+        private System.Random _randomAddress = new System.Random(Guid.NewGuid().GetHashCode());
 
         protected BaseSimulationExtender(bool isRemote) : base()
         {
@@ -90,9 +90,9 @@ namespace KVM.Protocol.Classes.Extender.Simulation
         protected BaseSimulationExtender(BaseKvmExtender newExtender, bool isRemote)
             : this(isRemote)
         {
-            // This constructor sets the property directly, so no PropertyChanged subscription or
-            // CurrentSimulationExtender back link is made here, unlike SetPhysicalKvmExtender.
-            PhysicalKvmExtender = newExtender;
+            // This constructor attaches through SetPhysicalKvmExtender, so the PropertyChanged
+            // subscription and CurrentSimulationExtender back link are made here as well.
+            SetPhysicalKvmExtender(newExtender);
 
             CommandFactory = PhysicalKvmExtender.CommandFactory;
         }
