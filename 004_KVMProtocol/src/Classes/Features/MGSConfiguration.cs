@@ -114,7 +114,7 @@ public class MGSConfiguration
 
 	public static MGSConfiguration CreateMGSConfiguration(MGSConfiguration conf)
 	{
-		MGSConfiguration newConfig = conf;
+		MGSConfiguration newConfig = new MGSConfiguration { ID = conf.ID, Name = conf.Name, MgsMulticastAddress = conf.MgsMulticastAddress };
 		// Ids are handed out in the order monitors are added, so a monitor's id matches its
 		// position among the monitors this method creates.
 		byte pcsToAssign = 0;
@@ -274,7 +274,8 @@ public class MGSConfiguration
 					}
 
 					virtualMonitorTmp.Active = virtualMonitor.active;
-					virtualMonitorTmp.ExtenderId = virtualMonitor.Extender.ExtenderID;
+					if (virtualMonitor.Extender != null)
+						virtualMonitorTmp.ExtenderId = virtualMonitor.Extender.ExtenderID;
 					virtualMonitorTmp.HasUsb = virtualMonitor.HasUsb;
 					virtualMonitorTmp.Index = virtualMonitor.id;
 					virtualMonitorTmp.MouseSpeed = virtualMonitor.MouseSpeed;
@@ -471,6 +472,8 @@ public class MGSConfiguration
 		// The mutex keeps two resizes of the same configuration from mixing their width and height
 		// sums. Every return path has to release it.
 		mutMgs.WaitOne();
+		try
+		{
 
 		MultiheadGroup m = null;
 		var exHandler =
@@ -544,6 +547,12 @@ public class MGSConfiguration
 			defaultVmon.W = (ushort) (defaultVmon.Extender.VideoWidth == 0 ? 1920 : defaultVmon.Extender.VideoWidth);
 			defaultVmon.active = 1;
 		}
+		}
+		catch
+		{
+			mutMgs.ReleaseMutex();
+			throw;
+		}
 
 		mutMgs.ReleaseMutex();
 		return true;
@@ -552,7 +561,7 @@ public class MGSConfiguration
 	public static void UpdateIP(MGSConfiguration conf, ExtenderId extenderId)
 	{
 		var virtualMonitorToUpdate =
-			conf.ConfiguredVirtualMonitors.FirstOrDefault(x => x.Extender.ExtenderID.Value == extenderId.Value);
+			conf.ConfiguredVirtualMonitors.FirstOrDefault(x => x.Extender != null && x.Extender.ExtenderID.Value == extenderId.Value);
 
 		if (virtualMonitorToUpdate != null)
 		{
@@ -641,7 +650,8 @@ public class MGSConfiguration
 							.GroupBy(x => x.monitor_mac)
 							.Select(x => x.First()))
 					{
-						virtualMonitor.Extender.SendMgsConfigurationToExtender(new MGSConfiguration(), false);
+						if (virtualMonitor.Extender != null)
+							virtualMonitor.Extender.SendMgsConfigurationToExtender(new MGSConfiguration(), false);
 					}
 				}
 			}
@@ -670,7 +680,7 @@ public class MGSConfiguration
 	public static MGSConfiguration GetMGSConfigurationByExtender(IMouseGlideNSwitchExtender extender)
 	{
 		return AllMGSConfigurations.FirstOrDefault(m =>
-			m.ConfiguredVirtualMonitors.Any(v => v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
+			m.ConfiguredVirtualMonitors.Any(v => v.Extender != null && v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
 	}
 
 	public VirtualMonitor GetVMonByExtender(IMouseGlideNSwitchExtender extender)
@@ -851,11 +861,11 @@ public class MGSConfiguration
 				var multiviewExtender = (IMultiviewExtender) extender;
 				//Check that MW monitor data is correct
 				if (multiviewExtender.MvMonitors.All(m => m.ID != virtualMonitor.id) ||
-				    (virtualMonitor.H != mwHeight && virtualMonitor.W != mwWidth &&
+				    (virtualMonitor.H != mwHeight || virtualMonitor.W != mwWidth ||
 				     virtualMonitor.X !=
-				     ((virtualMonitor.id % 2) * mwWidth) &&
-				     virtualMonitor.Y != ((virtualMonitor.id / 2) * mwHeight) &&
-				     virtualMonitor.monitor_mac != extender.ExtenderID &&
+				     ((virtualMonitor.id % 2) * mwWidth) ||
+				     virtualMonitor.Y != ((virtualMonitor.id / 2) * mwHeight) ||
+				     virtualMonitor.monitor_mac != extender.ExtenderID ||
 				     virtualMonitor.usb_dst_ip !=
 				     multiviewExtender.MvMonitors.First(m => m.ID == virtualMonitor.id).PartnerAdress))
 				{
