@@ -211,12 +211,14 @@ namespace KVM.Protocol.Classes.Features
 
         /// <summary>
         /// Replaces any stored layout with the same scenario index for this extender: old rows are
-        /// deleted first, then the mapped layout is inserted. If saving throws, the mutex is not
-        /// released.
+        /// deleted first, then the mapped layout is inserted. The mutex is released even if saving
+        /// throws.
         /// </summary>
         public void AddOrUpdateScalableConfigurationInDatabase(ScalableConfiguration scalableConfiguration)
         {
             this.mut.WaitOne();
+            try
+            {
             using (var dbContext = new Database.SwitchingManagerContext())
             {
                 Database.Model.ScalableVirtualMonitorConfiguration
@@ -244,8 +246,11 @@ namespace KVM.Protocol.Classes.Features
                 dbContext.ScalableVirtualMonitorConfigurations.Add(dbScalableConfiguration);
                 dbContext.SaveChanges();
             }
-
-            this.mut.ReleaseMutex();
+            }
+            finally
+            {
+                this.mut.ReleaseMutex();
+            }
         }
 
         /// <summary>
@@ -298,6 +303,8 @@ namespace KVM.Protocol.Classes.Features
         void DeleteFromDatabase(Database.Model.ScalableVirtualMonitorConfiguration scalableConfiguration)
         {
             this.mutex.WaitOne();
+            try
+            {
             using (var dbContext = new Database.SwitchingManagerContext())
             {
                 Database.Model.ScalableVirtualMonitorConfiguration scalableVirtualMonitorConfiguration =
@@ -319,8 +326,11 @@ namespace KVM.Protocol.Classes.Features
 
                 dbContext.SaveChanges();
             }
-
-            this.mutex.ReleaseMutex();
+            }
+            finally
+            {
+                this.mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
