@@ -79,6 +79,8 @@ namespace KVM.Protocol.Classes
         {
 
             this.mutMgs.WaitOne();
+            try
+            {
             MultiheadGroup mhg = null;
             //check if the extender is a multihead device
             BaseKvmExtender kvmExt = KvmProtocol.ExtenderManager.AssociatedExtenders.FirstOrDefault(x => x.ExtenderID.Value == extenderID);
@@ -154,6 +156,12 @@ namespace KVM.Protocol.Classes
 
             this.mutMgs.ReleaseMutex();
             return true;
+            }
+            catch
+            {
+                this.mutMgs.ReleaseMutex();
+                throw;
+            }
         }
         /// <summary>
         /// Get virtual monitor object with given extender
