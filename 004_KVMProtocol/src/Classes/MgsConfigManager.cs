@@ -65,6 +65,8 @@ namespace KVM.Protocol.Classes
                         // Each member extender is sent an empty config and taken off the MGS
                         // channel (0) before being disconnected. SC units are made scalable
                         // masters again before disconnecting.
+                        if (vmon.Extender == null)
+                            continue;
                         vmon.Extender.SendMgsConfigurationToExtender(new MgsConfig(), false);
                         vmon.Extender.ConnectChannelTo(0, EnumCollection.DestinationChannel.MGS);
 
@@ -204,9 +206,8 @@ namespace KVM.Protocol.Classes
                         }
 
                         vmon.Active = virtualMonitor.active;
-                        // This throws when a monitor has no extender, and the outer catch then
-                        // drops the whole save.
-                        vmon.ExtenderId = (ulong)virtualMonitor.Extender.ExtenderID;
+                        // A monitor with no extender keeps the extender id it was configured with.
+                        vmon.ExtenderId = virtualMonitor.Extender != null ? (ulong)virtualMonitor.Extender.ExtenderID : (ulong)virtualMonitor.ExtenderId;
                         vmon.HasUsb = virtualMonitor.HasUsb;
                         vmon.Index = virtualMonitor.id;
                         vmon.MouseSpeed = virtualMonitor.MouseSpeed;
@@ -504,8 +505,8 @@ namespace KVM.Protocol.Classes
         /// <param name="extenderId">address of the extender to update</param>
         public void UpdateIP(MgsConfig conf, ExtenderId extenderId)
         {
-            // A monitor with no extender throws here.
-            VirtualMonitor vmon = conf.ConfiguredVirtualMonitors.FirstOrDefault(x => x.Extender.ExtenderID.Value == extenderId.Value);
+            // A monitor with no extender is skipped.
+            VirtualMonitor vmon = conf.ConfiguredVirtualMonitors.FirstOrDefault(x => x.Extender != null && x.Extender.ExtenderID.Value == extenderId.Value);
             if (vmon != null)
                 vmon.monitor_mac = KvmProtocol.GetAddressfromID(extenderId);
         }
@@ -589,9 +590,8 @@ namespace KVM.Protocol.Classes
 
                         foreach (VirtualMonitor vmon in conf.ConfiguredVirtualMonitors.GroupBy(x => x.monitor_mac).Select(x => x.First()))
                         {
-                            // A monitor with no extender throws here and stops the clearing part
-                            // way through.
-                            vmon.Extender.SendMgsConfigurationToExtender(new MgsConfig(), false);
+                            // A monitor with no extender is skipped.
+                            vmon.Extender?.SendMgsConfigurationToExtender(new MgsConfig(), false);
                         }
                     }
                 }
@@ -617,9 +617,9 @@ namespace KVM.Protocol.Classes
         public MgsConfig GetMGSConfigurationByExtender(IMouseGlideNSwitchExtender extender)
         {
             MgsConfig cfg = null;
-            // Any monitor without an extender throws here. Configs are searched in list order, so
+            // Any monitor without an extender is skipped. Configs are searched in list order, so
             // the first match wins.
-            cfg = mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
+            cfg = mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender != null && v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
             return cfg;
         }
         /// <summary>
@@ -708,17 +708,18 @@ namespace KVM.Protocol.Classes
                 var multiview = (IMultiviewExtender)extender;
 
                 // Asks the extender to resend its full multiview layout, and reports out of sync,
-                // when the monitor id is not one of its multiview monitors or when none of the
-                // listed fields matches. A single matching field is enough to count as in sync.
+                // when the monitor id is not one of its multiview monitors or when any of the
+                // listed fields differs. Every listed field must match to count as in sync; the
+                // addresses are compared as SendCompleteMGSConfigurationForMultiview sends them.
                 // Example with a 1920x1080 video size and id 3: X is expected at (3 % 2) * 1920 =
                 // 1920 and Y at (3 / 2) * 1080 = 1080.
                 if (!multiview.MvMonitors.Any(m => m.ID == virtualMonitor.id) ||
-                    !(virtualMonitor.H == height ||
-                    virtualMonitor.W == width ||
-                    virtualMonitor.X == (virtualMonitor.id % 2) * width ||
-                    virtualMonitor.Y == (virtualMonitor.id / 2) * height ||
-                    virtualMonitor.monitor_mac == (ulong)extender.ExtenderID ||
-                    virtualMonitor.usb_dst_ip == (ulong)multiview.MvMonitors.First(m => m.ID == virtualMonitor.id).PartnerAdress))
+                    !(virtualMonitor.H == height &&
+                    virtualMonitor.W == width &&
+                    virtualMonitor.X == (virtualMonitor.id % 2) * width &&
+                    virtualMonitor.Y == (virtualMonitor.id / 2) * height &&
+                    virtualMonitor.monitor_mac == KvmProtocol.GetAddressfromID(extender.ExtenderID) &&
+                    virtualMonitor.usb_dst_ip == KvmProtocol.GetAddressfromID(multiview.MvMonitors.First(m => m.ID == virtualMonitor.id).PartnerAdress)))
                 {
                     multiview.SendCompleteMGSConfigurationForMultiview();
                     return true;
