@@ -264,7 +264,7 @@ namespace KVM.Protocol.Classes
 
             if (scenario != null)
             {
-                Connection connection = scenario.Connections.FirstOrDefault((con) => con.RemoteId == remote.ExtenderID.ToString());
+                Connection connection = scenario.Connections.FirstOrDefault((con) => con.RemoteId == remote.ExtenderID.Value.ToString());
 
                 ApplyScenarioChannels(remote, connection);
 
