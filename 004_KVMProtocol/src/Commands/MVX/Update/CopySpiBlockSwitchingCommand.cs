@@ -50,6 +50,7 @@ namespace KVM.Protocol.Commands.MVX.Update
         public CopySpiBlockSwitchingCommand(KvmCommandFactoryType factoryType, ulong pcMac)
             : base(factoryType, pcMac)
         {
+            pcmac = pcMac;
         }
 
         public CopySpiBlockSwitchingCommand()
