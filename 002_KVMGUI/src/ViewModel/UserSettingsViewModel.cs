@@ -35,12 +35,22 @@ namespace KVM.GUI.ViewModel
                 if (NavigationService.OpenDialogWindow(vm))
                 {
                     // The id passed is 0. Any real id comes from code not shown here.
-                    User u = new User(0, vm.Username, "")
+                    User u;
+                    try
                     {
-                        Password = vm.Password,
-                        Role = vm.UserRole,
-                        IsAdmin = vm.IsAdmin
-                    };
+                        u = new User(0, vm.Username, "")
+                        {
+                            Password = vm.Password,
+                            Role = vm.UserRole,
+                            IsAdmin = vm.IsAdmin
+                        };
+                    }
+                    catch (System.ArgumentException ex)
+                    {
+                        // The name is already taken by a user or a group.
+                        NavigationService.ShowMessageBox(ex.Message, "User Error", KvmMessageBoxButtons.Ok);
+                        return;
+                    }
                     // A user belongs to exactly one of the admins and users groups, chosen from
                     // the admin flag the user took (the licence may refuse the dialog's).
                     if (u.IsAdmin)

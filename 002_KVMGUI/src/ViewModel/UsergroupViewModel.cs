@@ -69,8 +69,16 @@ namespace KVM.GUI.ViewModel
                         }
                         else
                         {
-                            // Id 0 is passed for a new group.
-                            SaveUserGroup(new Group(0, input.GroupName), input.UserGroupMembers);
+                            // Id 0 is passed for a new group. A name taken by a user, or by a
+                            // group in other case, is refused by the group itself.
+                            try
+                            {
+                                SaveUserGroup(new Group(0, input.GroupName), input.UserGroupMembers);
+                            }
+                            catch (System.ArgumentException ex)
+                            {
+                                NavigationService.ShowMessageBox(ex.Message, "User Group Error", KvmMessageBoxButtons.Ok);
+                            }
                         }
                     }
                     // Raised even when the dialog is cancelled, which only reloads the list.

@@ -37,7 +37,7 @@ namespace KVM.Protocol.PermissionSystem
             if (name != null && _knownAuthorities.Count(x => x.Name.ToLower().Equals(name.ToLower())) > 0)
             {
                 _logger.Error("User or Group with name: " + name + " already exists");
-                return;
+                throw new ArgumentException("User or Group with name: " + name + " already exists", "name");
             }
 
             SetId(id);

@@ -50,6 +50,8 @@ namespace KVM.Tests.Protocol
             var role = new UserRole(Guid.NewGuid(), "Operator", 7);
             UserRole.AddUserRole(role);
             var user = new User(0, "anna", "") { Password = "secret" };
+            // A name already taken, in any case, makes no user.
+            Assert.Throws<ArgumentException>(() => new User(0, "Anna", ""));
             var admin = new User(0, "bert", "") { IsAdmin = true, Role = role };
             Assert.False(admin.IsAdmin);
             admin.JoinGroup(Group.GetAdminsGroup());
