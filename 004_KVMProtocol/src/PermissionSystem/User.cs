@@ -325,15 +325,18 @@ namespace KVM.Protocol.PermissionSystem
                         var tmpExt = KvmProtocol.ExtenderManager.AssociatedExtenders.FirstOrDefault(x => x.ExtenderID.Value == favoriteExtender.ExtenderId);
                         // updateDatabase is false because these entries come from the database,
                         // and writing them back would duplicate rows. A favourite whose extender
-                        // is no longer associated passes null, which throws when it is read.
-                        user.AddFavoriteExtender(tmpExt, favoriteExtender.Index, false);
+                        // is no longer associated is skipped.
+                        if (tmpExt != null)
+                            user.AddFavoriteExtender(tmpExt, favoriteExtender.Index, false);
                     }
 
                     foreach (var favoriteScenario in dbUser.FavoriteScenarios)
                     {
 
                         Scenario tmpScen = KvmExtenderManager.ScenarioManager.GetScenarioById(favoriteScenario.ScenarioId.ToString());
-                        user.AddFavoriteScenario(tmpScen, favoriteScenario.Index, false);
+                        // A favourite whose scenario no longer exists is skipped.
+                        if (tmpScen != null)
+                            user.AddFavoriteScenario(tmpScen, favoriteScenario.Index, false);
                     }
                 }
             }
@@ -571,7 +574,7 @@ namespace KVM.Protocol.PermissionSystem
         public bool AddFavoriteScenario(Scenario scenario, int? index, bool updateDatabase)
         {
             // A user is limited to 8 favourites.
-            if (_favouriteScenarioList.Count == C_MAX_FAVOURITE_COUNT)
+            if (_favouriteScenarioList.Count == C_MAX_FAVOURITE_COUNT && index == null)
                 return false;
 
             if (index != null)
@@ -589,9 +592,14 @@ namespace KVM.Protocol.PermissionSystem
                     }
                     else
                     {
-                        // Replacing the scenario in an occupied slot changes only memory. The
-                        // database row keeps the old scenario id, so the change is lost on the
-                        // next load.
+                        // Replacing the scenario in an occupied slot also replaces the database
+                        // row when updateDatabase is set.
+                        if (updateDatabase)
+                        {
+                            if (updateFor.Scenario != null)
+                                RemoveFavoriteScenarioFromDatabase(updateFor.Scenario.Id, index.Value);
+                            AddFavoriteScenarioToDatabase(scenario.Id, index.Value);
+                        }
                         updateFor.Scenario = scenario;
                     }
                     return true;
@@ -623,7 +631,7 @@ namespace KVM.Protocol.PermissionSystem
         public bool AddFavoriteExtender(BaseKvmExtender baseKvmExtender, int? index, bool updateDatabase)
         {
             // A user is limited to 8 favourites.
-            if (_favouriteExtenderList.Count == C_MAX_FAVOURITE_COUNT)
+            if (_favouriteExtenderList.Count == C_MAX_FAVOURITE_COUNT && index == null)
                 return false;
 
             if (index != null)
@@ -641,8 +649,13 @@ namespace KVM.Protocol.PermissionSystem
                     }
                     else
                     {
-                        // Replacing an occupied slot changes only memory; the database still
-                        // refers to the previous extender for this slot.
+                        // Replacing an occupied slot also replaces the database row when
+                        // updateDatabase is set.
+                        if (updateDatabase)
+                        {
+                            RemoveFavoriteExtenderFromDatabase(updateFor.Extender.ExtenderID.Value, index.Value);
+                            AddFavoriteExtenderToDatabase(baseKvmExtender.ExtenderID.Value, index.Value);
+                        }
                         updateFor.Extender = baseKvmExtender;
                     }
                     return true;

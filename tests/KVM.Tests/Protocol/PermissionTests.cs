@@ -146,10 +146,11 @@ namespace KVM.Tests.Protocol
         {
             using var device = new KvmDevice();
             PlayedExtender played = device.Add(new PlayedExtender(40, ExtenderFamily.Mc, false, "Desk"));
+            PlayedExtender otherPlayed = device.Add(new PlayedExtender(41, ExtenderFamily.Mc, false, "Wall"));
             device.Start();
             _manager.BroadcastStatusRequest();
-            Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) != null, 5000));
-            BaseKvmExtender ext = _manager.GetAssociatedExtender(played.Id);
+            Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) != null && _manager.GetAssociatedExtender(otherPlayed.Id) != null, 5000));
+            BaseKvmExtender ext = _manager.GetAssociatedExtender(played.Id), other = _manager.GetAssociatedExtender(otherPlayed.Id);
             var extenderGroup = new ExtenderGroup("Control room", null);
             ExtenderGroup.AddExtenderGroup(extenderGroup);
             try
@@ -178,6 +179,13 @@ namespace KVM.Tests.Protocol
                 Assert.Empty(User.GetByName("emil").GetFavouriteExtenders(null));
                 Assert.Empty(User.GetByName("emil").AllowedExtenderGroups);
 
+                // Another extender put into the occupied slot takes its place in the database too.
+                emil = User.GetByName("emil");
+                Assert.True(emil.AddFavouriteExtender(ext, 3));
+                Assert.True(emil.AddFavouriteExtender(other, 3));
+                User.LoadUsersAndGroups();
+                Assert.Same(other, User.GetByName("emil").GetFavouriteExtenders(3).Single().Extender);
+
                 Authority.RemoveAuthority(User.GetByName("emil"));
                 User.SaveUsers();
             }
@@ -185,6 +193,7 @@ namespace KVM.Tests.Protocol
             {
                 ExtenderGroup.DeleteExtenderGroup(extenderGroup);
                 _manager.Remove(ext);
+                _manager.Remove(other);
             }
         }
 
