@@ -72,9 +72,13 @@ namespace KVM.Protocol.Preview
                 catch (Exception e)
                 {
                     hasError = true;
-
+                    if (_stopListen || ct.WaitHandle.WaitOne(1000))
+                        break;
                 }
             } while (hasError);
+
+            if (hasError)
+                return;
 
             cl.BeginReceive(new AsyncCallback(OnPacket), cl);
         }
