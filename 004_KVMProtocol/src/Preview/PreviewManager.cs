@@ -27,6 +27,7 @@ namespace KVM.Protocol.Preview
         private Dictionary<ExtenderId, byte[]> previewImages;
         public Dictionary<ExtenderId, SystemDrawing.Bitmap> ReadyPreviewImages;
         private Dictionary<ExtenderId, Dictionary<char, uint>> previewImagesResolution;
+        private readonly object _previewLock = new object();
 
         private readonly BlockingCollection<Tuple<IPEndPoint, byte[]>> _rxQueue = new BlockingCollection<Tuple<IPEndPoint, byte[]>>();
         private readonly BlockingCollection<Tuple<IPAddress, uint, uint, uint, byte[]>> _previewQueue = new BlockingCollection<Tuple<IPAddress, uint, uint, uint, byte[]>>();
@@ -80,6 +81,7 @@ namespace KVM.Protocol.Preview
                         ExtenderId ex = KvmProtocol.GetExtenderIdfromIP(tup.Item1);
                         AddPixel(ex, tup.Item4, tup.Item5);
                       
+                        lock (_previewLock)
                         if (ex != 0 && previewImages.ContainsKey(ex) && previewImagesResolution.ContainsKey(ex)
                             && tup.Item4 < ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / 160))
                         {
@@ -167,11 +169,14 @@ namespace KVM.Protocol.Preview
             }          
 
             //Init Image Parameters
+            lock (_previewLock)
+            {
             if (!previewImagesResolution.TryAdd(extender.ExtenderID, new Dictionary<char, uint> { { 'w', extenderVideoWidth / videoDivider }, { 'h', extenderVideoHeight / videoDivider } }))
                 previewImagesResolution[extender.ExtenderID] = new Dictionary<char, uint> { { 'w', extenderVideoWidth / videoDivider }, { 'h', extenderVideoHeight / videoDivider } };
             if (!previewImages.TryAdd(extender.ExtenderID, new byte[previewImagesResolution[extender.ExtenderID]['w'] * previewImagesResolution[extender.ExtenderID]['h'] * 3]))
-                if (extenderVideoWidth / videoDivider != previewImagesResolution[extender.ExtenderID]['w'] || extenderVideoHeight / videoDivider != previewImagesResolution[extender.ExtenderID]['h'])
+                if (previewImages[extender.ExtenderID].Length != previewImagesResolution[extender.ExtenderID]['w'] * previewImagesResolution[extender.ExtenderID]['h'] * 3)
                     previewImages[extender.ExtenderID] = new byte[previewImagesResolution[extender.ExtenderID]['w'] * previewImagesResolution[extender.ExtenderID]['h'] * 3];
+            }
 
             //Send Request
             SendPreviewRequest(extender.ExtenderID, extender.CommandFactory, requestNr: 1, YStartPos: 0, rows: extenderVideoHeight / videoDivider, interpacketGap: interPacketGap);
@@ -198,7 +203,9 @@ namespace KVM.Protocol.Preview
 
             //Copy the data from the byte array into BitmapData.Scan0
 
-            Marshal.Copy(data, 0, bmpData.Scan0, data.Length);
+            int rowBytes = (int)w * 3;
+            for (int y = 0; y < (int)h; y++)
+                Marshal.Copy(data, y * rowBytes, IntPtr.Add(bmpData.Scan0, y * bmpData.Stride), rowBytes);
 
             //Unlock the pixels
 
@@ -226,6 +233,7 @@ namespace KVM.Protocol.Preview
 
         public byte[] BitmapByteArray(ExtenderId extender, bool removeaftersave = false)
         {
+            lock (_previewLock)
             if (ReadyPreviewImages.ContainsKey(extender))
             {
                 using (MemoryStream mstream = new MemoryStream())
@@ -244,6 +252,7 @@ namespace KVM.Protocol.Preview
 
         public void SaveImage(PreviewImageFormat imageFormat = PreviewImageFormat.BMP, long quality = 100, bool removeaftersave = false)
         {
+            lock (_previewLock)
             foreach (var couple in ReadyPreviewImages)
             {
                 string path = GetNextFilePath(couple.Key.ToString());
@@ -260,6 +269,7 @@ namespace KVM.Protocol.Preview
         public void SaveImage(ExtenderId extender, PreviewImageFormat imageFormat = PreviewImageFormat.BMP, long quality = 100, bool removeaftersave = false)
         {
             string path = GetNextFilePath(extender.ToString());
+            lock (_previewLock)
             if (ReadyPreviewImages.ContainsKey(extender))
             {
                 if (imageFormat == PreviewImageFormat.BMP)
