@@ -43,11 +43,32 @@ namespace KVM.Protocol
         private static void MsgReceived(IAsyncResult res)
         {
             // Only the count matters; the contents are discarded.
-            packetCounter++;
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
-            byte[] receiveBytes = cl.EndReceive(res, ref RemoteIpEndPoint);
+            try
+            {
+                byte[] receiveBytes = cl.EndReceive(res, ref RemoteIpEndPoint);
+                packetCounter++;
+            }
+            catch (SocketException ex)
+            {
+                _logger.Warn(ex);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
             // Re-arms the receive; without this, listening stops after the first datagram.
-            cl.BeginReceive(MsgReceived, cl);
+            try
+            {
+                cl.BeginReceive(MsgReceived, cl);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (SocketException ex)
+            {
+                _logger.Error(ex);
+            }
         }
 
         public static string StartSwitchTest()
@@ -91,7 +112,8 @@ namespace KVM.Protocol
             cl.JoinMulticastGroup(ActiveMc, UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName));
             _logger.Info("Switchtest joined Multicast: " + ActiveMc);
             Thread.Sleep(100); //Higher delay -> better capture if IGMP Fast Leave is implemented
-            cl.DropMulticastGroup(ActiveMc);
+            cl.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership,
+                new MulticastOption(ActiveMc, UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName)));
             _logger.Info("Switchtest has left Multicast: " + ActiveMc);
             Thread.Sleep(500);
             // Counts datagrams from the join window and the 500 ms after leaving. Zero means the
