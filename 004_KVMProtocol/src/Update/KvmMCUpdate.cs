@@ -276,6 +276,8 @@ namespace KVM.Protocol.Update
     {
         private readonly string _uvxVersion;
 
+        public override string Firmware => $"{_uvxVersion} | {Path.GetFileName(File)}";
+
         public ICollection<byte> GetSoftwareData()
         {
             var data = GetFieldBlock(LocalUpdateFieldBlockType.FID_ME4K_SW_REM);
