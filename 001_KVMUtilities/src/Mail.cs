@@ -2,7 +2,7 @@ using System;
 using MailKit.Net.Smtp;
 using MimeKit;
 using System.Security;
-using sscg = MailKit.Security;
+using MailKit.Security;
 
 namespace KVM.Utilities
 {
@@ -26,7 +26,7 @@ namespace KVM.Utilities
                 Text = message
             };
             mailmessage.To.Add(new MailboxAddress("", targetMail));
-            client.Connect(server, port, sscg.SecureSocketOptions.StartTls);
+            client.Connect(server, port, SecureSocketOptions.StartTls);
             // A server that needs no login is given no password.
             if (!String.IsNullOrEmpty(pw))
                 client.Authenticate(sourceMail, pw);
