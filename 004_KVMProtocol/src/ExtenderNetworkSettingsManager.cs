@@ -12,7 +12,7 @@ namespace KVM.Protocol
         private IExtenderService _extservice;
         public static string FilePath { get; set; }
         public string Info { get; private set; }
-        private int c;
+        private int _extenderIndex;
         BaseKvmExtender[] _extarray;
         bool Iswaiting;
         public List<BaseKvmExtender> _extenders;
@@ -62,9 +62,9 @@ namespace KVM.Protocol
                 LoadNetworkSetting();
             }
             string resourceText = KvmProtocol.LocalizationProvider?.GetResourceString("NetworkSettingsConnectExtenderMessage");
-            if (c < _extarray.Length)
+            if (_extenderIndex < _extarray.Length)
             {
-                _name = _extarray[c].Name;
+                _name = _extarray[_extenderIndex].Name;
                 // The second call for the same extender blocks until ExtenderChanged reports a
                 // newly added extender, then moves on to the next one.
                 if (Info == resourceText + _name)
@@ -73,7 +73,7 @@ namespace KVM.Protocol
                     do
                     {
                     } while (Iswaiting);
-                    c++;
+                    _extenderIndex++;
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace KVM.Protocol
                 }
                 return true;
             }
-            c = 0;
+            _extenderIndex = 0;
             _extarray = null;
             Info = KvmProtocol.LocalizationProvider?.GetResourceString("RenamedAllExtenders");
             return false;

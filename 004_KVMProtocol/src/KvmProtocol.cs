@@ -100,10 +100,10 @@ namespace KVM.Protocol
 
         public static void InitUDPWraper()
         {
-            var citrixAdapterIp = UDPWraper.GetIPFromInterface(KVM.Protocol.GlobalSettings.Current.NetworkInterfaceName);
+            var interfaceIp = UDPWraper.GetIPFromInterface(KVM.Protocol.GlobalSettings.Current.NetworkInterfaceName);
             // Sender is built even when the address is null. WaitForMissingNetworkInterface
             // replaces it later.
-            KvmProtocol.Sender = new UDPWraper(citrixAdapterIp);
+            KvmProtocol.Sender = new UDPWraper(interfaceIp);
             KvmProtocol.Sender.AddCPUHandler((ICpuCommandHandler)ExtenderManager);
 
             KvmProtocol.Sender.AddCPUHandler(BaseKvmUpdaterWorker.UpdateManager);
@@ -111,7 +111,7 @@ namespace KVM.Protocol
 
             // A missing address with a named adapter means the adapter was offline at start. An
             // empty name skips the wait.
-            if (citrixAdapterIp == null && GlobalSettings.Current.NetworkInterfaceName != "")
+            if (interfaceIp == null && GlobalSettings.Current.NetworkInterfaceName != "")
             {
                 WaitForMissingNetworkInterface();
             }

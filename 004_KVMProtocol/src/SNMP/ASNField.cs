@@ -89,8 +89,8 @@ namespace KVM.Protocol.SNMP
         {
             StringBuilder sb = new StringBuilder();
 
-            string intend = "".PadRight(treeIndent * 3, '-');
-            sb.Append(intend);
+            string indent = "".PadRight(treeIndent * 3, '-');
+            sb.Append(indent);
             sb.AppendLine(this.ToString());
 
             if (ChildrenFields.Count == 0)

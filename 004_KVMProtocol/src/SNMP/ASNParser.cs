@@ -53,7 +53,7 @@ namespace KVM.Protocol.SNMP
                     throw new FormatException(string.Format("Unsupported ASN tag 0x{0:X} at offset {1}.", content[idx], idx));
                 }
                 idx += 1;
-                byte byt0 = 0x00;
+                byte valueLength = 0x00;
 
                 // The OID and the tag, length and value of its binding value are consumed here as
                 // a single field.
@@ -77,7 +77,7 @@ namespace KVM.Protocol.SNMP
                     idx += 1;
 
                     // idx is not advanced here; it moves forward later by oidValueLen, through
-                    // byt0.
+                    // valueLength.
                     byte[] oidValue = Slice(content, idx, oidValueLen);
 
                     ASNObjectIdentifierField objectIdentifierField = new ASNObjectIdentifierField();
@@ -93,21 +93,21 @@ namespace KVM.Protocol.SNMP
 
                     currentField = objectIdentifierField;
 
-                    byt0 = oidValueLen;
+                    valueLength = oidValueLen;
                 }
                 else
                 {
-                    byt0 = ReadByte(content, idx);
+                    valueLength = ReadByte(content, idx);
                     idx += 1;
 
                     // Slice clips the value to the bytes that remain, so a declared length that
                     // runs past the end yields a shorter ValueBytes and no exception.
-                    byte[] inRangeBytes = Slice(content, idx, byt0);
+                    byte[] inRangeBytes = Slice(content, idx, valueLength);
 
                     ASNField commonField = new ASNField();
                     commonField.DataType = currentType;
-                    commonField.LengthBytes = new[] { byt0 };
-                    commonField.Length = byt0;
+                    commonField.LengthBytes = new[] { valueLength };
+                    commonField.Length = valueLength;
                     commonField.ValueBytes = inRangeBytes;
                     commonField.ParentConstructedASNField = parentASNField;
 
@@ -134,7 +134,7 @@ namespace KVM.Protocol.SNMP
                 }
                 else
                 {
-                    idx += byt0;
+                    idx += valueLength;
                 }
             }
 

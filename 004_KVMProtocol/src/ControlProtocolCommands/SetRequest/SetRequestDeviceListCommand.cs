@@ -32,9 +32,9 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 			bytes.WriteUInt32(_pageNo);
 			bytes.WriteUInt32(_pageMax);
 			bytes.WriteUInt32(_length);
-			foreach (var ip in _names)
+			foreach (var name in _names)
 			{
-				bytes.WriteString(ip, _maxNameLength);
+				bytes.WriteString(name, _maxNameLength);
 			}
 			return bytes.GetBytes();
 		}

@@ -31,8 +31,8 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 			bytes.WriteUInt32(_pageNo);
 			bytes.WriteUInt32(_pageMax);
 			bytes.WriteUInt32(_length);
-			foreach (var ip in _names)
-				bytes.WriteString(ip, _maxNameLength);
+			foreach (var name in _names)
+				bytes.WriteString(name, _maxNameLength);
 			return bytes.GetBytes();
 		}
 	}
