@@ -380,7 +380,7 @@ namespace KVM.Protocol
                 {
                     // Direct sends always go to port 50000, whatever UDPPort the command would
                     // use.
-                    KvmProtocol.Sender.SendbyAddress(new IPEndPoint(destinationIPAddress, 50000), cmd.GetBytes().ToArray());
+                    KvmProtocol.Sender.SendbyAddress(new IPEndPoint(destinationIPAddress, (int)UDPPort.CPU), cmd.GetBytes().ToArray());
                     return true;
                 }
                 catch (Exception)

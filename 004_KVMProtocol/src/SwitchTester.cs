@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using log4net;
 using KVM.Protocol.Classes.Extender.FlexLine;
+using KVM.Protocol.EnumCollection;
 
 namespace KVM.Protocol
 {
@@ -20,7 +21,7 @@ namespace KVM.Protocol
         private static UDPWraper listener;
         private static UdpClient cl;
         private static IPAddress managerIP;
-        private const int _listenPort = 53250;
+        private const int _listenPort = (int)UDPPort.AnalogAudio;
         private static uint packetCounter = 0;
         public static void InitSwitchTester()
         {

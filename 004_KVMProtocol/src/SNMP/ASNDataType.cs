@@ -219,7 +219,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA0;
 
-            public SnmpGetRequestPDU() : base(0xA0)
+            public SnmpGetRequestPDU() : base(C_TagValue)
             {
             }
 
@@ -238,7 +238,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA1;
 
-            public SnmpGetNextRequestPDU() : base(0xA1)
+            public SnmpGetNextRequestPDU() : base(C_TagValue)
             {
             }
 
@@ -257,7 +257,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA2;
 
-            public SnmpResponsePDU() : base(0xA2)
+            public SnmpResponsePDU() : base(C_TagValue)
             {
             }
 
@@ -280,7 +280,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA3;
 
-            public SnmpSetRequestPDU() : base(0xA3)
+            public SnmpSetRequestPDU() : base(C_TagValue)
             {
             }
 
@@ -302,7 +302,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA5;
 
-            public SnmpGetBulkRequestPDU() : base(0xA5)
+            public SnmpGetBulkRequestPDU() : base(C_TagValue)
             {
             }
 
@@ -321,7 +321,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA6;
 
-            public SnmpInformRequestPDU() : base(0xA6)
+            public SnmpInformRequestPDU() : base(C_TagValue)
             {
             }
 
@@ -340,7 +340,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA7;
 
-            public SnmpTrapV2PDU() : base(0xA7)
+            public SnmpTrapV2PDU() : base(C_TagValue)
             {
             }
 
@@ -359,7 +359,7 @@ namespace KVM.Protocol.SNMP
         {
             public const byte C_TagValue = 0xA8;
 
-            public SnmpReportPDU() : base(0xA8)
+            public SnmpReportPDU() : base(C_TagValue)
             {
             }
 

@@ -72,7 +72,7 @@ namespace KVM.Protocol.Commands.Factory
             // The MAC values use the true flag, which writes them in a different byte order from
             // the other words.
             stream.WriteUInt32(monitor_mac, true);
-            stream.WriteUInt32(0xd000); // multicast port
+            stream.WriteUInt32((uint)UDPPort.Video0); // multicast port
             stream.WriteUInt32(usb_dst, true);
             stream.WriteUInt32((uint)extenderType);
             stream.WriteUInt32(id);

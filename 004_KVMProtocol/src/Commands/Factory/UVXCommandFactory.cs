@@ -131,11 +131,11 @@ namespace KVM.Protocol.Commands.Factory
         }
 
         /// <summary>
-        /// Defaults to port 0xd000, the same multicast port that the MGS setup writes.
+        /// Defaults to port Video0, the same multicast port that the MGS setup writes.
         /// </summary>
         public ITransceiveable MakeSetRequestMVCSetupCommand(byte id, uint videoMac, uint usbDstMac)
         {
-            return new UVXControlProtocolCommand(new SetRequestMVCSetupCommand(id, videoMac, usbDstMac, port:0xd000));
+            return new UVXControlProtocolCommand(new SetRequestMVCSetupCommand(id, videoMac, usbDstMac, port:(uint)UDPPort.Video0));
         }
 
         public ITransceiveable MakeSetRequestMVCSetupCommand(byte id, uint videoMac, uint usbDstMac, uint port)
