@@ -47,7 +47,7 @@ namespace KVM.Protocol
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
             try
             {
-                byte[] receiveBytes = cl.EndReceive(res, ref RemoteIpEndPoint);
+                cl.EndReceive(res, ref RemoteIpEndPoint);
                 packetCounter++;
             }
             catch (SocketException ex)

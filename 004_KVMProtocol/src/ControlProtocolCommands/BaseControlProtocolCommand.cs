@@ -32,7 +32,7 @@ namespace KVM.Protocol.ControlProtocolCommands
 		{
 			var instance = (T)Activator.CreateInstance(typeof(T));
 			instance.Deserialize(remainingBytes);
-			instance.DeviceID = (ulong)srcId;
+			instance.DeviceID = srcId;
 			return instance;
 		}
 	}

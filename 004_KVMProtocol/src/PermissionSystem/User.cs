@@ -280,7 +280,7 @@ namespace KVM.Protocol.PermissionSystem
                     Group group = new Group((int)dbGroup.Id, dbGroup.Name, dbGroup.ViewOnly);
                     foreach (var assignedExtender in dbGroup.Extenders)
                     {
-                        var ext = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)assignedExtender.Id);
+                        var ext = KvmProtocol.ExtenderManager.GetAssociatedExtender(assignedExtender.Id);
                         if (ext != null)
                             group.AddAllowedExtender(ext);
                         else
@@ -303,7 +303,7 @@ namespace KVM.Protocol.PermissionSystem
 
                     foreach (var allowedExtender in dbUser.Extenders)
                     {
-                        var ext = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)allowedExtender.Id);
+                        var ext = KvmProtocol.ExtenderManager.GetAssociatedExtender(allowedExtender.Id);
                         if (ext != null)
                             user.AddAllowedExtender(ext);
                         else

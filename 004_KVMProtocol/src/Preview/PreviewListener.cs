@@ -69,7 +69,7 @@ namespace KVM.Protocol.Preview
                     cl.Client.ReceiveBufferSize = 1028000;
                     hasError = false;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     hasError = true;
                     if (_stopListen || ct.WaitHandle.WaitOne(1000))

@@ -50,7 +50,7 @@ namespace KVM.Protocol.Processors
                     {
                         _logger.Warn($"Flood :: Disconnecting...");
 
-                        var ext = extenderManager.GetAssociatedExtender((ExtenderId)sender);
+                        var ext = extenderManager.GetAssociatedExtender(sender);
                         if (ext != null)
                             ext.SelfDisconnect(true);
                     }

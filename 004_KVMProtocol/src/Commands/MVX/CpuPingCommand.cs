@@ -88,7 +88,7 @@ namespace KVM.Protocol.Commands.MVX
             Multihead = stream.ReadUInt32();
             SavedVersion = stream.ReadUInt32();
             // Offset 52 is read only to advance the stream to the partner address.
-            var unused = stream.ReadUInt32();
+            stream.ReadUInt32();
 
             high = stream.ReadUInt32();
 			low  = stream.ReadUInt32();

@@ -49,7 +49,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             ScalableMonitor.AudioIp = stream.ReadUInt32Reversed();
             ScalableMonitor.AudioPort = (ushort) stream.ReadUInt32();
             ScalableMonitor.UsbDestIp = stream.ReadUInt32Reversed();
-            ScalableMonitor.UsbDestPort = (uint) stream.ReadUInt32();
+            ScalableMonitor.UsbDestPort = stream.ReadUInt32();
             ScalableMonitor.Status = stream.ReadUInt32();
             ScalableMonitor.OrigW = stream.ReadUInt32();
             ScalableMonitor.OrigH = stream.ReadUInt32();

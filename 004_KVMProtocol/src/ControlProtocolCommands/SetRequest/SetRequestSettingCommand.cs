@@ -30,7 +30,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		{
 			var bytes = new ByteStream();
 			bytes.WriteString(_key, c_MaxGeneralSettingsKeyLength);
-			bytes.WriteUInt32((UInt32)0); // byte offset inside the current key. not used.
+			bytes.WriteUInt32(0); // byte offset inside the current key. not used.
 			bytes.WriteUInt32((UInt32)_dataType);
 			switch (_dataType)
 			{

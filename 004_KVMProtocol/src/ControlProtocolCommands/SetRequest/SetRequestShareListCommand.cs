@@ -36,7 +36,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 			bytes.WriteUInt32(_length);
 			foreach (var s in _names) bytes.WriteString(s, _maxNameLength);
 			if (_accessModeOfName != null)
-				foreach (var d in _accessModeOfName) bytes.WriteByte((byte)d);
+				foreach (var d in _accessModeOfName) bytes.WriteByte(d);
 			return bytes.GetBytes();
 		}
 	}

@@ -17,9 +17,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		}
 
 		/// <summary>
-		/// The field order is the wire layout and must match the device exactly. Signed geometry
-		/// values are cast to uint, so a negative offset goes out as two's complement; for example,
-		/// -1 becomes 0xFFFFFFFF.
+		/// The field order is the wire layout and must match the device exactly.
 		/// </summary>
 		public override ICollection<byte> GetBytes()
 		{
@@ -27,23 +25,23 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 			bytes.WriteUInt32(monitor.Index);
 
 			bytes.WriteUInt32((uint)Convert.ToInt32(monitor.ShowRedFrame));
-			bytes.WriteUInt32((uint)monitor.X);
-			bytes.WriteUInt32((uint)monitor.Y);
-			bytes.WriteUInt32((uint)monitor.Layer);
-			bytes.WriteUInt32((uint)monitor.OffsetX);
-			bytes.WriteUInt32((uint)monitor.OffsetY);
-			bytes.WriteUInt32((uint)monitor.Width);
-			bytes.WriteUInt32((uint)monitor.Height);
+			bytes.WriteUInt32(monitor.X);
+			bytes.WriteUInt32(monitor.Y);
+			bytes.WriteUInt32(monitor.Layer);
+			bytes.WriteUInt32(monitor.OffsetX);
+			bytes.WriteUInt32(monitor.OffsetY);
+			bytes.WriteUInt32(monitor.Width);
+			bytes.WriteUInt32(monitor.Height);
 
 			// Addresses are written with the alternate byte order flag and ports without it.
 			bytes.WriteUInt32(monitor.VideoIp, true);
-			bytes.WriteUInt32((uint)monitor.VideoPort);
+			bytes.WriteUInt32(monitor.VideoPort);
 
 			bytes.WriteUInt32(monitor.DigitalAudioIp, true);
-			bytes.WriteUInt32((uint)monitor.DigitalAudioPort);
+			bytes.WriteUInt32(monitor.DigitalAudioPort);
 
 			bytes.WriteUInt32(monitor.AudioIp, true);
-			bytes.WriteUInt32((uint)monitor.AudioPort);
+			bytes.WriteUInt32(monitor.AudioPort);
 
 			bytes.WriteUInt32(monitor.UsbDestIp, true);
 			bytes.WriteUInt32(monitor.UsbDestPort);

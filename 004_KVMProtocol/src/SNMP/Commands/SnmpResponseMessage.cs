@@ -23,9 +23,7 @@ namespace KVM.Protocol.SNMP.Commands
         /// </summary>
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {
-            ByteStream bs = new ByteStream(byt);
-
-            ASNParser snmpParser = new ASNParser(byt);
+            new ASNParser(byt);
 
             return null;
         }
