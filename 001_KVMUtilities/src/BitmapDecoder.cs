@@ -29,30 +29,30 @@ namespace KVM.Utilities
                 for (int j = 36; j < 836; j++)//Pic-Width = 836
                 {
                     Color px = _bitmap.GetPixel(j, i);
-                    Byte unchangedR = px.R;
+                    Byte red = px.R;
 
-                    Byte R = px.G;
-                    Byte B = px.B;
+                    Byte green = px.G;
+                    Byte blue = px.B;
 
 
                     // The count is total, not consecutive: the tenth pure-grey pixel anywhere ends
                     // decoding, and that pixel's bytes are still yielded.
-                    if (unchangedR == 128 && R == 128 && B == 128) //Endof datablockcount
+                    if (red == 128 && green == 128 && blue == 128) //Endof datablockcount
                         nodatacount++;
 
                     // Packs the pixel as RGB565: top 5 bits of red, 6 of green, 5 of blue. Grey
                     // (128,128,128) gives 0x8000|0x0400|0x0010 = 0x8410.
-                    ushort u16 = (ushort)((unchangedR & 0xF8) << 8); //RGB565
-                    ushort u17 = (ushort)((R & 0xFC) << 3);
-                    ushort u18 = (ushort)((B & 0xF8) >> 3);
+                    ushort red5 = (ushort)((red & 0xF8) << 8); //RGB565
+                    ushort green6 = (ushort)((green & 0xFC) << 3);
+                    ushort blue5 = (ushort)((blue & 0xF8) >> 3);
 
-                    ushort u19 = (ushort)(u16 | u17 | u18);
+                    ushort rgb565 = (ushort)(red5 | green6 | blue5);
 
                     // High byte first, so 0x8410 yields 0x84 then 0x10.
-                    byte i16 = (byte)(u19 >> 8);
-                    byte wordl = (byte)(u19 & 0xff);
-                    yield return i16;
-                    yield return wordl;
+                    byte highByte = (byte)(rgb565 >> 8);
+                    byte lowByte = (byte)(rgb565 & 0xff);
+                    yield return highByte;
+                    yield return lowByte;
 
                     if (nodatacount == 10)
                     {

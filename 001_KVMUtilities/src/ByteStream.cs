@@ -115,9 +115,8 @@ namespace KVM.Utilities
         /// </summary>
         public UInt64 ReadMACAddress()
         {
-            uint ounknow = ReadUInt32();
-            UInt64 ulMACAddress = ((ulong)(ounknow & 0xffff) << 32) | ReadUInt32();
-            return ulMACAddress;
+            uint highWord = ReadUInt32();
+            return ((ulong)(highWord & 0xffff) << 32) | ReadUInt32();
         }
 
         /// <summary>
@@ -128,23 +127,22 @@ namespace KVM.Utilities
         {
             var sb = new StringBuilder();
 
-            bool isPasswordEnd = false;
+            bool afterNul = false;
 
             for (byte i = 0; i < length; i++)
             {
                 CheckValid();
 
                 if (_pos.Current == '\0')
-                    isPasswordEnd = true;
+                    afterNul = true;
 
-                if (!isPasswordEnd) //nach \0 kommen noch Zeichen, die nicht wirklich zum PW zählen
+                if (!afterNul) //nach \0 kommen noch Zeichen, die nicht wirklich zum PW zählen
                     sb.Append(Convert.ToChar(_pos.Current));
 
                 MoveNext();
             }
 
-            var ret = sb.Replace("\0", string.Empty).ToString();
-            return ret;
+            return sb.Replace("\0", string.Empty).ToString();
         }
 
         /// <summary>

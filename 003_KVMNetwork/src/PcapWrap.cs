@@ -204,7 +204,7 @@ namespace KVM.Network
       _packetCommunicator.SetKernelBufferSize(50 * 1024 * 1024);
 
       var mac = networkInterface.Device.GetMacAddress();
-      Mac = (ulong)mac.ToValue();
+      Mac = mac.ToValue();
 
       // Init must follow opening, because the receiver is built with the communicator that now
       // exists.

@@ -14,8 +14,8 @@ namespace KVM.Utilities.Extensions
             ResourceManager resourceManager = new ResourceManager(resourceType);
             Type type = enumValue.GetType();
 
-            string val = String.Format("{0}_{1}", type.ToString(), enumValue.ToString());
-            string displayValue = resourceManager.GetString(val);
+            string resourceKey = String.Format("{0}_{1}", type.ToString(), enumValue.ToString());
+            string displayValue = resourceManager.GetString(resourceKey);
 
             return displayValue ?? enumValue.ToString();
         }

@@ -95,7 +95,7 @@ namespace KVM.Tests.Protocol
                 Payload(f.MakeSetRequestMVCSetupCommand(1, 0x020001EF, 0x0400007F), 0x81, 0x0A));
             Assert.Equal(Be(1), Payload(f.MakeGetRequestMVCSetupCommand(1), 0x80, 6));
 
-            var monitor = new ScalableMonitor { Index = 3, ShowRedFrame = true, Width = 1920, Height = 1080, VideoIp = 0x050001EF, VideoPort = 53248, ID = 9, DeviceType = 1 };
+            var monitor = new ScalableMonitor { Index = 3, ShowRedFrame = true, Width = 1920, Height = 1080, VideoIp = 0x050001EF, VideoPort = (ushort)UDPPort.Video0, ID = 9, DeviceType = 1 };
             byte[] vsf = Payload(f.MakeSetRequestVsfSetupCommand(monitor), 0x81, 12);
             Assert.Equal(29 * 4, vsf.Length);
             Assert.Equal(Be(3, 1, 0, 0, 0, 0, 0, 1920, 1080).Concat(new byte[] { 239, 1, 0, 5 }).Concat(Be(53248)), vsf.Take(44));

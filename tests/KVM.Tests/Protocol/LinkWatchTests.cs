@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using KVM.Protocol;
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.EnumCollection;
 using KVM.Stubs;
 using Xunit;
 using static KVM.Tests.Protocol.ExtenderTests;
@@ -33,7 +34,7 @@ namespace KVM.Tests.Protocol
             _manager.BroadcastStatusRequest();
             Assert.True(WaitFor(() => _manager.GetAssociatedExtender(played.Id) is BaseKvmExtender e && e.Active, 5000));
             BaseKvmExtender ext = _manager.GetAssociatedExtender(played.Id);
-            using var peer = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.250"), 50000));
+            using var peer = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.250"), (int)UDPPort.CPU));
             GlobalSettings.Current.FailoverPeer = "127.0.0.250";
             var changed = new SemaphoreSlim(0);
             EventHandler onChange = (s, e) => changed.Release();
