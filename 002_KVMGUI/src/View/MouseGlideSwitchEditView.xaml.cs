@@ -112,8 +112,8 @@ namespace KVM.GUI.View
         }
         private void Thumb_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
         {
-            Thumb f = sender as Thumb;
-            VirtualMonitorViewModel vmon = f?.DataContext as VirtualMonitorViewModel;
+            Thumb source = sender as Thumb;
+            VirtualMonitorViewModel vmon = source?.DataContext as VirtualMonitorViewModel;
             if (vmon == null || _moveorigrect == null || _canvas == null) return;
             Point curPoint = Mouse.GetPosition(_canvas);
 

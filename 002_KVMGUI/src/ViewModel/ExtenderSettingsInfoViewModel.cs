@@ -642,10 +642,10 @@ namespace KVM.GUI.ViewModel
             {
                 if (_extender != null && _extender.IsStaticPartnerMode)
                 {
-                    IStaticPartnerEnabledObject tmp = _extender.StaticPartner;
-                    if (tmp != null)
+                    IStaticPartnerEnabledObject staticPartner = _extender.StaticPartner;
+                    if (staticPartner != null)
                     {
-                        return tmp.DisplayName;
+                        return staticPartner.DisplayName;
                     }
                     
                     // we are in static partner mode but dont know which here
@@ -852,8 +852,8 @@ namespace KVM.GUI.ViewModel
                 _previewDefaultResolution = value;
                 if (value)
                 {
-                    _extender.PreviewHeight = 270;
-                    _extender.PreviewWidth = 480;
+                    _extender.PreviewHeight = KVM.Protocol.Preview.KvmPreviewImage.C_DefaultHeight;
+                    _extender.PreviewWidth = KVM.Protocol.Preview.KvmPreviewImage.C_DefaultWidth;
                 }
                 // The custom width and height are raised too, so bound controls re-read them after
                 // the mode switch.
@@ -1265,7 +1265,7 @@ namespace KVM.GUI.ViewModel
                         // remote), excluding this extender itself, multihead entries and UVX
                         // devices.
                         var devices = GetUIExtenderManager().AllExtenderViewModels.Where(evm =>
-                        (ulong)evm.Address != _extender.ExtenderID &&
+                        evm.Address != _extender.ExtenderID &&
                         evm.State != ExtenderState.Disconnected &&
                         evm.ExtenderUIType != ExtenderUIType.Multihead &&
                         evm.BaseKvmExtender.IsRemote != _extender.IsRemote &&

@@ -126,16 +126,15 @@ namespace KVM.GUI.ViewModel
                 {
                     System.Globalization.CultureInfo[] allCultures = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.AllCultures);
 
-                    System.Collections.Specialized.StringCollection so =
+                    System.Collections.Specialized.StringCollection possibleLanguages =
                     Properties.Settings.Default.PossibleLanguages;
-                    if (so != null && so.Count > 0)
+                    if (possibleLanguages != null && possibleLanguages.Count > 0)
                     {
-                        foreach (String lang in so)
+                        foreach (String lang in possibleLanguages)
                         {
                             if (allCultures.Any(c => c.Name.Equals(lang, StringComparison.InvariantCultureIgnoreCase)))
                             {
-                                System.Globalization.CultureInfo slang = System.Globalization.CultureInfo.GetCultureInfo(lang);
-                                result.Add(slang);
+                                result.Add(System.Globalization.CultureInfo.GetCultureInfo(lang));
                             }
                             else
                             {
@@ -154,8 +153,7 @@ namespace KVM.GUI.ViewModel
                     // unknown, or an exception was thrown, en-GB is returned as the only choice.
                     if (result.Count == 0)
                     {
-                        System.Globalization.CultureInfo l = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
-                        result.Add(l);
+                        result.Add(System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                     }
                 }
                 return result;

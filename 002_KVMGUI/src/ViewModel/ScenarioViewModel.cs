@@ -10,7 +10,7 @@ using System.IO;
 namespace KVM.GUI.ViewModel
 {
     /// <summary>
-    /// ViewModel that represents a Scenario stored in the XmlFileFormat
+    /// ViewModel that represents a Scenario stored as an XML file
     /// </summary>
     class ScenarioViewModel : KvmViewModelBase
     {
@@ -68,7 +68,7 @@ namespace KVM.GUI.ViewModel
         #endregion
 
         /// <summary>
-        /// Returns a list of all scenarios in the default ScenarioListFormat
+        /// Returns a list of all scenarios in the default scenario folder
         /// </summary>
         /// <returns></returns>
         public static List<ScenarioViewModel> GetScenarios()

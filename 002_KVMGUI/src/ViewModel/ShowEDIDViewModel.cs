@@ -21,7 +21,7 @@ namespace KVM.GUI.ViewModel
 				// A new command object is built on every read of the property.
 				return new AlneVanCommand("Setting", () =>
 				{
-					var mlsw = new System.Windows.Forms.SaveFileDialog
+					var saveFileDialog = new System.Windows.Forms.SaveFileDialog
 					{
 						AddExtension = true,
 						CheckPathExists = true,
@@ -30,10 +30,10 @@ namespace KVM.GUI.ViewModel
 						Filter = "EDID files (*.edid)|*.edid|bin files (*.bin)|*.bin|All files (*.*)|*.*",
 						ValidateNames = true
 					};
-					if (mlsw.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+					if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 					{
 						// An existing file of the same name is overwritten.
-						File.WriteAllBytes(mlsw.FileName, this.EDID);
+						File.WriteAllBytes(saveFileDialog.FileName, this.EDID);
 					}
 				},
 					() =>

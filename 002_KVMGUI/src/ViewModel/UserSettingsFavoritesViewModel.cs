@@ -124,7 +124,7 @@ namespace KVM.GUI.ViewModel
 						// At most 8 favourites. A selection that would go over 8 disables the
 						// whole add, not just part of it.
 						return this._selectedExtenderListToAdd != null && this._selectedExtenderListToAdd.Count > 0 &&
-							!(this.Extenders.Count + this._selectedExtenderListToAdd.Count > 8) ;
+							!(this.Extenders.Count + this._selectedExtenderListToAdd.Count > KVM.Protocol.PermissionSystem.User.C_MAX_FAVOURITE_COUNT) ;
 					});
 			}
 		}

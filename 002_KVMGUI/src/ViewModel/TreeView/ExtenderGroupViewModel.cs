@@ -169,17 +169,17 @@ namespace KVM.GUI.ViewModel.TreeView
                         // be added twice.
                         IEnumerable<ExtenderId> idsToExclude = _extenderGroup.Extenders.Select(extender => extender.ExtenderID);
                         IEnumerable<ExtenderViewModelBase> extenderModels = GetUIExtenderManager().AllExtenderViewModels.Where(evm => !idsToExclude.Contains(evm.Address));
-                        var oppVM = new SelectObjectsViewModel<ExtenderViewModelBase>("Select Extenders To Add", "Here you can select multiple extenders you want to add to the given extender group " + _extenderGroup.Name + ".", "Add selected extenders");
-                        oppVM.SetAllObjects(extenderModels);
-                        oppVM.DataGridColumnDefinitions = ExtenderViewModelBase.GetListColumns();
-                        var result = NavigationService.ShowSelectObjectsListViewWindow(oppVM);
+                        var selectVm = new SelectObjectsViewModel<ExtenderViewModelBase>("Select Extenders To Add", "Here you can select multiple extenders you want to add to the given extender group " + _extenderGroup.Name + ".", "Add selected extenders");
+                        selectVm.SetAllObjects(extenderModels);
+                        selectVm.DataGridColumnDefinitions = ExtenderViewModelBase.GetListColumns();
+                        var result = NavigationService.ShowSelectObjectsListViewWindow(selectVm);
                         if (result != null)
                         {
                             foreach (ExtenderViewModelBase selectedExtenderModel in result)
                             {
                                 if (selectedExtenderModel != null)
                                 {
-                                    _extenderGroup.AddExtenderToGroup((IKvmExtender)selectedExtenderModel.BaseKvmExtender);
+                                    _extenderGroup.AddExtenderToGroup(selectedExtenderModel.BaseKvmExtender);
                                     selectedExtenderModel.ParentTreeViewItem = this;
                                 }
                             }
@@ -208,10 +208,10 @@ namespace KVM.GUI.ViewModel.TreeView
                             idsToExclude.AddRange(_extenderGroup.GetAllParentExtenderGroups());
                         }
                         IEnumerable<ExtenderGroupViewModel> extenderGroupViewModels = ExtenderGroup.GetAllExtenderGroups(false, idsToExclude).Select(eg => new ExtenderGroupViewModel(eg));
-                        var oppVM = new SelectObjectsViewModel<ExtenderGroupViewModel>("Select Extender Groups To Add", "Here you can select multiple extender groups you want to add to the given extender group " + _extenderGroup.Name + ".", "Add selected extender groups");
-                        oppVM.SetAllObjects(extenderGroupViewModels);
-                        oppVM.DataGridColumnDefinitions = GetListColumns();
-                        var result = NavigationService.ShowSelectObjectsListViewWindow(oppVM);
+                        var selectVm = new SelectObjectsViewModel<ExtenderGroupViewModel>("Select Extender Groups To Add", "Here you can select multiple extender groups you want to add to the given extender group " + _extenderGroup.Name + ".", "Add selected extender groups");
+                        selectVm.SetAllObjects(extenderGroupViewModels);
+                        selectVm.DataGridColumnDefinitions = GetListColumns();
+                        var result = NavigationService.ShowSelectObjectsListViewWindow(selectVm);
                         if (result != null)
                         {
                             foreach (ExtenderGroupViewModel selectedExtenderGroupModel in result)

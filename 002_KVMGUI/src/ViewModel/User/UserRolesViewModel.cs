@@ -86,9 +86,9 @@ namespace KVM.GUI.ViewModel.Users
                 return new AlneVanCommand("userrole",
                     () =>
                     {
-                        // Placeholder for a new role with security level 5; its empty ID makes
+                        // Placeholder for a new role with the default security level; its empty ID makes
                         // OpenEditView add it instead of editing in place.
-                        OpenEditView(new UserRole(Guid.Empty, string.Empty, 5));
+                        OpenEditView(new UserRole(Guid.Empty, string.Empty, UserRole.C_Default_SecurityLevel));
                         // Saves even when the dialog was cancelled, rewriting the file with
                         // unchanged data.
                         UserRole.SaveUserRoles(GlobalSettings.BaseFolderPath, "userroles.xml");
