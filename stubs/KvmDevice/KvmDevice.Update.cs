@@ -31,6 +31,9 @@ namespace KVM.Stubs
 		/// <summary>After a reboot the extender sends a Discover every half second for this long.</summary>
 		public static readonly TimeSpan SignsOfLifeTime = TimeSpan.FromSeconds(10);
 
+		/// <summary>The pause before each erase progress report of a copy to the factory area.</summary>
+		public static readonly TimeSpan ErasePause = TimeSpan.FromMilliseconds(50);
+
 		/// <summary>Answers the update requests; false for every other request.</summary>
 		private bool AnswerUpdate(PlayedExtender extender, ushort cmd, ushort sub, byte[] payload, IPEndPoint from, ushort packetId)
 		{
@@ -97,8 +100,12 @@ namespace KVM.Stubs
 					RebootAndComeBack(extender, from);
 					break;
 				case App2FactReq:
+					// The erase of the factory area takes a while: its progress reports come apart.
 					for (uint percent = 25; percent <= 100; percent += 25)
+					{
+						Thread.Sleep(ErasePause);
 						reply(EraseProgress, percent, null);
+					}
 					extender.CopyAppToFactory();
 					reply(App2FactResp, 0, null);
 					break;
