@@ -53,7 +53,7 @@ namespace KVM.Protocol.Commands.Factory
 
         public override ushort SubCommand
         {
-            get { return 0x0b; }
+            get { return (ushort)SetRequestSubCommandType.MgsSetup; }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Protocol.ControlProtocolCommands.SetRequest;
 using KVM.Utilities;
@@ -25,7 +26,7 @@ namespace KVM.Protocol.Commands.Factory
 
         public override ushort SubCommand
         {
-            get { return 0x0a; }
+            get { return (ushort)SetRequestSubCommandType.MvcSetup; }
         }
 
         public override ICollection<byte> GetBytes()

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System;
 using System.Collections.Generic;
 using KVM.Protocol.Commands;
@@ -38,7 +39,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _destinationChannels = channels;
         }
 
-        public override ushort SubCommand => 2;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.Destination;
 
         public override ICollection<byte> GetBytes()
         {
@@ -61,7 +62,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _index = index;
         }
 
-        public override ushort SubCommand => 7;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.MgsSetup;
 
         public override ICollection<byte> GetBytes()
         {
@@ -83,7 +84,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _id = id;
         }
 
-        public override ushort SubCommand => 6;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.MvcSetup;
 
         public override ICollection<byte> GetBytes()
         {
@@ -112,7 +113,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _interpacketGap = interpacketGap;
         }
 
-        public override ushort SubCommand => 4;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.Preview;
 
 
         private readonly ushort _totalwidth, _totalheight;
@@ -152,7 +153,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _readLength = ReadLength;
         }
 
-        public override ushort SubCommand => 3;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.Register;
 
 
         public override ICollection<byte> GetBytes()
@@ -171,7 +172,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
     {
         private string _key;
 
-        public override ushort SubCommand => 5;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.Setting;
 
         public GetRequestSettingCommand(string key)
         {
@@ -198,7 +199,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _pcmac = PCMac;
         }
 
-        public override ushort SubCommand => 9;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.SettingStatus;
 
         public override ICollection<byte> GetBytes()
         {
@@ -219,7 +220,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             _pcmac = PCMac;
         }
 
-        public override ushort SubCommand => 1;
+        public override ushort SubCommand => (ushort)GetRequestSubCommandType.Status;
 
         public override ICollection<byte> GetBytes()
         {
@@ -242,7 +243,7 @@ namespace KVM.Protocol.ControlProtocolCommands.GetRequest
             this.index = index;
         }
 
-		public override ushort SubCommand => 8;
+		public override ushort SubCommand => (ushort)GetRequestSubCommandType.VsfSetup;
 
         public override ICollection<byte> GetBytes()
         {

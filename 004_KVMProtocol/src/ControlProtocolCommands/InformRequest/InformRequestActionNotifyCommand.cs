@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +14,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         public uint ActionParamLength { get; set; }
         public uint[] ActionParameters { get; set; }
 
-        public override ushort SubCommand => 0x16;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.ACTION_NOTIFY;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

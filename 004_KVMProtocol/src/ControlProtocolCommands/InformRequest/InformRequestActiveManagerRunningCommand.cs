@@ -1,4 +1,5 @@
 using KVM.Protocol.Commands;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -13,10 +14,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             _pcmac = PCMac;
         }
 
-        /// <summary>
-        /// The sub command is given in decimal here, unlike the hex values elsewhere.
-        /// </summary>
-        public override ushort SubCommand => 55;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.ActiveManagerRunning;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

@@ -1,4 +1,5 @@
 using KVM.Protocol.Commands;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -35,7 +36,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand => 0x4;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.DeviceSelect;
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

@@ -1,4 +1,5 @@
 using KVM.Protocol.Commands;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
     {
         public InformRequestDiscoverCommand() { }
 
-        public override ushort SubCommand => 0x1;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.Discover;
 
         public ulong Mac { get; set; }
         public ulong IP { get; set; }

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -34,7 +35,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             EDID = edid;
         }
 
-        public override ushort SubCommand => 0xa;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.EDID;
 
         /// <summary>
         /// Copies the data as 32-bit words without reversing them. Whole 128-byte blocks keep the

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -12,7 +13,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
 
         public InformRequestFavouriteSelectCommand() { }
 
-        public override ushort SubCommand => 0x3;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.FavouriteSelect;
 
         /// <summary>
         /// Each field arrives as a 32-bit word. The last three are cast to byte, so only their low

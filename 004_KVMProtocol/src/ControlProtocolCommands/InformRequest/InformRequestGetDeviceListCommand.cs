@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -26,7 +27,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand => 0x2;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.GetDeviceList;
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

@@ -35,7 +35,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand => 0x13;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.GetShareList;
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

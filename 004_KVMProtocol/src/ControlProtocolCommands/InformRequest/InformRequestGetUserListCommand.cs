@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -24,7 +25,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand => 0x10;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.GetUserList;
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

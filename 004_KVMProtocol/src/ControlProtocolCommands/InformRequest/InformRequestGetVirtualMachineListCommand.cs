@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand => 0x24;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.GetVirtualMachineList;
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

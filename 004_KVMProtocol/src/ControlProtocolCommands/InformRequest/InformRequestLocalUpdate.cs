@@ -39,7 +39,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             DataBuffer = dataBuffer;
         }
 
-        public override ushort SubCommand => 0xf;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.LOCAL_UPDATE;
 
         /// <summary>
         /// Writes the header type and parameter as two 32-bit words, then appends the data bytes

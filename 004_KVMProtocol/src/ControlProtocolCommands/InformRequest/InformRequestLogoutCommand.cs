@@ -1,3 +1,5 @@
+using KVM.Protocol.EnumCollection;
+
 namespace KVM.Protocol.ControlProtocolCommands.InformRequest
 {
     class InformRequestLogoutCommand : InformRequestBaseCommand
@@ -8,7 +10,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// </summary>
         public override ushort SubCommand
         {
-            get { return 0x09; }
+            get { return (ushort)InformRequestSubCommandType.Logout; }
         }
     }
 }

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -7,7 +8,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
     {
         public InformRequestMessageFromExtenderCommand(){}
 
-        public override ushort SubCommand => 0x39;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.MessageFromExtender;
 
         uint MsgLength;
         public string Message;

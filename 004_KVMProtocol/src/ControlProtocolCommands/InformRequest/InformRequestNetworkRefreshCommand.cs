@@ -1,3 +1,5 @@
+using KVM.Protocol.EnumCollection;
+
 namespace KVM.Protocol.ControlProtocolCommands.InformRequest
 {
     class InformRequestNetworkRefreshCommand : InformRequestBaseCommand
@@ -7,6 +9,6 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <summary>
         /// This request has no payload, so it uses the base parsing of the sub command alone.
         /// </summary>
-        public override ushort SubCommand => 0x7;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.NetworkRefresh;
     }
 }

@@ -1,4 +1,5 @@
 using KVM.Protocol.Commands;
+using KVM.Protocol.EnumCollection;
 
 namespace KVM.Protocol.ControlProtocolCommands.InformRequest
 {
@@ -9,6 +10,6 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         /// <summary>
         /// This request has no payload beyond the sub command.
         /// </summary>
-        public override ushort SubCommand => 0x6;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.RegisterChange;
     }
 }

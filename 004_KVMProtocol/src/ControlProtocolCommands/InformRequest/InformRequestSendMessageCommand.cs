@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -17,7 +18,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 18;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.SendMessage;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

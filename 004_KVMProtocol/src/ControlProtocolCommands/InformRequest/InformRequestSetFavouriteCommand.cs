@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -22,7 +23,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 8;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.SetFavourite;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

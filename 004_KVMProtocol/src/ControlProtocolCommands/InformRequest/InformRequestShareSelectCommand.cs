@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -20,7 +21,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 20;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.ShareSelect;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

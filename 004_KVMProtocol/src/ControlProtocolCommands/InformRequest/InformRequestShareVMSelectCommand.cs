@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -19,7 +20,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 37;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.ShareVMSelect;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

@@ -1,3 +1,5 @@
+using KVM.Protocol.EnumCollection;
+
 namespace KVM.Protocol.ControlProtocolCommands.InformRequest
 {
     /// <summary>
@@ -10,6 +12,6 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 5;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.StatusChange;
     }
 }

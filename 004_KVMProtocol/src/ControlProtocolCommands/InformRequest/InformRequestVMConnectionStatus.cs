@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -15,7 +16,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 38;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.VMConnectionStatus;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -14,7 +15,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 40;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.VsfLoadScenario;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Utilities;
 
@@ -53,7 +54,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
         {
         }
 
-        public override ushort SubCommand => 39;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.VsfSaveScenario;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 using KVM.Protocol.Classes.Features;
 using KVM.Utilities;
@@ -22,7 +23,7 @@ namespace KVM.Protocol.ControlProtocolCommands.InformRequest
             ScalableMonitor = new ScalableMonitor();
         }
 
-        public override ushort SubCommand => 35;
+        public override ushort SubCommand => (ushort)InformRequestSubCommandType.VSFSelect;
 
         public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
         {

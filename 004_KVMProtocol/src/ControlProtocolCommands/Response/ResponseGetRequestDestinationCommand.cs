@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -5,7 +6,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 {
 	public class ResponseGetRequestDestinationCommand : ResponseBaseCommand
 	{
-		public override ushort SubCommand => 4;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestDestination;
 
 		public uint DestinationChannel { get; set; }
 		public uint DestinationAdress { get; set; }

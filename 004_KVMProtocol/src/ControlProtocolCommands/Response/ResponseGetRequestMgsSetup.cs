@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Features;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -7,7 +8,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 {
 	public class ResponseGetRequestMgsSetup : ResponseBaseCommand
 	{
-		public override ushort SubCommand => 11;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestMgsSetup;
 		public uint Index { get; set; }
 		public VirtualMonitor VirtualMonitor { get; set; }
 

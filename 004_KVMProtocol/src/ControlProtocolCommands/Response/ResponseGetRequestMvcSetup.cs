@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -6,7 +7,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 {
 	public class ResponseGetRequestMvcSetup : ResponseBaseCommand
 	{
-		public override ushort SubCommand => 10;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestMvcSetup;
 
 		public byte Id { get; private set; }
 		public UInt32 VideoAdress { get; private set; }

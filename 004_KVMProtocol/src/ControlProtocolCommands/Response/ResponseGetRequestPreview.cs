@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -5,7 +6,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 {
 	public class ResponseGetRequestPreview : ResponseBaseCommand
 	{
-		public override ushort SubCommand => 12;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestPreview;
 		public uint RequestedWidth;
 		public uint RequestedHeigth;
 		public uint Width;

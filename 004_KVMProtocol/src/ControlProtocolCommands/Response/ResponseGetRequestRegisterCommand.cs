@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -10,7 +11,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 		public uint Length { get; set; }
 		public uint[] Data { get; set; }
 
-		public override ushort SubCommand => 5;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestRegister;
 
 		public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
 		{

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Extender.UVX;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 using System.Text;
@@ -7,7 +8,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 {
 	public class ResponseGetRequestSetting : ResponseBaseCommand
 	{
-		public override ushort SubCommand => 9;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.GetRequestSetting;
 
 		public string SettingKey { get; private set; }
 		public UvxGeneralSettingsDataType SettingType { get; private set; }

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 using KVM.Utilities;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 			VideoParameters1 = new VideoParameters();
 		}
 
-		public override ushort SubCommand => 2;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.SettingsStatus;
 		public string MyName { get; set; }
 		public uint FpgaTemperature { get; set; }
 

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 using KVM.Utilities;
 using System.Collections.Generic;
@@ -30,7 +31,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
         public uint ReceivedVideo { get; set; }
 
 
-        public override ushort SubCommand { get => 0x2; }
+        public override ushort SubCommand { get => (ushort)ResponseSubCommandType.SettingsStatus; }
 
         /// <summary>
         /// The payload is a 16-byte name followed by eleven 32-bit fields in this exact order, so

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Extender;
+using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 using KVM.Utilities;
 using System.Collections.Generic;
@@ -23,7 +24,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
         public uint DeviceType { get; set; }
         public string MyName { get; set; }
 
-        public override ushort SubCommand => 0x2;
+        public override ushort SubCommand => (ushort)ResponseSubCommandType.SettingsStatus;
 
         /// <summary>
         /// The layout is a 16-byte name, then seven 32-bit fields. It shares sub command 0x2 with

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Protocol.Interfaces;
 using KVM.Utilities;
 using System.Collections.Generic;
@@ -15,7 +16,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
         public ResponseGetRequestSettingsStatusUVX()
         {}
 
-        public override ushort SubCommand => 0x2;
+        public override ushort SubCommand => (ushort)ResponseSubCommandType.SettingsStatus;
 
         /// <summary>
         /// The device ID comes first as 64 bits and is stored in the base property. The name,

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Features;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -27,7 +28,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
         /// <summary>
         /// Subcommands of the Vsf Setup
         /// </summary>
-        public override ushort SubCommand => 0xd;
+        public override ushort SubCommand => (ushort)ResponseSubCommandType.GetResponseVsfSetup;
         #endregion
 
         #region Public Methods

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -11,7 +12,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 
         public ResponseSetRequestCommand() { }
 
-        public override ushort SubCommand => 0x3;
+        public override ushort SubCommand => (ushort)ResponseSubCommandType.SetRequest;
 
         /// <summary>
         /// Only bit 0 of the first word decides the ACK, so a word of 0x3 still counts as

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -35,7 +36,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
         /// <value>
         /// The command type.
         /// </value>
-        public override ushort SubCommand { get => 0x6; }
+        public override ushort SubCommand { get => (ushort)ResponseSubCommandType.Login; }
 
         /// <summary>
         /// Deserializes the specified remaining bytes.

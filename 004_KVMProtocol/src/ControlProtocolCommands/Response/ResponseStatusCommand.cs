@@ -1,4 +1,5 @@
 using KVM.Protocol.Commands.MVX;
+using KVM.Protocol.EnumCollection;
 using System.Collections.Generic;
 
 namespace KVM.Protocol.ControlProtocolCommands.Response
@@ -13,7 +14,7 @@ namespace KVM.Protocol.ControlProtocolCommands.Response
 	{
 		public CpuPingCommand Record { get; } = new CpuPingCommand();
 
-		public override ushort SubCommand => 0x1;
+		public override ushort SubCommand => (ushort)ResponseSubCommandType.Status;
 
 		public override IEnumerable<byte> Deserialize(IEnumerable<byte> byt)
 		{

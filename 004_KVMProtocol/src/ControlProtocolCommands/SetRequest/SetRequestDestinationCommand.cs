@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -9,7 +10,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		uint _destinationChannel;
 		uint _port;
 
-		public override ushort SubCommand => 2;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.Destination;
 
 		public SetRequestDestinationCommand(uint PartnerMac, uint channels, uint port = 0)
 		{

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -11,7 +12,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly string[] _names;
 		readonly int _maxNameLength;
 
-		public override ushort SubCommand => 4;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.DeviceList;
 
 		public SetRequestDeviceListCommand(uint PageNo, uint PageMax, uint Length, string[] Names, int maxNameLength)
 		{

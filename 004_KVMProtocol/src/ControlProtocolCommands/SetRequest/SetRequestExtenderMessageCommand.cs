@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		private readonly string _message;
 		private readonly int _msgLength;
 
-		public override ushort SubCommand => 15;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.ExtenderMessage;
 
 		/// <summary>
 		/// The length is taken in characters, so non-ASCII text can make it disagree with the

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -8,7 +9,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly bool _isLoggedIn;
 		readonly string _userName;
 
-		public override ushort SubCommand => 5;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.Login;
 
 		public SetRequestLoginCommand(bool IsLoggedIn, string UserName)
 		{

@@ -13,7 +13,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly int _msgLength;
 		readonly short _msgCommandWordLength;
 
-		public override ushort SubCommand => 7;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.Message;
 
 		public SetRequestMessageCommand(SetRequestMessageType msgType, string msgText, uint displayTimeout)
 		{

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -9,7 +10,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly uint _readLength;
 		readonly uint[] _data;
 
-		public override ushort SubCommand => 3;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.Register;
 
 		/// <summary>
 		/// The array allocated first is replaced by Data, so the written count follows Data.Length

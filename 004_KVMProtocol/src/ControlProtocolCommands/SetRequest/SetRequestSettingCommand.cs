@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Extender.UVX;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly UvxGeneralSettingsDataType _dataType;
 		readonly object _value;
 
-		public override ushort SubCommand => 9;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.GeneralSetting;
 
 		public SetRequestSettingCommand(string key, UvxGeneralSettingsDataType dataType, object value)
 		{

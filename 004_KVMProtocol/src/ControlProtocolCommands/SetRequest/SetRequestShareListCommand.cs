@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -12,7 +13,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		readonly int _maxNameLength;
 		readonly byte[] _accessModeOfName;
 
-		public override ushort SubCommand => 8;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.ShareList;
 
 		public SetRequestShareListCommand(uint PageNo, uint PageMax, uint Length, string[] Names, int maxNameLength, byte[] accessModeOfName = null)
 		{

@@ -1,4 +1,5 @@
 using KVM.Protocol.Classes.Features;
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System;
 using System.Collections.Generic;
@@ -9,7 +10,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 	{
 		private ScalableMonitor monitor;
 
-		public override ushort SubCommand => 12;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.VsfSetup;
 
 		public SetRequestVsfSetup(ScalableMonitor monitor)
 		{

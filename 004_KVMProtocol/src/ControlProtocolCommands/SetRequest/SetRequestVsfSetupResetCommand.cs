@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -7,7 +8,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 	{
 		private uint _windowIndexToReset;
 
-		public override ushort SubCommand => 14;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.VsfReset;
 
 		public SetRequestVsfSetupResetCommand(uint windowIndexToReset)
 		{

@@ -1,3 +1,4 @@
+using KVM.Protocol.EnumCollection;
 using KVM.Utilities;
 using System.Collections.Generic;
 
@@ -9,7 +10,7 @@ namespace KVM.Protocol.ControlProtocolCommands.SetRequest
 		private uint _width;
 		private uint _height;
 
-		public override ushort SubCommand => 13;
+		public override ushort SubCommand => (ushort)SetRequestSubCommandType.Zoom;
 
 		public SetRequestZoomCommand(uint videoAddress, uint width, uint height)
 		{
