@@ -19,7 +19,7 @@ namespace KVM.Protocol
     {
         private static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static UDPWraper listener;
-        private static UdpClient cl;
+        private static UdpClient _udpClient;
         private static IPAddress managerIP;
         private const int _listenPort = (int)UDPPort.AnalogAudio;
         private static uint packetCounter = 0;
@@ -29,10 +29,10 @@ namespace KVM.Protocol
             {
                 managerIP = UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName);
                 IPEndPoint ep = new IPEndPoint(managerIP, _listenPort);
-                cl = new UdpClient(ep);
+                _udpClient = new UdpClient(ep);
                 // Starts one receive. Each completed receive queues the next, so only one is
                 // pending at a time.
-                Task.Run(() => cl.BeginReceive(MsgReceived, cl));
+                Task.Run(() => _udpClient.BeginReceive(MsgReceived, _udpClient));
 
             }
             catch (Exception ex)
@@ -47,7 +47,7 @@ namespace KVM.Protocol
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, 0);
             try
             {
-                cl.EndReceive(res, ref RemoteIpEndPoint);
+                _udpClient.EndReceive(res, ref RemoteIpEndPoint);
                 packetCounter++;
             }
             catch (SocketException ex)
@@ -61,7 +61,7 @@ namespace KVM.Protocol
             // Re-arms the receive; without this, listening stops after the first datagram.
             try
             {
-                cl.BeginReceive(MsgReceived, cl);
+                _udpClient.BeginReceive(MsgReceived, _udpClient);
             }
             catch (ObjectDisposedException)
             {
@@ -110,10 +110,10 @@ namespace KVM.Protocol
 
             // Joins on the configured interface's address, so the membership report leaves through
             // that network.
-            cl.JoinMulticastGroup(ActiveMc, UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName));
+            _udpClient.JoinMulticastGroup(ActiveMc, UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName));
             _logger.Info("Switchtest joined Multicast: " + ActiveMc);
             Thread.Sleep(100); //Higher delay -> better capture if IGMP Fast Leave is implemented
-            cl.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership,
+            _udpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.DropMembership,
                 new MulticastOption(ActiveMc, UDPWraper.GetIPFromInterface(GlobalSettings.Current.NetworkInterfaceName)));
             _logger.Info("Switchtest has left Multicast: " + ActiveMc);
             Thread.Sleep(500);

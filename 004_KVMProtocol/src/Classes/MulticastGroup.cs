@@ -20,7 +20,7 @@ namespace KVM.Protocol.Classes
         private static IPAddress mcgEndAddress = new IPAddress(0);
 
         [JsonIgnore]
-        public IKvmExtender _mainExtender1;
+        public IKvmExtender _mainExtender;
 
         private int numberOfFreeAddresses;
         private bool closeToEndaddress;
@@ -111,9 +111,9 @@ namespace KVM.Protocol.Classes
         {
             var ret = new List<IKvmExtender>();
             ret.AddRange(_passiveExtenders);
-            if (_mainExtender1 != null)
+            if (_mainExtender != null)
             {
-                ret.Add(_mainExtender1);
+                ret.Add(_mainExtender);
             }
 
             return ret;
@@ -122,26 +122,26 @@ namespace KVM.Protocol.Classes
         public IKvmExtender GetMainLocalExtender()
         {
             // An MX local extender counts as local without checking IsRemote.
-            if (_mainExtender1 is MXKvmLocalExtender)
+            if (_mainExtender is MXKvmLocalExtender)
             {
-                return _mainExtender1;
+                return _mainExtender;
             }
-            if (_mainExtender1 != null && !_mainExtender1.IsRemote)
+            if (_mainExtender != null && !_mainExtender.IsRemote)
             {
-                return _mainExtender1;
+                return _mainExtender;
             }
             return null;
         }
 
         internal void SetMainExtender(IKvmExtender kvmExtender)
         {
-            if (_mainExtender1 != null)
+            if (_mainExtender != null)
             {
-                _mainExtender1 = kvmExtender;
+                _mainExtender = kvmExtender;
             }
             else
             {
-                _mainExtender1 = kvmExtender;
+                _mainExtender = kvmExtender;
             }
         }
 
@@ -155,11 +155,11 @@ namespace KVM.Protocol.Classes
                 {
                     // A main extender of this type takes no EDID from receivers, so the new
                     // partner never transmits it.
-                    if (_mainExtender1 is SCBasicKvmExtender)
+                    if (_mainExtender is SCBasicKvmExtender)
                     {
                         kvmExtender.TransmitEdid = false;
                     }
-                    else if (((BaseKvmExtender)kvmExtender).IsFlexline && _mainExtender1 != null && ((BaseKvmExtender)_mainExtender1).IsMCFiber)
+                    else if (((BaseKvmExtender)kvmExtender).IsFlexline && _mainExtender != null && ((BaseKvmExtender)_mainExtender).IsMCFiber)
                     {
                         kvmExtender.TransmitEdid = false;
                     }
@@ -169,14 +169,14 @@ namespace KVM.Protocol.Classes
                         // When the main extender is fiber and no fiber receiver is present yet,
                         // the new receiver takes over as reference regardless of its height.
                         var hasFiberPartner = _passiveExtenders.Any(x => x.IsMCFiber);
-                        if (_mainExtender1 != null)
+                        if (_mainExtender != null)
                         {
                             // The receiver with the smallest video height becomes the display data
                             // reference, so the shared source is driven with data every screen can
                             // show. Only one passive extender transmits EDID at a time, so all
                             // others are switched off first.
                             if (kvmExtender.VideoHeight < (_ddcRefExt?.VideoHeight ?? 0)
-                                || (((BaseKvmExtender)_mainExtender1).IsMCFiber && !hasFiberPartner))
+                                || (((BaseKvmExtender)_mainExtender).IsMCFiber && !hasFiberPartner))
                             {
                                 for (int i = 0; i < _passiveExtenders.Count; i++)
                                 {
@@ -233,9 +233,9 @@ namespace KVM.Protocol.Classes
                 {
                     _passiveExtenders.Remove(kvmExtender);
                 }
-                else if (kvmExtender == _mainExtender1)
+                else if (kvmExtender == _mainExtender)
                 {
-                    _mainExtender1 = null;
+                    _mainExtender = null;
                 }
 
                 // The extender's back-reference is cleared even when it was not a member of this
@@ -252,14 +252,14 @@ namespace KVM.Protocol.Classes
 
         public bool IsMainExtender(IKvmExtender kvmExtender)
         {
-            return kvmExtender == _mainExtender1;
+            return kvmExtender == _mainExtender;
         }
 
         public bool HasToBeDeleted()
         {
             // A group without a sending unit has no source and is due for deletion, whatever
             // receivers remain.
-            if (_mainExtender1 == null)
+            if (_mainExtender == null)
             {
                 return true;
             }
@@ -268,50 +268,50 @@ namespace KVM.Protocol.Classes
 
         internal void DeleteAndCleanUpGroup(bool resetLastPartner, MultiCastGroupTypes mctype)
         {
-            IKvmExtender mainExtender = _mainExtender1;
-            if (_mainExtender1 != null)
+            IKvmExtender mainExtender = _mainExtender;
+            if (_mainExtender != null)
             {
                 //Multicast-ID auf 0 setzen
-                KvmProtocol.Send(_mainExtender1.ExtenderID, _mainExtender1.CommandFactory.MakeSetRequestDestinationCommand(0, DestinationChannel.ALL_WITHOUT_PREVIEW), UDPPort.CPU);
+                KvmProtocol.Send(_mainExtender.ExtenderID, _mainExtender.CommandFactory.MakeSetRequestDestinationCommand(0, DestinationChannel.ALL_WITHOUT_PREVIEW), UDPPort.CPU);
 
-                _mainExtender1.Register_MulticastGroupID = 0;
+                _mainExtender.Register_MulticastGroupID = 0;
 
-                var extRot = _mainExtender1 as BaseKvmExtender;
+                var baseExtender = _mainExtender as BaseKvmExtender;
 
                 // Each media type keeps its own group link on the extender, so only the link
                 // matching mctype is cleared.
                 switch (mctype)
                 {
                     case MultiCastGroupTypes.Video:
-                        _mainExtender1.MulticastGroup = null;
+                        _mainExtender.MulticastGroup = null;
                         break;
                     case MultiCastGroupTypes.Video1:
-                        if (extRot != null)
+                        if (baseExtender != null)
                         {
-                            extRot.MulticastGroupVideo1 = null;
+                            baseExtender.MulticastGroupVideo1 = null;
                         }
                         break;
                     case MultiCastGroupTypes.Audio:
-                        if (extRot != null)
+                        if (baseExtender != null)
                         {
-                            extRot.MulticastGroupAudio = null;
+                            baseExtender.MulticastGroupAudio = null;
                         }
                         break;
                     case MultiCastGroupTypes.UVideo1:
                         // The uncompressed video link exists only on fiber extenders, so the cast
                         // is guarded by IsMCFiber.
-                        if (extRot != null && extRot.IsMCFiber)
+                        if (baseExtender != null && baseExtender.IsMCFiber)
                         {
-                            ((MCKvmExtender)extRot).MulticastGroupUncompVideo1 = null;
+                            ((MCKvmExtender)baseExtender).MulticastGroupUncompVideo1 = null;
                         }
                         break;
                 }
 
                 if (resetLastPartner)
                 {
-                    _mainExtender1.LastExtenderConnection = null;
+                    _mainExtender.LastExtenderConnection = null;
                 }
-                RemoveFromGroup(_mainExtender1);
+                RemoveFromGroup(_mainExtender);
             }
 
             if (mainExtender != null)
@@ -323,7 +323,7 @@ namespace KVM.Protocol.Classes
                     var ext = _passiveExtenders[i];
                     KvmProtocol.Send(ext.ExtenderID, ext.CommandFactory.MakeSetRequestDestinationCommand(0, DestinationChannel.ALL_WITHOUT_PREVIEW), UDPPort.CPU);
 
-                    var extRot = ext as BaseKvmExtender;
+                    var baseExtender = ext as BaseKvmExtender;
 
                     switch (mctype)
                     {
@@ -331,15 +331,15 @@ namespace KVM.Protocol.Classes
                             ext.MulticastGroup = null;
                             break;
                         case MultiCastGroupTypes.Video1:
-                            if (extRot != null)
+                            if (baseExtender != null)
                             {
-                                extRot.MulticastGroupVideo1 = null;
+                                baseExtender.MulticastGroupVideo1 = null;
                             }
                             break;
                         case MultiCastGroupTypes.Audio:
-                            if (extRot != null)
+                            if (baseExtender != null)
                             {
-                                extRot.MulticastGroupAudio = null;
+                                baseExtender.MulticastGroupAudio = null;
                             }
                             break;
                     }

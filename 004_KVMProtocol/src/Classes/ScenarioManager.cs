@@ -315,10 +315,9 @@ namespace KVM.Protocol.Classes
                         {
                             localExtender.AccessMode = AccessModes.FULL_ACCESS;
                             // USB, RS232 and the audio unicast are addressed by device address and
-                            // not by multicast group. vmac is the local extender's address and
-                            // macv is the remote's address.
-                            uint vmac = KvmProtocol.GetAddressfromID(localExtender.ExtenderID);
-                            uint macv = KvmProtocol.GetAddressfromID(remote.ExtenderID);
+                            // not by multicast group.
+                            uint localAddress = KvmProtocol.GetAddressfromID(localExtender.ExtenderID);
+                            uint remoteAddress = KvmProtocol.GetAddressfromID(remote.ExtenderID);
 
                             remote.AccessMode = (AccessModes)connection.AccessMode;
                             // Primary video joins the local extender's multicast group when
@@ -379,8 +378,8 @@ namespace KVM.Protocol.Classes
                                     localExtender.USBHIDMode = false;
                                     remote.USBHIDMode = false;
                                 }
-                                remote.ConnectChannelTo(vmac, DestinationChannel.USB);
-                                localExtender.ConnectChannelTo(macv, DestinationChannel.USB);
+                                remote.ConnectChannelTo(localAddress, DestinationChannel.USB);
+                                localExtender.ConnectChannelTo(remoteAddress, DestinationChannel.USB);
                                 remote.UsbPartnerID = localExtender.ExtenderID;
                                 localExtender.UsbPartnerID = remote.ExtenderID;
                             }
@@ -410,7 +409,7 @@ namespace KVM.Protocol.Classes
                                 // channel and the local address on AUDIO. Both are cleared
                                 // together when audio is switched off.
                                 remote.ConnectChannelTo(IpAddressArithmetics.ToUInt32(localExtender.MulticastGroupAudio.McAddress), DestinationChannel.DUMMY);
-                                remote.ConnectChannelTo(vmac, DestinationChannel.AUDIO);
+                                remote.ConnectChannelTo(localAddress, DestinationChannel.AUDIO);
                                 localExtender.MulticastGroupAudio.AddExtender(remote);
                                 remote.MulticastGroupAudio = localExtender.MulticastGroupAudio;
                             }
@@ -423,8 +422,8 @@ namespace KVM.Protocol.Classes
                             }
                             if (connection.ConnectRs232)
                             {
-                                remote.ConnectChannelTo(vmac, DestinationChannel.RS232);
-                                localExtender.ConnectChannelTo(macv, DestinationChannel.RS232);
+                                remote.ConnectChannelTo(localAddress, DestinationChannel.RS232);
+                                localExtender.ConnectChannelTo(remoteAddress, DestinationChannel.RS232);
                                 remote.Rs232PartnerID = localExtender.ExtenderID;
                                 localExtender.Rs232PartnerID = remote.ExtenderID;
                             }

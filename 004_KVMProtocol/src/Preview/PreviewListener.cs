@@ -23,7 +23,7 @@ namespace KVM.Protocol.Preview
 
         CancellationTokenSource tokenSource;
         CancellationToken ct;
-        private UdpClient cl;
+        private UdpClient _udpClient;
 
         public bool UDPWraperForceClose = false;
 
@@ -46,8 +46,8 @@ namespace KVM.Protocol.Preview
         {
             _stopListen = true;
             _allowToRestart = false;
-            if (cl != null)
-                cl.Close();
+            if (_udpClient != null)
+                _udpClient.Close();
             if(tokenSource != null)
                 tokenSource.Cancel();
         }
@@ -56,17 +56,17 @@ namespace KVM.Protocol.Preview
         {
             _stopListen = false;
 
-            if (cl != null)
-                cl.Close();
+            if (_udpClient != null)
+                _udpClient.Close();
 
             bool hasError=false;
             do
             {
                 try
                 {
-                    cl = new UdpClient(new IPEndPoint(IPAddress.Any, _listenPort));
+                    _udpClient = new UdpClient(new IPEndPoint(IPAddress.Any, _listenPort));
 
-                    cl.Client.ReceiveBufferSize = 1028000;
+                    _udpClient.Client.ReceiveBufferSize = 1028000;
                     hasError = false;
                 }
                 catch (Exception)
@@ -80,14 +80,14 @@ namespace KVM.Protocol.Preview
             if (hasError)
                 return;
 
-            cl.BeginReceive(new AsyncCallback(OnPacket), cl);
+            _udpClient.BeginReceive(new AsyncCallback(OnPacket), _udpClient);
         }
 
         private void RestartListener()
         {
             _stopListen = true;
-            if (cl != null)
-                cl.Close();
+            if (_udpClient != null)
+                _udpClient.Close();
 
             tokenSource.Cancel();
             tokenSource = new CancellationTokenSource();
@@ -101,19 +101,19 @@ namespace KVM.Protocol.Preview
 
         private void OnPacket(IAsyncResult res)
         {
-            UdpClient un = (UdpClient)res.AsyncState;
+            UdpClient udpClient = (UdpClient)res.AsyncState;
             IPEndPoint ipEndPoint = new IPEndPoint(IPAddress.Any, _listenPort);
 
             try
             {
-                var data = un.EndReceive(res, ref ipEndPoint);
+                var data = udpClient.EndReceive(res, ref ipEndPoint);
 
                 if (!RestartedPeer)
                 {
                     KvmProtocol.PreviewManager.ProcessReceivedpacket(ipEndPoint, data, UDPPort.Preview);
                 }
 
-                un.BeginReceive(new AsyncCallback(OnPacket), un);
+                udpClient.BeginReceive(new AsyncCallback(OnPacket), udpClient);
             }
             catch
             {

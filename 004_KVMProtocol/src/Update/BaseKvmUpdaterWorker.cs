@@ -129,16 +129,16 @@ namespace KVM.Protocol.Update
 
 				default:
 					// Non-legacy packets are handled only by a KvmLocalUpdater.
-					var ktw = this as KvmLocalUpdater;
-					if (ktw == null) return false;
+					var localUpdater = this as KvmLocalUpdater;
+					if (localUpdater == null) return false;
 					// Runs before dispatch, so any packet from the extender counts as received,
 					// even one whose command is not handled below.
-					ktw.SetGotPacket();
+					localUpdater.SetGotPacket();
 
 					switch (cmd)
 					{
 						case CpuCommandType.INFORM_REQUEST:
-							return ktw.Handle(ControlProtocolCommands.BaseControlProtocolCommand.Deserialize<ControlProtocolCommands.InformRequest.InformRequestLocalUpdate>(srcId, remainingBytes), packetId);
+							return localUpdater.Handle(ControlProtocolCommands.BaseControlProtocolCommand.Deserialize<ControlProtocolCommands.InformRequest.InformRequestLocalUpdate>(srcId, remainingBytes), packetId);
 					}
 					break;
 			}

@@ -142,19 +142,19 @@ namespace KVM.Protocol.Update
         }
         private bool DoApp2Fact()
         {
-            int beginMessageTry = 0;
+            int app2FactMessageTry = 0;
             bool error = false;
             do
             {
-                ITransceiveable cmdBegin = Extender.CommandFactory.MakeInformRequestLocalUpdateCommand(EnumCollection.UpdateHDRType.UPDATE_HDR_APP2FACT_REQ,
+                ITransceiveable cmdApp2Fact = Extender.CommandFactory.MakeInformRequestLocalUpdateCommand(EnumCollection.UpdateHDRType.UPDATE_HDR_APP2FACT_REQ,
                     0, null);
-                KvmProtocol.Send(Extender.ExtenderID, cmdBegin, EnumCollection.UDPPort.CPU);
+                KvmProtocol.Send(Extender.ExtenderID, cmdApp2Fact, EnumCollection.UDPPort.CPU);
 
                 if (!_app2FactResponseEvent.WaitOne(c_App2FactResponseTimeout))
                 {
-                    beginMessageTry++;
+                    app2FactMessageTry++;
                     // Three attempts of 180 s each, so up to nine minutes before giving up.
-                    if (beginMessageTry > 2)
+                    if (app2FactMessageTry > 2)
                     {
                         error = true;
                         _logger.Error("Timeout while waiting for Begin RESPONSE!");
@@ -176,18 +176,18 @@ namespace KVM.Protocol.Update
 
         private bool Reboot()
         {
-            int beginMessageTry = 0;
+            int rebootMessageTry = 0;
             bool error = false;
             do
             {
-                ITransceiveable cmdBegin = Extender.CommandFactory.MakeInformRequestLocalUpdateCommand(EnumCollection.UpdateHDRType.UPDATE_HDR_REBOOT_REQ,
+                ITransceiveable cmdReboot = Extender.CommandFactory.MakeInformRequestLocalUpdateCommand(EnumCollection.UpdateHDRType.UPDATE_HDR_REBOOT_REQ,
                     0, null);
-                KvmProtocol.Send(Extender.ExtenderID, cmdBegin, EnumCollection.UDPPort.CPU);
+                KvmProtocol.Send(Extender.ExtenderID, cmdReboot, EnumCollection.UDPPort.CPU);
                 if (!_rebootResponseEvent.WaitOne(15000))
                 {
-                    beginMessageTry++;
+                    rebootMessageTry++;
                     // Seven attempts of 15 s each, about 105 s before the reboot counts as failed.
-                    if (beginMessageTry > 6)
+                    if (rebootMessageTry > 6)
                     {
                         error = true;
                         _logger.Error("Timeout while waiting for REBOOT RESPONSE!");

@@ -339,12 +339,12 @@ namespace KVM.Protocol.Update
                     case UpdateState.CheckAll:
                         if (Extender as BaseFlexKvmExtender != null)
                         {
-                            var ext_cbd = (Extender as BaseFlexKvmExtender);
+                            var flexExtender = (Extender as BaseFlexKvmExtender);
 
                             Extender.UpdateInfoMessage = "Check Bit Data...";
-                            if (ext_cbd.IsRemote)
+                            if (flexExtender.IsRemote)
                             {
-                                if (ext_cbd.IsSingle)
+                                if (flexExtender.IsSingle)
                                 {
                                     _updateData = ((KvmFlexUpdate)_update).GetRemoteDataSingle();
 
@@ -354,7 +354,7 @@ namespace KVM.Protocol.Update
                                     _updateData = _update.GetRemoteData();
                                 }
                             }
-                            else if (ext_cbd.IsSingle)
+                            else if (flexExtender.IsSingle)
                             {
                                 _updateData = ((KvmFlexUpdate)_update).GetLocalDataSingle();
                             }
@@ -382,13 +382,13 @@ namespace KVM.Protocol.Update
 
                         else if (Extender as SCKvmExtender != null)
                         {
-                            var ext_cbd = (Extender as SCKvmExtender);
+                            var scExtender = (Extender as SCKvmExtender);
 
                             Extender.UpdateInfoMessage = "Check Bit Data...";
 
-                            if (ext_cbd.IsRemote)
+                            if (scExtender.IsRemote)
                             {
-                                if (ext_cbd.IsSCPro)
+                                if (scExtender.IsSCPro)
                                 {
                                     _updateData = ((KvmSCUpdate)(_update)).GetBigRemoteData();
                                 }
@@ -400,7 +400,7 @@ namespace KVM.Protocol.Update
                             }
                             else
                             {
-                                if (ext_cbd.IsSCPro)
+                                if (scExtender.IsSCPro)
                                 {
                                     _updateData = ((KvmSCUpdate)(_update)).GetBigLocalData();
                                 }
@@ -419,7 +419,7 @@ namespace KVM.Protocol.Update
                             }
 
                             //If it was the local update, skip the Software Update
-                            if (!ext_cbd.IsRemote)
+                            if (!scExtender.IsRemote)
                             {
                                 break;
                             }
@@ -586,20 +586,20 @@ namespace KVM.Protocol.Update
         {
             if (Extender as BaseUVXKvmExtender != null)
             {
-                var ext_sd_uvx = (Extender as BaseUVXKvmExtender);
+                var uvxExtender = (Extender as BaseUVXKvmExtender);
 
-                var u_ext_sd_uvx = _update as KvmUVXUpdate;
+                var uvxUpdate = _update as KvmUVXUpdate;
 
-                if (ext_sd_uvx.IsRemote)
+                if (uvxExtender.IsRemote)
                 {
-                    _updateData = ext_sd_uvx.FlashDensity == UvxFlashDensity.FLASH256
-                        ? u_ext_sd_uvx.RemoteData256
+                    _updateData = uvxExtender.FlashDensity == UvxFlashDensity.FLASH256
+                        ? uvxUpdate.RemoteData256
                         : _update.GetRemoteData();
                     return;
 
                 }
-                _updateData = ext_sd_uvx.FlashDensity == UvxFlashDensity.FLASH256
-                    ? u_ext_sd_uvx.LocalData256
+                _updateData = uvxExtender.FlashDensity == UvxFlashDensity.FLASH256
+                    ? uvxUpdate.LocalData256
                     : _update.GetLocalData();
 
                 return;

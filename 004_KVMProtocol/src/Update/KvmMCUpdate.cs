@@ -15,7 +15,7 @@ namespace KVM.Protocol.Update
 {
     public class KvmMCUpdate : BaseKvmUpdate
     {
-        private readonly string _uvxVersion;
+        private readonly string _version;
 
         public override ICollection<byte> GetFirmwareData()
         {
@@ -134,7 +134,7 @@ namespace KVM.Protocol.Update
 
                         var versionField = GetFieldBlock(LocalUpdateFieldBlockType.FID_VERSION);
                         if (versionField != null && versionField.IsDataValid())
-                            _uvxVersion = System.Text.Encoding.ASCII.GetString(versionField.Data);
+                            _version = System.Text.Encoding.ASCII.GetString(versionField.Data);
                         else
                             throw new InvalidDataException("Version Field Block not found or invalid field data (checksum)!");
                     }
@@ -174,7 +174,7 @@ namespace KVM.Protocol.Update
             return DataLoaded;
         }
 
-        public override string Firmware => $"{_uvxVersion} | {Path.GetFileName(File)}";
+        public override string Firmware => $"{_version} | {Path.GetFileName(File)}";
 
         public override ICollection<byte> GetLocalData()
         {
@@ -274,9 +274,9 @@ namespace KVM.Protocol.Update
     /// </summary>
     public class KvmSCUpdate : KvmMCUpdate
     {
-        private readonly string _uvxVersion;
+        private readonly string _version;
 
-        public override string Firmware => $"{_uvxVersion} | {Path.GetFileName(File)}";
+        public override string Firmware => $"{_version} | {Path.GetFileName(File)}";
 
         public ICollection<byte> GetSoftwareData()
         {
@@ -332,7 +332,7 @@ namespace KVM.Protocol.Update
 
                         var versionField = GetFieldBlock(LocalUpdateFieldBlockType.FID_VERSION);
                         if (versionField != null && versionField.IsDataValid())
-                            _uvxVersion = System.Text.Encoding.ASCII.GetString(versionField.Data);
+                            _version = System.Text.Encoding.ASCII.GetString(versionField.Data);
                         else
                             throw new InvalidDataException("Version Field Block not found or invalid field data (checksum)!");
                     }

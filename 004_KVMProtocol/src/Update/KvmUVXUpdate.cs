@@ -277,19 +277,19 @@ namespace KVM.Protocol.Update
 
         internal void PrintAllFieldBlocks()
         {
-            foreach (var blocke in _allDataFieldBlocks)
+            foreach (var block in _allDataFieldBlocks)
             {
-                _logger.Info($"Field Type {blocke.FieldID} ({blocke.ID}): Length={blocke.Length} , " +
-                      $"Checksum={blocke.Checksum} , DataValid={blocke.IsDataValid()}");
+                _logger.Info($"Field Type {block.FieldID} ({block.ID}): Length={block.Length} , " +
+                      $"Checksum={block.Checksum} , DataValid={block.IsDataValid()}");
 
                 _logger.Info("   Field Data:");
-                for (int j = 0; j < blocke.Data.Length; j++)
+                for (int j = 0; j < block.Data.Length; j++)
                 {
                     if (j % 16 == 0)
                     {
                         _logger.Info("\n");
                     }
-                    _logger.Info($"{blocke.Data[j]:X} ");
+                    _logger.Info($"{block.Data[j]:X} ");
                 }
                 _logger.Info("\n\n");
             }

@@ -31,7 +31,7 @@ namespace KVM.Protocol.Update
         /// Signalled by Handle(GetBitmapCaptDataCommand) after the echoed checksum has been stored
         /// in _checkSum under _checkSumRwLock.
         /// </summary>
-        private readonly AutoResetEvent _checkSumLock;
+        private readonly AutoResetEvent _checkSumEvent;
 
         private readonly ReaderWriterLockSlim _checkSumRwLock;
 
@@ -49,7 +49,7 @@ namespace KVM.Protocol.Update
         /// Signalled by Handle(CopySpiBlockSwitchingCommand) after _copySpiReply has been replaced
         /// under _replyDestRwLock.
         /// </summary>
-        private readonly AutoResetEvent _replyDestLock;
+        private readonly AutoResetEvent _replyDestEvent;
         private readonly ReaderWriterLockSlim _replyDestRwLock;
 
         /// <summary>
@@ -60,10 +60,10 @@ namespace KVM.Protocol.Update
         public KvmUpdater(BaseKvmExtender kvmExtender, KvmUpdate update = null) : base(kvmExtender, update)
         {
             _ackEvent = new AutoResetEvent(false);
-            _checkSumLock = new AutoResetEvent(false);
+            _checkSumEvent = new AutoResetEvent(false);
             _checkSumRwLock = new ReaderWriterLockSlim();
 
-            _replyDestLock = new AutoResetEvent(false);
+            _replyDestEvent = new AutoResetEvent(false);
             _replyDestRwLock = new ReaderWriterLockSlim();
         }
 
@@ -345,7 +345,7 @@ namespace KVM.Protocol.Update
 
                 // A stale reply from the earlier copy has a different Dest and so does not count
                 // as a match.
-                if (_replyDestLock.WaitOne(TimeSpan.FromSeconds(timeout)))
+                if (_replyDestEvent.WaitOne(TimeSpan.FromSeconds(timeout)))
                 {
                     _replyDestRwLock.EnterReadLock();
                     replyOK = _copySpiReply.Dest == copyCmd.Dest && _copySpiReply.Block == copyCmd.Block;
@@ -402,7 +402,7 @@ namespace KVM.Protocol.Update
                     KvmProtocol.Send(target.ExtenderID, Extender.CommandFactory.MakeLegacyCommand(captDataCommand), UDPPort.CPU);
 
                     checksumRetry++;
-                    if (_checkSumLock.WaitOne(500))
+                    if (_checkSumEvent.WaitOne(500))
                     {
                         _checkSumRwLock.EnterReadLock();
                         checkSummOK = _checkSum == calcCheckSum;
@@ -437,7 +437,7 @@ namespace KVM.Protocol.Update
             _checkSumRwLock.EnterWriteLock();
             _checkSum = cmd.Checksumm;
             _checkSumRwLock.ExitWriteLock();
-            _checkSumLock.Set();
+            _checkSumEvent.Set();
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace KVM.Protocol.Update
             _copySpiReply = cmd;
             _replyDestRwLock.ExitWriteLock();
 
-            _replyDestLock.Set();
+            _replyDestEvent.Set();
 
             _logger.Info("CopySPIBlock replyDest: " + cmd.Dest);
         }

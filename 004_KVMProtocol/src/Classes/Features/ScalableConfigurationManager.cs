@@ -29,9 +29,9 @@ namespace KVM.Protocol.Classes.Features
         /// Guards the save path; the delete helper uses its own mutex, so saving can still take
         /// both locks in turn.
         /// </summary>
-        readonly Mutex mut = new Mutex();
+        readonly Mutex _saveMutex = new Mutex();
 
-        readonly Mutex mutex = new Mutex();
+        readonly Mutex _deleteMutex = new Mutex();
 
         readonly ulong extenderId;
 
@@ -216,7 +216,7 @@ namespace KVM.Protocol.Classes.Features
         /// </summary>
         public void AddOrUpdateScalableConfigurationInDatabase(ScalableConfiguration scalableConfiguration)
         {
-            this.mut.WaitOne();
+            this._saveMutex.WaitOne();
             try
             {
             using (var dbContext = new Database.SwitchingManagerContext())
@@ -249,7 +249,7 @@ namespace KVM.Protocol.Classes.Features
             }
             finally
             {
-                this.mut.ReleaseMutex();
+                this._saveMutex.ReleaseMutex();
             }
         }
 
@@ -302,7 +302,7 @@ namespace KVM.Protocol.Classes.Features
         /// </summary>
         void DeleteFromDatabase(Database.Model.ScalableVirtualMonitorConfiguration scalableConfiguration)
         {
-            this.mutex.WaitOne();
+            this._deleteMutex.WaitOne();
             try
             {
             using (var dbContext = new Database.SwitchingManagerContext())
@@ -329,7 +329,7 @@ namespace KVM.Protocol.Classes.Features
             }
             finally
             {
-                this.mutex.ReleaseMutex();
+                this._deleteMutex.ReleaseMutex();
             }
         }
 

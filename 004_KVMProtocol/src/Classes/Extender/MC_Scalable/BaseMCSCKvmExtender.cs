@@ -35,19 +35,19 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         public readonly AutoResetEvent SettingsLoadEvent;
 
 #region Ctr
-        protected readonly MCSCSettings la;
+        protected readonly MCSCSettings _mcscSettings;
         protected BaseMCSCKvmExtender()
         {
             CommandFactory = KvmProtocol.S_UVXCommandFactory;
             InitTTLTimer(true);
 
-            la = new MCSCSettings(this);
+            _mcscSettings = new MCSCSettings(this);
             LoadingScenario = false;
 
             SettingsResponseEvent = new AutoResetEvent(false);
-            la.SettingsResponseEvent = SettingsResponseEvent;
+            _mcscSettings.SettingsResponseEvent = SettingsResponseEvent;
             SettingsLoadEvent = new AutoResetEvent(false);
-            la.SettingsLoadEvent = SettingsLoadEvent;
+            _mcscSettings.SettingsLoadEvent = SettingsLoadEvent;
         }
 
         /// <summary>
@@ -59,13 +59,13 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             CommandFactory = KvmProtocol.S_UVXCommandFactory;
             InitTTLTimer(initTTL);
 
-            la = new MCSCSettings(this);
+            _mcscSettings = new MCSCSettings(this);
             LoadingScenario = false;
 
             SettingsResponseEvent = new AutoResetEvent(false);
-            la.SettingsResponseEvent = SettingsResponseEvent;
+            _mcscSettings.SettingsResponseEvent = SettingsResponseEvent;
             SettingsLoadEvent = new AutoResetEvent(false);
-            la.SettingsLoadEvent = SettingsLoadEvent;
+            _mcscSettings.SettingsLoadEvent = SettingsLoadEvent;
         }
         #endregion
 #region Overridden Properties
@@ -124,7 +124,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             }
             set
             {
-                la.CheckFiberLinkStatus = value;
+                _mcscSettings.CheckFiberLinkStatus = value;
             }
         }
 #endregion
@@ -224,15 +224,15 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (prop.Name == "MyName")
                 {
-                    string x = prop.GetValue(sts, null).ToString();
+                    string myName = prop.GetValue(sts, null).ToString();
                     // The name is also applied when unchanged until the first refresh, so the
                     // first status response always updates Name and raises change events.
-                    if (la.MyName != x || !refreshedDatabaseName)
+                    if (_mcscSettings.MyName != myName || !refreshedDatabaseName)
                     {
-                        // The Name setter ignores an empty string, but la.Update below still
+                        // The Name setter ignores an empty string, but _mcscSettings.Update below still
                         // stores the raw value.
-                        Name = x;
-                        la.Update(PropNameToSettingKey(prop.Name), prop.GetValue(sts, null));
+                        Name = myName;
+                        _mcscSettings.Update(PropNameToSettingKey(prop.Name), prop.GetValue(sts, null));
                         OnSettingChanged(EventArgs.Empty);
                         OnPropertyChanged(nameof(Name));
                         refreshedDatabaseName = true;
@@ -250,7 +250,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
                     }
                 }
                 else
-                    la.Update(PropNameToSettingKey(prop.Name), prop.GetValue(sts, null));
+                    _mcscSettings.Update(PropNameToSettingKey(prop.Name), prop.GetValue(sts, null));
 
             }
             // Runs once after all properties are applied, so it sees the complete new state.
@@ -258,7 +258,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         }
         #region Settings Management
 
-        internal override BaseSettings SettingsCache => la;
+        internal override BaseSettings SettingsCache => _mcscSettings;
 
         /// <summary>
         /// Fire-and-forget. The return value is the current Active flag, not whether the read
@@ -266,14 +266,14 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         /// </summary>
         public override bool ReadAllSettings()
         {
-            Task.Run(() => la.UpdateFromExtender());
+            Task.Run(() => _mcscSettings.UpdateFromExtender());
             return Active;
         }
 
 
         public override void SaveSettings(UvxSaveType type, bool saveToExtender = true)
         {
-            la.SaveSettings();
+            _mcscSettings.SaveSettings();
         }
 
         /// <summary>
@@ -285,16 +285,16 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             switch (grsCmd.SettingType)
             {
                 case UvxGeneralSettingsDataType.BOOL:
-                    la.Update(grsCmd.SettingKey, (bool)grsCmd.SettingValue);
+                    _mcscSettings.Update(grsCmd.SettingKey, (bool)grsCmd.SettingValue);
                     break;
                 case UvxGeneralSettingsDataType.INT:
-                    la.Update(grsCmd.SettingKey, (uint)grsCmd.SettingValue);
+                    _mcscSettings.Update(grsCmd.SettingKey, (uint)grsCmd.SettingValue);
                     break;
                 case UvxGeneralSettingsDataType.STRING:
-                    la.Update(grsCmd.SettingKey, (string)grsCmd.SettingValue);
+                    _mcscSettings.Update(grsCmd.SettingKey, (string)grsCmd.SettingValue);
                     break;
                 case UvxGeneralSettingsDataType.ARRAY:
-                    la.Update(grsCmd.SettingKey, grsCmd.SettingValue);
+                    _mcscSettings.Update(grsCmd.SettingKey, grsCmd.SettingValue);
                     break;
             }
             // Signalled after every response, including unknown data types that store nothing, so
@@ -306,7 +306,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         {
             get
             {
-                string name = la.MyName;
+                string name = _mcscSettings.MyName;
                 if (!string.IsNullOrEmpty(name))
                     return name;
 
@@ -317,16 +317,16 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (value == null) return;
                 if (value == "") return;
-                // The first assignment also sets la.MyName, so the equality check below then finds
+                // The first assignment also sets _mcscSettings.MyName, so the equality check below then finds
                 // them equal and does not raise a second event.
-                if (la.MyName == null)
+                if (_mcscSettings.MyName == null)
                 {
-                    la.MyName = value;
+                    _mcscSettings.MyName = value;
                     OnPropertyChanged(nameof(Name));
                 }
-                if (!string.Equals(la.MyName, value))
+                if (!string.Equals(_mcscSettings.MyName, value))
                 {
-                    la.MyName = value;
+                    _mcscSettings.MyName = value;
                     OnPropertyChanged(nameof(Name));
                 }
             }
@@ -339,52 +339,52 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         public override DDCSetting DDC
         {
             // Stored as ushort, so a DDC value above 65535 wraps when written.
-            get => (DDCSetting)la.UpdateEdidMode;
+            get => (DDCSetting)_mcscSettings.UpdateEdidMode;
             set
             {
-                la.UpdateEdidMode = (ushort)value;
+                _mcscSettings.UpdateEdidMode = (ushort)value;
                 OnPropertyChanged(nameof(DDC));
             }
         }
         [XmlIgnore]
-        public override bool LinkRedundant => la.LinkRedundant;
+        public override bool LinkRedundant => _mcscSettings.LinkRedundant;
 
         [XmlIgnore]
         public override bool TransmitEdid
         {
 
-            get => la.TransmitEdid;
-            set => la.TransmitEdid = value;
+            get => _mcscSettings.TransmitEdid;
+            set => _mcscSettings.TransmitEdid = value;
         }
 
         [XmlIgnore]
         public bool LowBandwithPrimary
         {
 
-            get => la.LowBandwithPrimary;
-            set => la.LowBandwithPrimary = value;
+            get => _mcscSettings.LowBandwithPrimary;
+            set => _mcscSettings.LowBandwithPrimary = value;
         }
 
         [XmlIgnore]
         public bool LowBandwithSecondary
         {
 
-            get => la.LowBandwithSecondary;
-            set => la.LowBandwithSecondary = value;
+            get => _mcscSettings.LowBandwithSecondary;
+            set => _mcscSettings.LowBandwithSecondary = value;
         }
 
         public bool CompressedVideoSwap
         {
-            get => la.CompressedVideoSwap;
+            get => _mcscSettings.CompressedVideoSwap;
             set
             {
                 // The extender is disconnected before the swap setting changes.
                 Disconnect(true, false);
-                la.CompressedVideoSwap = value;
+                _mcscSettings.CompressedVideoSwap = value;
             }
         }
         [XmlIgnore]
-        public override bool PowerRedundant => la.PowerRedundant;
+        public override bool PowerRedundant => _mcscSettings.PowerRedundant;
 
         [XmlIgnore]
         public override uint FpgaTemperature
@@ -395,7 +395,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
                 // false, whatever the device reported.
                 if (!Licensing.HealthStatusEnabled)
                     return default;
-                return la.FpgaTemperature;
+                return _mcscSettings.FpgaTemperature;
             }
         }
         [XmlIgnore]
@@ -405,7 +405,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return false;
-                return la.Link0CanSend;
+                return _mcscSettings.Link0CanSend;
             }
         }
         [XmlIgnore]
@@ -415,7 +415,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return false;
-                return la.Link1CanSend;
+                return _mcscSettings.Link1CanSend;
             }
         }
         [XmlIgnore]
@@ -425,7 +425,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return false;
-                return la.Power0Up;
+                return _mcscSettings.Power0Up;
             }
         }
         [XmlIgnore]
@@ -435,7 +435,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return false;
-                return la.Power1Up;
+                return _mcscSettings.Power1Up;
             }
         }
         [XmlIgnore]
@@ -445,7 +445,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return "";
-                return la.MonitorSerialnumber;
+                return _mcscSettings.MonitorSerialnumber;
             }
         }
         [XmlIgnore]
@@ -455,39 +455,39 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             {
                 if (!Licensing.HealthStatusEnabled)
                     return 0;
-                return la.MonitorBrightness;
+                return _mcscSettings.MonitorBrightness;
             }
         }
         [XmlIgnore]
         public bool LockEdid
         {
-            get => la.LockEdid;
-            set => la.LockEdid = value;
+            get => _mcscSettings.LockEdid;
+            set => _mcscSettings.LockEdid = value;
         }
         [XmlIgnore]
         public bool ScalableMaster
         {
             // MC fiber devices always read as not master, but writes are still stored.
-            get => IsMCFiber ? false : la.ScalableMaster;
-            set => la.ScalableMaster = value;
+            get => IsMCFiber ? false : _mcscSettings.ScalableMaster;
+            set => _mcscSettings.ScalableMaster = value;
         }
         [XmlIgnore]
         public bool UsbRemoteWakeup
         {
-            get => la.UsbRemoteWakeup;
-            set => la.UsbRemoteWakeup = value;
+            get => _mcscSettings.UsbRemoteWakeup;
+            set => _mcscSettings.UsbRemoteWakeup = value;
         }
         [XmlIgnore]
         public bool UsbSaveFeature
         {
-            get => la.UsbSaveFeature;
-            set => la.UsbSaveFeature = value;
+            get => _mcscSettings.UsbSaveFeature;
+            set => _mcscSettings.UsbSaveFeature = value;
         }
         [XmlIgnore]
         public uint UsbFallback
         {
-            get => la.UsbFallback;
-            set => la.UsbFallback = value;
+            get => _mcscSettings.UsbFallback;
+            set => _mcscSettings.UsbFallback = value;
         }
         [XmlIgnore]
         public uint UnlockCode
@@ -496,16 +496,16 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             get => 0;
             set
             {
-                la.UnlockCode = value;
+                _mcscSettings.UnlockCode = value;
             }
         }
 
         public bool UncompressedVideo
         {
-            get => la.UncompressedVideo;
+            get => _mcscSettings.UncompressedVideo;
             set
             {
-                la.UncompressedVideo = value;
+                _mcscSettings.UncompressedVideo = value;
             }
         }
         #endregion
@@ -555,32 +555,32 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         /// <summary>
         /// Defaults to 3840×2160 until video parameters have been received.
         /// </summary>
-        public override uint VideoHeight => la.VideoParameters?.VActive ?? 2160;
-        public override uint VideoWidth => la.VideoParameters?.HActive ?? 3840;
+        public override uint VideoHeight => _mcscSettings.VideoParameters?.VActive ?? 2160;
+        public override uint VideoWidth => _mcscSettings.VideoParameters?.HActive ?? 3840;
         public override bool PointToPointMode
         {
             // Only Feature 3 reads as point-to-point. Clearing the flag writes 4, and any other
             // value also reads as false.
-            get => la.Feature == 3;
+            get => _mcscSettings.Feature == 3;
             set
             {
                 if (value)
-                    la.Feature = 3;
+                    _mcscSettings.Feature = 3;
                 else
-                    la.Feature = 4;
+                    _mcscSettings.Feature = 4;
             }
         }
 
         public override uint KeyboardLayout
         {
-            get => la.KeyboardLocale;
-            set => la.KeyboardLocale = value;
+            get => _mcscSettings.KeyboardLocale;
+            set => _mcscSettings.KeyboardLocale = value;
         }
 
         public override uint MouseSpeed
         {
-            get => la.MouseSpeed;
-            set => la.MouseSpeed = value;
+            get => _mcscSettings.MouseSpeed;
+            set => _mcscSettings.MouseSpeed = value;
         }
         public override ExtenderId StaticPartnerAddress
         { 
@@ -598,8 +598,8 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         [XmlIgnore]
         public bool UsbHidMode
         {
-            get => la.UsbHidMode;
-            set => la.UsbHidMode = value;
+            get => _mcscSettings.UsbHidMode;
+            set => _mcscSettings.UsbHidMode = value;
         }
     }
 }

@@ -146,7 +146,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
             set => StoreSetting<uint>(RTS_KEY_UNLOCK_CODE, value);
         }
         /// <summary>
-        /// The setter discards the value. It only changes through la.Update from device responses.
+        /// The setter discards the value. It only changes through _mcscSettings.Update from device responses.
         /// </summary>
         public VideoParameters VideoParameters
         {

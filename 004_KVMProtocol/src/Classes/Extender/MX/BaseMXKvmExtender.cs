@@ -153,12 +153,12 @@ namespace KVM.Protocol.Classes.Extender.MX
         internal override bool UpdateCommandFactory(ICommandFactory newCommandFactory)
         {
             // Keeps _factoryType equal to the factory actually in use.
-            bool num = base.UpdateCommandFactory(newCommandFactory);
+            bool changed = base.UpdateCommandFactory(newCommandFactory);
             if (CommandFactory != null)
             {
                 _factoryType = CommandFactory.FactoryType;
             }
-            return num;
+            return changed;
         }
 
         public override BaseKvmUpdate CreateKvmUpdate(string filename)

@@ -476,7 +476,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         protected override void ReadChangedSetting(string setting)
         {
             if (!string.IsNullOrEmpty(setting))
-                la.ReadRequestedSetting(setting);
+                _mcscSettings.ReadRequestedSetting(setting);
         }
 
         /// <summary>
