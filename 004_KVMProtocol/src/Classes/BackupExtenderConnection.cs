@@ -26,14 +26,14 @@ namespace KVM.Protocol.Classes
                 {
                     // Returns whatever the manager finds, which may be null if that extender is
                     // not known yet.
-                    return KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)ExtenderID.Value);
+                    return KvmProtocol.ExtenderManager.GetAssociatedExtender(ExtenderID.Value);
                 }
                 return null;
             }
             set
             {
                 // Setting null clears the ID.
-                ExtenderID = (ulong?)value?.ExtenderID;
+                ExtenderID = value?.ExtenderID;
             }
         }
 

@@ -52,7 +52,7 @@ namespace KVM.Protocol.Classes
             {
                 if (value != null)
                 {
-                    var extender = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)value.ID);
+                    var extender = KvmProtocol.ExtenderManager.GetAssociatedExtender(value.ID);
                     if (extender == null)
                     {
                         _logger.Warn("Favourite Extender should not be null!! Extenders Collection may not initialized yet.");

@@ -189,7 +189,7 @@ namespace KVM.Protocol.Classes
                     // same extender twice.
                     if (!_extenders.Any(ext => ext.ExtenderID.Value == newItem.ID))
                     {
-                        var extenderObject = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)newItem.ID);
+                        var extenderObject = KvmProtocol.ExtenderManager.GetAssociatedExtender(newItem.ID);
                         if (extenderObject == null)
                         {
                             // An ID that no registered extender matches is only logged, and that

@@ -102,7 +102,7 @@ namespace KVM.Protocol.Classes
 
                     foreach (var configuredMonitor in mgsConfig.VirtualMonitors)
                     {
-                        IMouseGlideNSwitchExtender extenderFromDb = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)configuredMonitor.ExtenderId) as IMouseGlideNSwitchExtender;
+                        IMouseGlideNSwitchExtender extenderFromDb = KvmProtocol.ExtenderManager.GetAssociatedExtender(configuredMonitor.ExtenderId) as IMouseGlideNSwitchExtender;
 
                         VirtualMonitor vmon = new VirtualMonitor
                         {
@@ -207,7 +207,7 @@ namespace KVM.Protocol.Classes
 
                         vmon.Active = virtualMonitor.active;
                         // A monitor with no extender keeps the extender id it was configured with.
-                        vmon.ExtenderId = virtualMonitor.Extender != null ? (ulong)virtualMonitor.Extender.ExtenderID : (ulong)virtualMonitor.ExtenderId;
+                        vmon.ExtenderId = virtualMonitor.Extender != null ? (ulong)virtualMonitor.Extender.ExtenderID : virtualMonitor.ExtenderId;
                         vmon.HasUsb = virtualMonitor.HasUsb;
                         vmon.Index = virtualMonitor.id;
                         vmon.MouseSpeed = virtualMonitor.MouseSpeed;
@@ -217,7 +217,7 @@ namespace KVM.Protocol.Classes
                         // monitor holds.
                         vmon.ShowRedFrame = true;
                         vmon.UsbIp = virtualMonitor.usb_dst_ip;
-                        vmon.VideoIp = (uint)virtualMonitor.monitor_mac;
+                        vmon.VideoIp = virtualMonitor.monitor_mac;
                         vmon.Height = virtualMonitor.H;
                         vmon.Width = virtualMonitor.W;
                         vmon.MouseGlideSwitchConfiguration = config;
@@ -616,11 +616,9 @@ namespace KVM.Protocol.Classes
         }
         public MgsConfig GetMGSConfigurationByExtender(IMouseGlideNSwitchExtender extender)
         {
-            MgsConfig cfg = null;
             // Any monitor without an extender is skipped. Configs are searched in list order, so
             // the first match wins.
-            cfg = mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender != null && v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
-            return cfg;
+            return mgsConfigs.FirstOrDefault(m => m.ConfiguredVirtualMonitors.Any(v => v.Extender != null && v.Extender.ExtenderID.Value == extender.ExtenderID.Value));
         }
         /// <summary>
         /// Sends the extender the first configuration in which it has a monitor with USB; without

@@ -195,7 +195,7 @@ namespace KVM.Protocol.Classes
                     foreach (ExtenderIndex extenderIndex in model.ExtenderIndices)
                     {
                         BaseKvmExtender baseKvmExtender =
-                            KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId) extenderIndex.ExtenderId);
+                            KvmProtocol.ExtenderManager.GetAssociatedExtender(extenderIndex.ExtenderId);
                         if (baseKvmExtender != null)
                         {
                             baseKvmExtender.SetMultiheadGroup(multiheadGroup, extenderIndex.Index);
@@ -276,7 +276,7 @@ namespace KVM.Protocol.Classes
                 {
                     foreach (ExtenderIndex extenderIndex in model.ExtenderIndices)
                     {
-                        BaseKvmExtender baseKvmExtender = KvmProtocol.ExtenderManager.GetAssociatedExtender((ExtenderId)extenderIndex.ExtenderId);
+                        BaseKvmExtender baseKvmExtender = KvmProtocol.ExtenderManager.GetAssociatedExtender(extenderIndex.ExtenderId);
                         if (baseKvmExtender != null)
                         {
                             baseKvmExtender.RemoveFromMultiheadGroup();

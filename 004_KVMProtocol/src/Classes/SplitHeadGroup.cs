@@ -97,8 +97,7 @@ namespace KVM.Protocol.Classes
         {
             // Builds a new list, so callers can change it without touching the group's own
             // members.
-            var result = extenders.OfType<IKvmExtender>().ToList();
-            return result;
+            return extenders.OfType<IKvmExtender>().ToList();
         }
 
         /// <summary>

@@ -291,7 +291,7 @@ namespace KVM.Protocol.Preview
                 var previewCommand = commandFactory.MakeGetRequestPreviewCommand(requestNr, rows, YStartPos,
                     (ushort)(extenderVideoWidth / videoDivider), (ushort)(extenderVideoHeight / videoDivider),
                     interpacketGap, GlobalSettings.Current.PCIPAdress);
-                KvmProtocol.Send(destinationMac, (ITransceiveable)previewCommand, UDPPort.CPU);
+                KvmProtocol.Send(destinationMac, previewCommand, UDPPort.CPU);
             }
         }
         #endregion

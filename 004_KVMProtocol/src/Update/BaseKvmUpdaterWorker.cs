@@ -115,13 +115,13 @@ namespace KVM.Protocol.Update
 						// Legacy update commands are expected only on a KvmUpdater; the cast
 						// throws for any other worker.
 						case CpuCommandType.COPY_BITMAP_DATA_CMD:
-							((KvmUpdater)this as KvmUpdater).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.GetBitmapCaptDataCommand>(remainingBytes)); // Dirty but working
+							((KvmUpdater)this).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.GetBitmapCaptDataCommand>(remainingBytes)); // Dirty but working
 							return true;
 						case CpuCommandType.UPDATE_CONTROL_CMD:
-							((KvmUpdater)this as KvmUpdater).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.UpdateControlCommand>(remainingBytes));
+							((KvmUpdater)this).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.UpdateControlCommand>(remainingBytes));
 							return true;
 						case CpuCommandType.COPY_SPI_BLOCK_CMD:
-							((KvmUpdater)this as KvmUpdater).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.CopySpiBlockSwitchingCommand>(remainingBytes));
+							((KvmUpdater)this).Handle(Commands.MVX.LegacyControlProtocolCommand.Deserialize<Commands.MVX.Update.CopySpiBlockSwitchingCommand>(remainingBytes));
 							return true;
 						default:
 							return false;

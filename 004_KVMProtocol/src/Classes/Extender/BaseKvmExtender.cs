@@ -230,7 +230,7 @@ namespace KVM.Protocol.Classes.Extender
                         {
                             if (KvmProtocol.MgsConfigManager.IsExtenderInConfig(this))
                             {
-                                var mgsC = KvmProtocol.MgsConfigManager.GetMGSConfigurationByExtender((IMouseGlideNSwitchExtender)(object)this);
+                                var mgsC = KvmProtocol.MgsConfigManager.GetMGSConfigurationByExtender((IMouseGlideNSwitchExtender)this);
                                 var vm = mgsC.ConfiguredVirtualMonitors.FirstOrDefault(x => x.ExtenderId == ExtenderID.Value);
                                 if (vm != null)
                                 {
@@ -274,7 +274,7 @@ namespace KVM.Protocol.Classes.Extender
                     {
                         if (KvmProtocol.MgsConfigManager.IsExtenderInConfig(this))
                         {
-                            var mgsC = KvmProtocol.MgsConfigManager.GetMGSConfigurationByExtender((IMouseGlideNSwitchExtender)(object)this);
+                            var mgsC = KvmProtocol.MgsConfigManager.GetMGSConfigurationByExtender((IMouseGlideNSwitchExtender)this);
 
                             var vm = mgsC.ConfiguredVirtualMonitors.FirstOrDefault(x => x.ExtenderId == ExtenderID.Value);
                             if (vm != null)

@@ -488,7 +488,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 // SetProperty already raises the change, so the second OnPropertyChanged sends the
                 // notification twice.
-                if (SetProperty(ref _advancedSettings[20], (uint)(value ? 1u : 0u), "Register_USBLowSpeed"))
+                if (SetProperty(ref _advancedSettings[20], value ? 1u : 0u, "Register_USBLowSpeed"))
                 {
                     OnPropertyChanged("Register_USBLowSpeed");
                 }
@@ -508,7 +508,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             }
             set
             {
-                if (SetProperty(ref _advancedSettings[68], (uint)(value ? 1u : 0u), "PointToPointMode"))
+                if (SetProperty(ref _advancedSettings[68], value ? 1u : 0u, "PointToPointMode"))
                 {
                     OnPropertyChanged("PointToPointMode");
                 }

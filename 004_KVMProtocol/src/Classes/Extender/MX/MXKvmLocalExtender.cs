@@ -22,7 +22,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 // A local unit always reports a zero partner address and does not allow setting
                 // one.
-                return (ExtenderId)0ul;
+                return 0ul;
             }
             set
             {

@@ -81,9 +81,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation
             // The offset keeps remote and local addresses apart, because Next() returns at most
             // int.MaxValue, about 2.1e9, which is far below the 365072220160 gap between the two
             // bases. For example, a remote extender gets an address in 365072220160..367219703807.
-            ulong tempId = (ulong)_randomAddress.Next() + (isRemote ? 365072220160UL : 730144440320UL);
-
-            Address = tempId;
+            Address = (ulong)_randomAddress.Next() + (isRemote ? 365072220160UL : 730144440320UL);
             IsRemote = isRemote;
         }
 

@@ -26,7 +26,7 @@ namespace KVM.Protocol.Classes.Extender.Simulation {
                 LastPhysicalKvmExtenderBeforeDisconnect = PhysicalKvmExtender;
             } else if(partner.UsbPartner != null) {
                 // if our physical extender switches when it was not on us -> disconnect so we are not blocking it anymore
-                var partnerSimulation = ((BaseKvmExtender)(object)partner.UsbPartner).GetSimulationExtenderOfPhysicalExtender();
+                var partnerSimulation = ((BaseKvmExtender)partner.UsbPartner).GetSimulationExtenderOfPhysicalExtender();
                 // Frees the partner's USB unit from a simulation still holding it; with no such
                 // simulation nothing happens.
                 partnerSimulation?.Disconnect(true, false);

@@ -487,7 +487,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         {
             if (extender == null)
             {
-                return new Tuple<ExtenderId, string>((ExtenderId)0, "".PadRight(17)); //16 nameField + 1 stateField
+                return new Tuple<ExtenderId, string>(0, "".PadRight(17)); //16 nameField + 1 stateField
             }
 
             var sBuilder = new StringBuilder();
