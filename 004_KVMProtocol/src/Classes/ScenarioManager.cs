@@ -80,9 +80,9 @@ namespace KVM.Protocol.Classes
                                     // The saved value 2 stands for private access and is lowered
                                     // to 0 before connecting. The change is made on the Connection
                                     // object loaded for this call only.
-                                    if(connection.AccessMode == 2)
+                                    if(connection.AccessMode == (int)AccessModes.PRIVATE_ACCESS)
                                     {
-                                        connection.AccessMode = 0;
+                                        connection.AccessMode = (int)AccessModes.FULL_ACCESS;
                                     }
                                     localExtender.AccessMode = AccessModes.FULL_ACCESS;
 
@@ -291,9 +291,9 @@ namespace KVM.Protocol.Classes
             LocalRemoteExtenderEventArgs connectionEventArgs = new LocalRemoteExtenderEventArgs();
             if (remote != null && remote.IsRemote && remote.Active)
             {
-                if (connection.AccessMode == 2)
+                if (connection.AccessMode == (int)AccessModes.PRIVATE_ACCESS)
                 {
-                    connection.AccessMode = 0;
+                    connection.AccessMode = (int)AccessModes.FULL_ACCESS;
                 }
 
                 Task.Run(() =>
@@ -616,7 +616,7 @@ namespace KVM.Protocol.Classes
                                 Connection newConnection = new Connection
                                 {
                                     RemoteId = ext.ExtenderID.Value.ToString(),
-                                    AccessMode = 0,
+                                    AccessMode = (int)AccessModes.FULL_ACCESS,
                                     ConnectRs232 = ext.ConnectChanelSerial,
                                     ConnectSound = ext.ConnectChanelAudio,
                                     ConnectUsb2 = ext.ConnectChanelUSB2,
@@ -634,11 +634,11 @@ namespace KVM.Protocol.Classes
                                     // that reapplying it gives no input control.
                                     if (ext.VideoPartner.AccessMode == AccessModes.PRIVATE_ACCESS)
                                     {
-                                        newConnection.AccessMode = 2;
+                                        newConnection.AccessMode = (int)AccessModes.PRIVATE_ACCESS;
                                     }
                                     else if (ext.AccessMode == AccessModes.VIEW_ONLY)
                                     {
-                                        newConnection.AccessMode = 1;
+                                        newConnection.AccessMode = (int)AccessModes.VIEW_ONLY;
                                         newConnection.ConnectUsbHid = false;
                                         newConnection.ConnectUsb2 = false;
                                     }

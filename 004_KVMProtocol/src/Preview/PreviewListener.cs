@@ -18,7 +18,7 @@ namespace KVM.Protocol.Preview
         protected static readonly ILog _logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private IPAddress _ipAddress;
 
-        private const int _listenPort = 53255;
+        private const int _listenPort = (int)UDPPort.Preview;
         private readonly BlockingCollection<Tuple<IPEndPoint, byte[]>> _rxQueue = new BlockingCollection<Tuple<IPEndPoint, byte[]>>();
 
         CancellationTokenSource tokenSource;

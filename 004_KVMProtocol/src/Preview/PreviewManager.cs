@@ -83,11 +83,11 @@ namespace KVM.Protocol.Preview
                       
                         lock (_previewLock)
                         if (ex != 0 && previewImages.ContainsKey(ex) && previewImagesResolution.ContainsKey(ex)
-                            && tup.Item4 < ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / 160))
+                            && tup.Item4 < ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / C_PIXELS_PER_PACKET))
                         {
                             previewImages[ex] = AddPixel(previewImages[ex], tup.Item5, tup.Item4);
                             lastPacket = tup.Item4;
-                            if ((lastPacket + 1) == ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / 160))
+                            if ((lastPacket + 1) == ((previewImagesResolution[ex]['w'] * previewImagesResolution[ex]['h']) / C_PIXELS_PER_PACKET))
                             {
                                 CreateBitmapfromData(ex);
                                 previewImages.Remove(ex);

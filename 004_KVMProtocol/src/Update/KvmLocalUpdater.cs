@@ -682,7 +682,7 @@ namespace KVM.Protocol.Update
                     // A zero header means the device accepted the reboot. The method then waits
                     // for the device to reappear, but the return value does not depend on whether
                     // it does.
-                    if (_returnedHdr == 0)
+                    if (_returnedHdr == UR_OK)
                     {
                         waitForPacket();
                         return true;
@@ -948,7 +948,7 @@ namespace KVM.Protocol.Update
 
                 if (_beginResponseEvent.WaitOne(c_BeginResponseTimeout))
                 {
-                    if (_returnedHdr == 0)
+                    if (_returnedHdr == UR_OK)
                     {
                         return true;
                     }

@@ -561,13 +561,13 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         {
             // Only Feature 3 reads as point-to-point. Clearing the flag writes 4, and any other
             // value also reads as false.
-            get => _mcscSettings.Feature == 3;
+            get => _mcscSettings.Feature == (uint)UvxFeatureType.POINT_TO_POINT;
             set
             {
                 if (value)
-                    _mcscSettings.Feature = 3;
+                    _mcscSettings.Feature = (uint)UvxFeatureType.POINT_TO_POINT;
                 else
-                    _mcscSettings.Feature = 4;
+                    _mcscSettings.Feature = (uint)UvxFeatureType.MATRIX_SWITCHING;
             }
         }
 

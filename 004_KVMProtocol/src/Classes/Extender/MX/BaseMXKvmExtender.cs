@@ -78,7 +78,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (Version == 0)
                 {
-                    return 73u;
+                    return c_MX_SETTINGS_REGISTER_SIZE;
                 }
                 if (Version <= 70143)
                 {
@@ -88,7 +88,7 @@ namespace KVM.Protocol.Classes.Extender.MX
                 {
                     return 71u;
                 }
-                return 73u;
+                return c_MX_SETTINGS_REGISTER_SIZE;
             }
         }
 
@@ -174,7 +174,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 return KvmProtocol.Send(ExtenderID, CommandFactory.MakeRebootCommand(), UDPPort.CPU);
             }
-            return KvmProtocol.Send(ExtenderID, CommandFactory.MakeSetRequestRegisterCommand(100u, 1u, new uint[1] { 1u }), UDPPort.CPU);
+            return KvmProtocol.Send(ExtenderID, CommandFactory.MakeSetRequestRegisterCommand((uint)RegPos.i_REBOOT_DEVICE_FLAG, 1u, new uint[1] { 1u }), UDPPort.CPU);
         }
 
         /// <summary>
@@ -424,7 +424,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 // Register 65 holds flags: bit 2 (value 4) enables the fixed TXD/DTR level and bit
                 // 3 (value 8) is that level.
-                if ((_advancedSettings[65] & 4) != 0)
+                if ((_advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] & 4) != 0)
                 {
                     return true;
                 }
@@ -434,13 +434,13 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (value)
                 {
-                    _advancedSettings[65] |= 4u;
+                    _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] |= 4u;
                 }
                 else
                 {
                     // Using & -5 clears only bit 2 (~4) and leaves the other flags in the register
                     // as they are.
-                    _advancedSettings[65] = (uint)(_advancedSettings[65] & -5);
+                    _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] = (uint)(_advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] & -5);
                 }
                 OnPropertyChanged("Register_SerialTxdDtrFixed_Enabled");
             }
@@ -450,7 +450,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                if ((_advancedSettings[65] & 8) != 0)
+                if ((_advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] & 8) != 0)
                 {
                     return true;
                 }
@@ -460,11 +460,11 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (value)
                 {
-                    _advancedSettings[65] |= 8u;
+                    _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] |= 8u;
                 }
                 else
                 {
-                    _advancedSettings[65] = (uint)(_advancedSettings[65] & -9);
+                    _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] = (uint)(_advancedSettings[(int)RegPos.i_OTHER_SETTINGS_2] & -9);
                 }
                 OnPropertyChanged("Register_SerialTxdDtrFixed_Value");
             }
@@ -476,7 +476,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (_advancedSettings != null)
                 {
-                    if (_advancedSettings[20] == 0)
+                    if (_advancedSettings[(int)RegPos.i_usb_low_speed] == 0)
                     {
                         return false;
                     }
@@ -488,7 +488,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 // SetProperty already raises the change, so the second OnPropertyChanged sends the
                 // notification twice.
-                if (SetProperty(ref _advancedSettings[20], value ? 1u : 0u, "Register_USBLowSpeed"))
+                if (SetProperty(ref _advancedSettings[(int)RegPos.i_usb_low_speed], value ? 1u : 0u, "Register_USBLowSpeed"))
                 {
                     OnPropertyChanged("Register_USBLowSpeed");
                 }
@@ -500,7 +500,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                if (_advancedSettings[68] != 0)
+                if (_advancedSettings[(int)RegPos.i_POINT_TO_POINT_MODE] != 0)
                 {
                     return true;
                 }
@@ -508,7 +508,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             }
             set
             {
-                if (SetProperty(ref _advancedSettings[68], value ? 1u : 0u, "PointToPointMode"))
+                if (SetProperty(ref _advancedSettings[(int)RegPos.i_POINT_TO_POINT_MODE], value ? 1u : 0u, "PointToPointMode"))
                 {
                     OnPropertyChanged("PointToPointMode");
                 }
@@ -522,7 +522,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 // In register 23, bit 2 (4) is show-last-image and bit 1 (2) is power save; the
                 // two share the register.
-                if ((_advancedSettings[23] & 4) != 0)
+                if ((_advancedSettings[(int)RegPos.i_other_settings] & 4) != 0)
                 {
                     return true;
                 }
@@ -532,11 +532,11 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (value)
                 {
-                    _advancedSettings[23] |= 4u;
+                    _advancedSettings[(int)RegPos.i_other_settings] |= 4u;
                 }
                 else
                 {
-                    _advancedSettings[23] = (uint)(_advancedSettings[23] & -5);
+                    _advancedSettings[(int)RegPos.i_other_settings] = (uint)(_advancedSettings[(int)RegPos.i_other_settings] & -5);
                 }
                 OnPropertyChanged("ShowlastImage");
             }
@@ -547,7 +547,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                if ((_advancedSettings[23] & 2) != 0)
+                if ((_advancedSettings[(int)RegPos.i_other_settings] & 2) != 0)
                 {
                     return true;
                 }
@@ -557,11 +557,11 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (value)
                 {
-                    _advancedSettings[23] |= 2u;
+                    _advancedSettings[(int)RegPos.i_other_settings] |= 2u;
                 }
                 else
                 {
-                    _advancedSettings[23] = (uint)(_advancedSettings[23] & -3);
+                    _advancedSettings[(int)RegPos.i_other_settings] = (uint)(_advancedSettings[(int)RegPos.i_other_settings] & -3);
                 }
                 OnPropertyChanged("PowerSave");
             }
@@ -577,13 +577,13 @@ namespace KVM.Protocol.Classes.Extender.MX
                     return DDCSetting.Missing;
                 }
                 // Only the low 16 bits of the register are taken as the DDC setting.
-                return (DDCSetting)(ushort)_advancedSettings[19];
+                return (DDCSetting)(ushort)_advancedSettings[(int)RegPos.i_DDC_OPTION];
             }
             set
             {
-                _advancedSettings[19] = (ushort)value;
+                _advancedSettings[(int)RegPos.i_DDC_OPTION] = (ushort)value;
                 // Unlike the other register properties, DDC is written to the device at once.
-                WriteExtenderSettingsRegisterAsync(19u, _advancedSettings[19]);
+                WriteExtenderSettingsRegisterAsync((uint)RegPos.i_DDC_OPTION, _advancedSettings[(int)RegPos.i_DDC_OPTION]);
                 OnPropertyChanged("DDC");
             }
         }
@@ -593,11 +593,11 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                return _advancedSettings[40];
+                return _advancedSettings[(int)RegPos.i_AUDIO_IN_GAIN];
             }
             set
             {
-                _advancedSettings[40] = value;
+                _advancedSettings[(int)RegPos.i_AUDIO_IN_GAIN] = value;
             }
         }
 
@@ -606,11 +606,11 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                return _advancedSettings[67];
+                return _advancedSettings[(int)RegPos.i_AUDIO_OUT_GAIN];
             }
             set
             {
-                _advancedSettings[67] = value;
+                _advancedSettings[(int)RegPos.i_AUDIO_OUT_GAIN] = value;
             }
         }
 
@@ -619,11 +619,11 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             get
             {
-                return _advancedSettings[48];
+                return _advancedSettings[(int)RegPos.i_TASTATUR];
             }
             set
             {
-                _advancedSettings[48] = value;
+                _advancedSettings[(int)RegPos.i_TASTATUR] = value;
             }
         }
 
@@ -634,7 +634,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (_advancedSettings != null)
                 {
-                    return _advancedSettings[72];
+                    return _advancedSettings[(int)RegPos.i_MGS_MOUSESPEED];
                 }
                 // With no register array yet, 15 is returned as the speed.
                 return 15u;
@@ -643,7 +643,7 @@ namespace KVM.Protocol.Classes.Extender.MX
             {
                 if (_advancedSettings != null)
                 {
-                    _advancedSettings[72] = value;
+                    _advancedSettings[(int)RegPos.i_MGS_MOUSESPEED] = value;
                 }
             }
         }
@@ -657,7 +657,7 @@ namespace KVM.Protocol.Classes.Extender.MX
                 {
                     // The red frame uses bits 1 and 2 (mask 6); the getter is true if either is
                     // set and the setter sets or clears both.
-                    return (_advancedSettings[71] & 6) != 0;
+                    return (_advancedSettings[(int)RegPos.i_OTHER_SETTINGS_3] & 6) != 0;
                 }
                 return false;
             }
@@ -667,11 +667,11 @@ namespace KVM.Protocol.Classes.Extender.MX
                 {
                     if (value)
                     {
-                        _advancedSettings[71] |= 6u;
+                        _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_3] |= 6u;
                     }
                     else
                     {
-                        _advancedSettings[71] &= uint.MaxValue - 6;
+                        _advancedSettings[(int)RegPos.i_OTHER_SETTINGS_3] &= uint.MaxValue - 6;
                     }
                 }
             }
@@ -681,7 +681,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         {
             base.SetMgsDependantExtenderSettings(mouseSpeed, showRedFrame);
             // Register 71 is written with 2 as a fixed value, not taken from showRedFrame.
-            WriteExtenderSettingsRegisterAsync(71u, 2u);
+            WriteExtenderSettingsRegisterAsync((uint)RegPos.i_OTHER_SETTINGS_3, 2u);
         }
 
         internal override void HandleResponse(ResponseGetRequestSetting grsCmd)

@@ -25,7 +25,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.MC
         /// </summary>
         internal static bool IsMcBasicExtender(uint hardwareBytes)
         {
-            return ((hardwareBytes & 0x400) == 0x400) && ((hardwareBytes & 0x01) == 0x00) && ((hardwareBytes & 0x40000) != 0x40000);
+            return ((hardwareBytes & 0x400) == 0x400) && ((hardwareBytes & 0x01) == 0x00) && ((hardwareBytes & C_IS_ME_SPECIAL_CODE) != C_IS_ME_SPECIAL_CODE);
         }
     }
 }

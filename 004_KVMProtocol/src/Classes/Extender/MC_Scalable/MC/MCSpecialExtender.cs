@@ -11,7 +11,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.MC
         internal static bool IsMcSpecialExtender(uint hardwareBytes)
         {
             // Like the Basic check, but bit 0x40000 must be set; the two checks never both hold.
-            return ((hardwareBytes & 0x400) == 0x400) && ((hardwareBytes & 0x01) == 0x00) && ((hardwareBytes & 0x40000) == 0x40000);
+            return ((hardwareBytes & 0x400) == 0x400) && ((hardwareBytes & 0x01) == 0x00) && ((hardwareBytes & C_IS_ME_SPECIAL_CODE) == C_IS_ME_SPECIAL_CODE);
         }
     }
 }

@@ -149,7 +149,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.MC
         /// <summary>
         /// Returns a bool value indicating whether or not the HDR is unlocked
         /// </summary>
-        public bool IsHdrUnlocked => (Hardware & 0x20000) != 0;
+        public bool IsHdrUnlocked => (Hardware & C_IS_HDR_ENABLED_CODE) != 0;
 
         /// <summary>
         /// <para>Gets / sets wheter the extender uses DHCP only. Default: true</para>

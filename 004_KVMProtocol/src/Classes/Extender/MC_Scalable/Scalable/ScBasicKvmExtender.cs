@@ -19,7 +19,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         {
             // The 0x401 test already requires bit 0, so the separate 0x01 test adds nothing; bit
             // 0x10000 clear is what separates Basic from Pro.
-            return ((hardwareBytes & 0x401) == 0x401) && ((hardwareBytes & 0x01) == 0x01) && ((hardwareBytes & 0x10000) != 0x10000);
+            return ((hardwareBytes & 0x401) == 0x401) && ((hardwareBytes & 0x01) == 0x01) && ((hardwareBytes & C_IS_BIG_FPGA_CODE) != C_IS_BIG_FPGA_CODE);
         }
         /// <summary>
         /// Video is joined only when both this unit and the partner allow the video channel;

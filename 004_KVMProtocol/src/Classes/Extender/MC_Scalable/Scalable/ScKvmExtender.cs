@@ -63,7 +63,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         /// <summary>
         /// <para>Returns whether or not the function <c>Workplace Redundancy</c> is unlocked.</para>
         /// </summary>
-        public bool IsWorkplaceRedundancyUnlocked => (Hardware & 0x8000) != 0;
+        public bool IsWorkplaceRedundancyUnlocked => (Hardware & C_IS_WORKPLACE_REDUNDANCY_ENABLED_CODE) != 0;
 
         public bool IsSCPro => this is SCProKvmExtender;
 
@@ -87,7 +87,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         {
             ScalableConfigurationManager.ActualConfiguration = new ScalableConfiguration();
            
-            currentScenarioIndex = -5;
+            currentScenarioIndex = (int)MonitorScenarios.Secession;
             for (uint mindex = 0; mindex < 16; mindex++)
             {
                 SendVsfMonitorRequest(mindex);
@@ -98,7 +98,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         /// Per unit, so a request on one unit does not change how responses from other units
         /// are filed.
         /// </summary>
-        private int currentScenarioIndex = -5;
+        private int currentScenarioIndex = (int)MonitorScenarios.Secession;
         /// <summary>
         /// Rereads every monitor setup first, then blanks each monitor whose video source is this
         /// local's primary or Video1 group, shows the red frame and sends the change back.
@@ -206,7 +206,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
                             if (UsbStatus == 1)
                             {
                                 scaMons[i].UsbDestIp = KvmProtocol.GetAddressfromID(ExtenderID);
-                                scaMons[i].UsbDestPort = 53253;
+                                scaMons[i].UsbDestPort = (uint)UDPPort.USBDat;
                                 Logger.Info("Reconnected scalable usb to: " + scaMons[i].UsbDestIp);
                                 remote.SendVsfSetup(scaMons[i]);
                             }

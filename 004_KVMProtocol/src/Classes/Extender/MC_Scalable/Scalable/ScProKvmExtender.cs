@@ -17,7 +17,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable.Scalable
         {
             // Same flags as the Basic check except bit 0x10000 must be set, so a unit is never
             // both Basic and Pro.
-            return ((hardwareBytes & 0x401) == 0x401) && ((hardwareBytes & 0x01) == 0x01) && ((hardwareBytes & 0x10000) == 0x10000);
+            return ((hardwareBytes & 0x401) == 0x401) && ((hardwareBytes & 0x01) == 0x01) && ((hardwareBytes & C_IS_BIG_FPGA_CODE) == C_IS_BIG_FPGA_CODE);
         }
         /// <summary>
         /// Unlike the Basic model, every partner is handled alike: Video1 group without swap,
