@@ -269,15 +269,10 @@ namespace KVM.Protocol.Update
     }
 
     /// <summary>
-    /// Reads the same block format as the MC variant but keeps its own version field, which its own
-    /// constructor fills.
+    /// Reads the same block format as the MC variant, version and Firmware included.
     /// </summary>
     public class KvmSCUpdate : KvmMCUpdate
     {
-        private readonly string _version;
-
-        public override string Firmware => $"{_version} | {Path.GetFileName(File)}";
-
         public ICollection<byte> GetSoftwareData()
         {
             var data = GetFieldBlock(LocalUpdateFieldBlockType.FID_ME4K_SW_REM);
@@ -306,42 +301,17 @@ namespace KVM.Protocol.Update
         }
 
 
-        private static readonly ILog _logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-
         public KvmSCUpdate()
         {
             Target = UpdateTarget.SC;
         }
 
         /// <summary>
-        /// Same version-only read as the base constructor, storing the version in this class's
-        /// field.
+        /// The base constructor's version-only read.
         /// </summary>
-        public KvmSCUpdate(string fileName)
+        public KvmSCUpdate(string fileName) : base(fileName)
         {
-            File = fileName;
             Target = UpdateTarget.SC;
-
-            try
-            {
-                using var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                {
-                    using var binReader = new BinaryReader(fileStream);
-                    {
-                        ReadBlocks(binReader, LocalUpdateFieldBlockType.FID_VERSION);
-
-                        var versionField = GetFieldBlock(LocalUpdateFieldBlockType.FID_VERSION);
-                        if (versionField != null && versionField.IsDataValid())
-                            _version = System.Text.Encoding.ASCII.GetString(versionField.Data);
-                        else
-                            throw new InvalidDataException("Version Field Block not found or invalid field data (checksum)!");
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                _logger.Warn("Couldn't load binary file from path: \"" + fileName + "\"", e);
-            }
         }
     }
 }

@@ -60,6 +60,8 @@ namespace KVM.Tests.Protocol
             Assert.Equal("2.10.3 | fl_2.bin", scanned["fl_2.bin"].Firmware);
             Assert.Equal(BaseKvmUpdate.UpdateTarget.MC, scanned["me4k_3.bin"].Target);
             Assert.Equal("3.0.1 | me4k_3.bin", scanned["me4k_3.bin"].Firmware);
+            // A scalable unit reads the same file as an SC image (ScKvmExtender.CreateKvmUpdate).
+            Assert.Equal("3.0.1 | me4k_3.bin", new KvmSCUpdate(Path.Combine(_folder, "me4k_3.bin")).Firmware);
             Assert.Equal(BaseKvmUpdate.UpdateTarget.MVX, scanned["kvm_4.bmp"].Target);
             Assert.Equal("4100 | kvm_4.bmp", scanned["kvm_4.bmp"].Firmware);
         }
