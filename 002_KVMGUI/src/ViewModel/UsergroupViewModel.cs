@@ -61,24 +61,15 @@ namespace KVM.GUI.ViewModel
                     UserGroupEditViewModel input = new UserGroupEditViewModel();
                     if (NavigationService.OpenDialogWindow(input, false, true, 1600, 800))
                     {
-                        // Names are compared with exact, case-sensitive equality, so "Admin" and
-                        // "admin" count as different groups.
-                        if (Authority.GetGroups().Any(g => g.Name == input.GroupName))
+                        // Id 0 is passed for a new group. A name already taken by a group or a
+                        // user, in any case, is refused by the group itself.
+                        try
+                        {
+                            SaveUserGroup(new Group(0, input.GroupName), input.UserGroupMembers);
+                        }
+                        catch (System.ArgumentException)
                         {
                             NavigationService.ShowMessageBox("Can't create group. Name of group is already taken", "User Group Error", KvmMessageBoxButtons.Ok);
-                        }
-                        else
-                        {
-                            // Id 0 is passed for a new group. A name taken by a user, or by a
-                            // group in other case, is refused by the group itself.
-                            try
-                            {
-                                SaveUserGroup(new Group(0, input.GroupName), input.UserGroupMembers);
-                            }
-                            catch (System.ArgumentException ex)
-                            {
-                                NavigationService.ShowMessageBox(ex.Message, "User Group Error", KvmMessageBoxButtons.Ok);
-                            }
                         }
                     }
                     // Raised even when the dialog is cancelled, which only reloads the list.
