@@ -297,10 +297,10 @@ namespace KVM.GUI.ViewModel
 					{
 						// Removing a row from _members also drops it from the grid's live
 						// selection. The loop ends when the selection is empty. If an item never
-						// leaves the selection, the loop does not end.
+						// leaves the selection, the loop does not end. The extenders leave the
+						// group only when the dialog is confirmed (MultiheadGroupsViewModel.SetMembers).
 						while (_selectedExtenderListToDelete.Count > 0)
 						{
-							(_selectedExtenderListToDelete[0] as ExtenderViewModelBase).BaseKvmExtender.RemoveFromMultiheadGroup();
 							_members.Remove(_selectedExtenderListToDelete[0] as ExtenderViewModelBase);
 						}
 
