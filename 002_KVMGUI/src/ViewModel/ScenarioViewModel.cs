@@ -6,6 +6,7 @@ using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace KVM.GUI.ViewModel
 {
@@ -17,12 +18,12 @@ namespace KVM.GUI.ViewModel
         #region Constructors
         private const string c_ext = ".xml";
         /// <summary>
-        /// The file must exist unless createNew is set, and its extension must be exactly ".xml"
-        /// (case-sensitive compare), otherwise construction throws.
+        /// The file must exist unless createNew is set, and its extension must be ".xml" in any
+        /// case, otherwise construction throws.
         /// </summary>
         private ScenarioViewModel(string filepath, bool createNew = false)
         {
-            if (!(File.Exists(filepath) || createNew) || Path.GetExtension(filepath) != c_ext)
+            if (!(File.Exists(filepath) || createNew) || !string.Equals(Path.GetExtension(filepath), c_ext, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception("Invalid file name for Scenario " + filepath);
             }
@@ -78,9 +79,9 @@ namespace KVM.GUI.ViewModel
             if (Directory.Exists(scenarioPath))
             {
                 // EnumerateFiles already returns full paths, so Path.Combine keeps the file path
-                // unchanged. One file with a non-matching extension case, e.g. ".XML", makes the
-                // constructor throw and the whole listing fails.
-                foreach (var file in Directory.EnumerateFiles(scenarioPath, "*.xml"))
+                // unchanged. The wildcard also matches longer extensions such as ".xmlx", which
+                // are no scenarios and are passed over.
+                foreach (var file in Directory.EnumerateFiles(scenarioPath, "*.xml").Where(f => string.Equals(Path.GetExtension(f), c_ext, StringComparison.OrdinalIgnoreCase)))
                 {
                     result.Add(new ScenarioViewModel(Path.GetFullPath(Path.Combine(scenarioPath, file))));
                 }
