@@ -38,6 +38,7 @@ namespace KVM.GUI.ViewModel
         private ExtenderSettingsInfoView.SettingsVisibility.ISettingsVisibility _settingsVisibility;
         private bool _usbSaveFeature;
         private bool _usbRemoteWakeup;
+        private bool _lockEdid;
         private uint _usbFallback;
 
         /// <summary>
@@ -580,7 +581,7 @@ namespace KVM.GUI.ViewModel
             get
             {
                 // UVX is checked before M4k, so a device flagged as both reads its lock state from
-                // the UVX type. Any other device reads false.
+                // the UVX type. Any other device reads the value kept in the field.
                 if (IsUvx)
                 {
                     return (_extender as BaseUVXKvmExtender)?.LockEdid ?? false;
@@ -592,13 +593,14 @@ namespace KVM.GUI.ViewModel
                     return (_extender as BaseMCSCKvmExtender)?.LockEdid ?? false;
                 }
 
-                return false;
+                return _lockEdid;
 
             }
-            // The setter writes straight to the device object for UVX or M4k. Other device types
-            // keep no local copy, so the value is dropped.
+            // The setter writes straight to the device object for UVX or M4k. For other devices
+            // the value waits in the field until SaveSettings copies it.
             set
             {
+                _lockEdid = value;
                 if (IsUvx)
                 {
                     (_extender as BaseUVXKvmExtender).LockEdid = value;
