@@ -196,9 +196,9 @@ namespace KVM.Network
 
       // A 1 ms read timeout lets the receive loop return often and check for cancellation.
       const int PcapReadTimeoutMs = 1;
-      const int PcapSnapLen       = 1500;
+      const int PcapSnapLen       = 1514;
 
-      // Snap length 1500 truncates longer frames on capture.
+      // Snap length 1514 takes a full-size frame: the 14 header bytes and a 1500-byte payload.
       _packetCommunicator = networkInterface.Device.Open(PcapSnapLen, flags, PcapReadTimeoutMs);
       // A 50 MB kernel buffer absorbs bursts while the user-side loop catches up.
       _packetCommunicator.SetKernelBufferSize(50 * 1024 * 1024);
