@@ -53,12 +53,11 @@ namespace KVM.Protocol.Processors
                         var ext = extenderManager.GetAssociatedExtender(sender);
                         if (ext != null)
                             ext.SelfDisconnect(true);
-                    }
 
-                    // This is updated on every flood hit, including ones that do not disconnect. A
-                    // flood that keeps hitting at least once a second therefore never triggers a
-                    // second disconnect.
-                    _disconnectTimers[sender] = now;
+                        // Only a disconnect starts the timeout, so a flood that goes on is
+                        // disconnected again once a second has passed.
+                        _disconnectTimers[sender] = now;
+                    }
                 }
             }
             // Updated on every call, so a sender's first packet is only recorded and never counts

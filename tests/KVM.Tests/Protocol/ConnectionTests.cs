@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
 using KVM.Protocol;
 using KVM.Protocol.Classes;
 using KVM.Protocol.Classes.Extender;
@@ -251,6 +253,22 @@ namespace KVM.Tests.Protocol
 
             Assert.True(WaitFor(() => remotePlayed.GetDestination(Video) == null && remotePlayed.GetDestination(Usb) == null, Wait));
             Assert.NotNull(localPlayed.GetDestination(Video));
+
+            // A flood that goes on is disconnected again a second after the first disconnect.
+            using var stop = new CancellationTokenSource();
+            Task flooding = Task.Run(async () =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    device.Menu(remotePlayed, "flood 5");
+                    await Task.Delay(300);
+                }
+            });
+            found[0].DoConnect(found[1]);
+            Assert.True(WaitFor(() => remotePlayed.GetDestination(Video) != null, Wait));
+            Assert.True(WaitFor(() => remotePlayed.GetDestination(Video) == null, Wait));
+            stop.Cancel();
+            flooding.Wait();
         }
     }
 }
