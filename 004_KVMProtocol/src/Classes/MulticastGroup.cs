@@ -56,12 +56,17 @@ namespace KVM.Protocol.Classes
             string mcgEnd = GlobalSettings.Current.MultiCastGroupEndAddress;
 
             // A null or empty setting falls back to the built-in default. A value that does not
-            // parse leaves the previously loaded address untouched.
+            // parse leaves the previously loaded address untouched; at the first load the start
+            // then falls back to the default too.
             if (mcgStart != null && mcgStart != string.Empty)
             {
                 if (IPAddress.TryParse(mcgStart, out IPAddress mcgStartAdr))
                 {
                     mcgStartAddress = mcgStartAdr;
+                }
+                else if (mcgStartAddress == null)
+                {
+                    mcgStartAddress = IPAddress.Parse(startAddress);
                 }
             }
             else
@@ -232,15 +237,31 @@ namespace KVM.Protocol.Classes
                 if (_passiveExtenders.Contains(kvmExtender))
                 {
                     _passiveExtenders.Remove(kvmExtender);
+                    // The display data reference passes to the receiver left with the smallest
+                    // video height, as AddPassivePartner chooses it, while the group has its
+                    // sending unit; receivers that send this main no EDID are passed over.
+                    if (kvmExtender == _ddcRefExt)
+                    {
+                        _ddcRefExt = _mainExtender == null || _mainExtender is SCBasicKvmExtender ? null : _passiveExtenders
+                            .Where(x => !(((BaseKvmExtender)x).IsFlexline && _mainExtender.IsMCFiber))
+                            .OrderBy(x => x.VideoHeight).FirstOrDefault();
+                        if (_ddcRefExt != null)
+                        {
+                            _ddcRefExt.TransmitEdid = true;
+                        }
+                    }
                 }
                 else if (kvmExtender == _mainExtender)
                 {
                     _mainExtender = null;
                 }
 
-                // The extender's back-reference is cleared even when it was not a member of this
-                // group.
-                kvmExtender.MulticastGroup = null;
+                // Only the extender's link to this group is cleared: the video link when this
+                // group is its video group; the other links are cleared by the callers.
+                if (kvmExtender.MulticastGroup == this)
+                {
+                    kvmExtender.MulticastGroup = null;
+                }
             }
         }
 

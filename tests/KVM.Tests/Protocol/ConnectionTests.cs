@@ -117,6 +117,11 @@ namespace KVM.Tests.Protocol
             Assert.True(found[2].IsPassiveMulticast);
             Assert.False(found[1].IsPassiveMulticast);
             Assert.True(HoldConnection(localPlayed, firstPlayed, group));
+
+            // The first remote, the group's display data reference, leaves: the second sends the EDID.
+            Assert.True(WaitFor(() => secondPlayed.Settings.TryGetValue("transmit_edid", out object edid) && edid is false, Wait));
+            found[1].Disconnect(true);
+            Assert.True(WaitFor(() => secondPlayed.Settings.TryGetValue("transmit_edid", out object edid) && edid is true, Wait));
         }
 
         [Fact]

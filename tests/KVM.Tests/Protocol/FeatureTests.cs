@@ -308,6 +308,38 @@ namespace KVM.Tests.Protocol
             Assert.True(WaitFor(() => HoldConnection(localPlayed, remotePlayed, local) && remote.VideoPartnerID.Value == local.ExtenderID.Value, Wait));
             scenarios.DeleteScenario(stored.Id.ToString());
         }
+
+        [Fact]
+        public void AScenarioAppliedChannelByChannelTakesTheSoundOffAndKeepsTheVideoGroup()
+        {
+            using var device = new KvmDevice();
+            PlayedExtender localPlayed = device.Add(new PlayedExtender(115, ExtenderFamily.Uvx, false));
+            PlayedExtender remotePlayed = device.Add(new PlayedExtender(116, ExtenderFamily.Uvx, true));
+            List<BaseKvmExtender> found = Discover(device);
+            BaseKvmExtender local = found[0], remote = found[1];
+            local.DoConnect(remote);
+            Assert.True(WaitFor(() => HoldConnection(localPlayed, remotePlayed, local) && remote.MulticastGroupAudio != null, Wait));
+            ScenarioManager scenarios = KvmExtenderManager.ScenarioManager;
+            remote.ConnectChanelAudio = false;
+            Assert.Equal(ServiceResultType.Success, scenarios.SaveActualScenario("Silent shift", 1).Type);
+            Database.Model.Scenario stored = scenarios.GetAllScenarios().Single(s => s.Name == "Silent shift");
+
+            GlobalSettings.Current.EnableUSBHIDSharing = true;
+            try
+            {
+                Assert.Equal(ServiceResultType.Success, scenarios.ApplyScenario(stored.Id.ToString()).Type);
+            }
+            finally
+            {
+                GlobalSettings.Current.EnableUSBHIDSharing = false;
+                scenarios.DeleteScenario(stored.Id.ToString());
+            }
+
+            // Leaving the audio group leaves the remote in the local's video group.
+            Assert.True(WaitFor(() => remote.MulticastGroupAudio == null && remotePlayed.GetDestination((uint)DestinationChannel.AUDIO) == null, Wait));
+            Assert.Same(local.MulticastGroup, remote.MulticastGroup);
+            Assert.True(HoldConnection(localPlayed, remotePlayed, local));
+        }
     }
 
     public class IpAddressTests
