@@ -194,6 +194,7 @@ namespace KVM.Protocol
             {
                 ext.StopTTlTimer();
             }
+            ext.Removed.Cancel();
         }
 
         public BaseKvmExtender GetAssociatedExtender(ExtenderId address)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using KVM.Protocol;
@@ -56,6 +57,24 @@ namespace KVM.Tests.Protocol
                 Assert.Equal(device.Extenders[i].IsRemote, found[i].IsRemote);
             }
             Assert.Equal(ProductType.MaxFlex, found[6].ProductType);
+        }
+
+        [Fact]
+        public void AnExtenderTheManagerRemovesIsLetGoWithItsSettingsReader()
+        {
+            foreach (Type family in new[] { typeof(MCBasicExtender), typeof(MXKvmLocalExtender), typeof(BaseFlexKvmExtender) })
+            {
+                WeakReference removed = CreateAndRemove(family);
+                Assert.True(WaitFor(() => { GC.Collect(); GC.WaitForPendingFinalizers(); return !removed.IsAlive; }, 5000), family.Name);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private WeakReference CreateAndRemove(Type family)
+        {
+            BaseKvmExtender ext = _manager.Create(family, 0x0200000000FE, false, true, 0);
+            _manager.Remove(ext);
+            return new WeakReference(ext);
         }
 
         [Fact]

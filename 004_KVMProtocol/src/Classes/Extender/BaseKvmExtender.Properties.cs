@@ -64,6 +64,11 @@ namespace KVM.Protocol.Classes.Extender
         private readonly AutoResetEvent _packetHandledEvent = new AutoResetEvent(false);
 
         /// <summary>
+        /// Cancelled when the manager removes the extender; the readers of its settings then end.
+        /// </summary>
+        internal CancellationTokenSource Removed { get; } = new CancellationTokenSource();
+
+        /// <summary>
         /// Register image of the older (MX) extenders, indexed by RegPos; null for the others.
         /// </summary>
         protected uint[] _advancedSettings;

@@ -21,7 +21,7 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
 
         public FlexLineSettings(BaseFlexKvmExtender extender) : base(extender)
         {
-            Task.Factory.StartNew(SettingsReader, TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(SettingsReader, extender.Removed.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         public T Get<T>(string key)
@@ -36,9 +36,9 @@ namespace KVM.Protocol.Classes.Extender.FlexLine
 
         private void SettingsReader()
         {
-            while (true)
+            while (!_extender.Removed.IsCancellationRequested)
             {
-                string settingName = _settingsToRead.Take();
+                string settingName = _settingsToRead.Take(_extender.Removed.Token);
                 SettingsResponseEvent.Reset();
                 _extender.RequestSetting(settingName);
                 SettingsResponseEvent.WaitOne(c_SettingsResponseTimeout);

@@ -186,8 +186,8 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         public AutoResetEvent SettingsLoadEvent { get; set; }
 
         /// <summary>
-        /// Starts a reader loop on a thread of its own (not the pool's); it never ends and lives for
-        /// the whole process.
+        /// Starts a reader loop on a thread of its own (not the pool's); it ends when the manager
+        /// removes the extender.
         /// </summary>
         public MCSCSettings( BaseMCSCKvmExtender extender) : base( extender ) 
         {
@@ -200,7 +200,7 @@ namespace KVM.Protocol.Classes.Extender.MC_Scalable
         /// </summary>
         protected void SettingsReader()
         {
-            while (true)
+            while (!_extender.Removed.IsCancellationRequested)
             {
                 if (_extender == null || _settingsToRead.Count <= 0)
                 {

@@ -17,9 +17,8 @@ namespace KVM.Protocol.Classes.Extender.MX
 
         public MXSettings( BaseMXKvmExtender extender ) : base( extender ) 
         {
-            // Starts a reader loop on a thread of its own (not the pool's) that never ends. It runs
-            // for the life of the process, one loop
-            // per instance, even after the extender is gone.
+            // Starts a reader loop on a thread of its own (not the pool's), one loop per instance.
+            // It ends when the manager removes the extender.
             Task.Factory.StartNew(SettingsReader, TaskCreationOptions.LongRunning);
         }
 
@@ -119,7 +118,7 @@ namespace KVM.Protocol.Classes.Extender.MX
         /// </summary>
         private void SettingsReader()
         {
-            while (true)
+            while (!_extender.Removed.IsCancellationRequested)
             {
                 if (_extender == null || _settingsToRead.Count <= 0)
                 {
